@@ -20,7 +20,7 @@ namespace mivanor
         {
             InitializeComponent();
             // Default variables are loaded before the first page is created.
-            mivanor.vellaNixCore.vellaNixCore.trLoadDefaultVariable();
+            vellaNixCore.vellaNixCore.trLoadDefaultVariable();
             MainPage = new NavigationPage(new mivanor.Pages.DataPollingPage());
         }
 

@@ -16,6 +16,7 @@ using Xamarin.Essentials;
 
 namespace mivanor
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     /// <summary>
     /// Static store for database paths, the shared working row and query results. All members are
     /// shared across the app, so calls that use sqRowHash or dtCartItem must not overlap.

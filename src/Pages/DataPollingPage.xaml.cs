@@ -28,6 +28,7 @@ using mivanor.Pages.Nav;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataPollingPage : ContentPage
     {
@@ -343,6 +344,7 @@ namespace mivanor.Pages
                     {
 
                         trMsgLB.Text = strErrMsg;
+                        trReloadBtn.Text = AppResources.AppResources.CheckSubscriptionAgain;
 
                         return false;
 
@@ -353,6 +355,7 @@ namespace mivanor.Pages
                 {
 
                     trMsgLB.Text = _return.txnMsg;
+                    trReloadBtn.Text = AppResources.AppResources.CheckSubscriptionAgain;
 
                     return false;
 
@@ -748,7 +751,7 @@ namespace mivanor.Pages
         private async Task trInitDBAndStartPollData()
         {
 
-            var strTemp = braviNexClass.trInitSqCyvetra();
+            var strTemp = braviNexClass.trInitSqOkop();
 
             if (strTemp.Contains("Error"))
             {
@@ -764,7 +767,7 @@ namespace mivanor.Pages
             else
             {
 
-                strTemp = await braviNexClass.trResetCyvetraMainDB();
+                strTemp = await braviNexClass.trResetOkopMainDB();
 
                 if (strTemp.StartsWith("Done"))
                 {
@@ -960,7 +963,7 @@ namespace mivanor.Pages
                     {
 
                         vellaNixCore.strUserId = strUserFinal[0];
-                        vellaNixCore.strUserPass = strUserFinal[1];
+                        vellaNixCore.strUserPass = string.IsNullOrEmpty(strUserFinal[1]) ? Xamarin.Essentials.SecureStorage.GetAsync("IsLoginOrNot").GetAwaiter().GetResult() : strUserFinal[1];
 
                         return true;
 

@@ -233,7 +233,7 @@ namespace mivanor.Pages
                 braviNexClass.trShow_Interative(config);
                 // The app launch is appended to the OK button's existing action. It runs after
                 // that action, and only when staff press OK.
-                config.OkButton.Action = config.OkButton.Action + (() =>
+                config.OkButton.Action += () =>
                 {
                     // Wallets are matched by name prefix, in this order. A name matching no prefix
                     // opens nothing.
@@ -324,7 +324,7 @@ namespace mivanor.Pages
                                 break;
                         }
                     }
-                });
+                };
             }
             catch(Exception e){
                 braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, e.Message));

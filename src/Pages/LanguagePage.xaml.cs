@@ -1,5 +1,4 @@
 using System;
-using mivanor.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using mivanor.AppResources;
@@ -7,7 +6,6 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using Xamarin.Forms.Internals;
 using Plugin.Share;
-using mivanor.Util;
 using Plugin.Toast;
 
 namespace mivanor.Pages

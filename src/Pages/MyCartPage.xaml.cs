@@ -9,7 +9,6 @@ using mivanor.AppResources;
 using mivanor.Class;
 using mivanor.ViewModels;
 using InteractiveAlert;
-using InteractiveAlert.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Image = Xamarin.Forms.Image;

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using mivanor.AppResources;
 using mivanor.Class;
-using mivanor.Helpers;
 using mivanor.Pages.Nav;
 using mivanor.ViewModels;
 using InteractiveAlert;
@@ -14,7 +13,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 
-using mivanor.vellaNixervice;
 
 
 namespace mivanor.Pages

@@ -1,6 +1,5 @@
 using mivanor.AppResources;
 using mivanor.Class;
-using mivanor.Pages.Mer;
 using InteractiveAlert;
 using System;
 using System.Linq;
@@ -54,11 +53,10 @@ namespace mivanor.Pages
                 return;
 
             string result = await trGetDetails(item.OrderMain);
-            // trGetOrderDetails returns localized messages rather than text starting with "Error"
-            // on failure, so only raw server replies beginning with "Error" reach this alert.
+            // Failures, local or from the server, start with "Error" and reach this alert.
             if (!result.StartsWith("Error"))
             {
-                await Navigation.PushAsync(new Mer.MyOrderDetailPage(result));
+                await Navigation.PushAsync(new MyOrderDetailPage(result));
             }
             else
             {

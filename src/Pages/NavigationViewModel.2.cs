@@ -9,11 +9,11 @@ using mivanor.ViewModels;
 using System.IO;
 using System.Linq.Expressions;
 using Newtonsoft.Json.Linq;
-using vellaNixCore.dtStructure;
 using System.Web;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     public partial class NavigationViewModel : BaseViewModel
     {
         private string Longitude; private string Latitude;

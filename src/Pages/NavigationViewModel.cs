@@ -1,6 +1,5 @@
 using mivanor.Class;
 using Newtonsoft.Json.Linq;
-using static mivanor.Class.Methods;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -13,6 +12,13 @@ namespace mivanor.Pages
         ObservableCollection<CompanyNavigation> items;
         Command loadItemsCommand;
         Command refreshItemsCommand;
+
+        public NavigationViewModel()
+        {
+            Items = new ObservableCollection<CompanyNavigation>();
+            LoadItemsCommand = new Command(async (x) => await ExecuteLoadItemsCommand(x as string));
+            ExecuteLoadItemsCommand(null);
+        }
 
         public ObservableCollection<CompanyNavigation> Items
         {

@@ -81,7 +81,7 @@ namespace mivanor.Pages
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        string strMercId = vellaNixCore.strMercId;
+                        string strMercId = vellaNixCore.vellaNixCore.strMercId;
                         string strCode = dt.Rows[i]["code"].ToString();
                         string strName = dt.Rows[i]["name"].ToString();
                         string strPrice = dt.Rows[i]["price"].ToString();
@@ -301,9 +301,9 @@ namespace mivanor.Pages
                     // order-info row.
                     string strInfo = dt.Rows[0]["ref3"].ToString();
 
-                    if (vellaNixCore.trBase64Check(strInfo))
+                    if (vellaNixCore.vellaNixCore.trBase64Check(strInfo))
                     {
-                        strInfo = vellaNixCore.trDecodeFromBase64(strInfo);
+                        strInfo = vellaNixCore.vellaNixCore.trDecodeFromBase64(strInfo);
 
                         if (trParseForDeliveryInfo(strInfo, out Class.clsDeliveryInfo dataReturn))
                         {
@@ -396,7 +396,7 @@ namespace mivanor.Pages
                 Class.g1Gateway.strTxnOrderRef = strRefNo;
                 // The description uses the user id, the same value that is shown in the
                 // description label.
-                Class.g1Gateway.strTxnOrderDesc = "The One Photo APP Purchase - " + vellaNixCore.strUserId;
+                Class.g1Gateway.strTxnOrderDesc = "The One Photo APP Purchase - " + vellaNixCore.vellaNixCore.strUserId;
                 Class.g1Gateway.strTxnName = trRecipientET.Text;
                 Class.g1Gateway.strTxnEmail = trEmailET.Text;
                 Class.g1Gateway.strTxnPhone = trPhoneET.Text;
@@ -482,7 +482,7 @@ namespace mivanor.Pages
             // is touched on the UI side.
             await Task.Run(async () =>
             {
-                strReturn = await vellaNixCore.trSendToG1Server(15);
+                strReturn = await vellaNixCore.vellaNixCore.trSendToG1Server(15);
 
                 if (strReturn.StartsWith("Done"))
                 {
@@ -512,7 +512,7 @@ namespace mivanor.Pages
 
                             strPaymentInCombined = string.Join("\n", lstResult);
 
-                            strPaymentInCombined = vellaNixCore.trEncodeToBase64(strPaymentInCombined);
+                            strPaymentInCombined = vellaNixCore.vellaNixCore.trEncodeToBase64(strPaymentInCombined);
                         }
                         else
                         {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static mivanor.Class.g1CloudModel;
 
 namespace mivanor.Pages
 {
@@ -145,7 +144,7 @@ namespace mivanor.Pages
         {
             string strReturn = string.Empty;
 
-            InteractiveAlert.InteractiveAlertConfig dsUI = braviNexClass.trShowLoadingAlert("Getting Photo...");
+            InteractiveAlert.InteractiveAlertConfig dsUI = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
             var alert = braviNexClass.trShow_Interative(dsUI);
             if (vellaNixCore.vellaNixCore._Photo.Count <= 0)
             {

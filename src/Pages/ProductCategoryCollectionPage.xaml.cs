@@ -13,6 +13,7 @@ using Xamarin.Forms.Xaml;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductCategoryCollectionPage : ContentPage
     {

@@ -6,7 +6,7 @@ using InteractiveAlert;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static mivanor.Pages.braviNexClass;
+using static mivanor.braviNexClass;
 
 namespace mivanor.Pages
 {

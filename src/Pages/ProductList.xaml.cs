@@ -13,6 +13,7 @@ using mivanor.Class;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     public class ProductRefreshViewModel : INotifyPropertyChanged
     {
         private bool isRefreshing;

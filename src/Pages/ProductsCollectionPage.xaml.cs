@@ -39,7 +39,7 @@ namespace mivanor.Pages
         private void trCheckModule()
         {
             // A CartModule of 0 hides the cart button by taking it out of the toolbar.
-            if (GlobalClass.sInfo.CartModule == 0)
+            if (sInfo.CartModule == 0)
             {
                 ToolbarItems.Remove(trCartTI);
             }

@@ -8,6 +8,7 @@ using mivanor.AppResources;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     public partial class ProfilePage : ContentPage
     {
         /// <summary>

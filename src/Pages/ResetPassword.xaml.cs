@@ -5,12 +5,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using vellaNixCore;
 using mivanor.AppResources;
-using braviNexSpace;
 using Plugin.Connectivity;
 using InteractiveAlert;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetPassword : ContentPage
     {

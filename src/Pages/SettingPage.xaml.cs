@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using g1.AppResources;
+using mivanor.AppResources;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.Connectivity;

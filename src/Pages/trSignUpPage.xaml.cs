@@ -23,6 +23,7 @@ using Plugin.Share;
 
 namespace mivanor.Pages
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class trSignUpPage : ContentPage
 	{

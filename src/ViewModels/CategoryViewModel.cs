@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using mivanor.Class;
 using static vellaNixCore.vellaNixCore;
-using static braviNex.Class.braviNexClass;
+using static mivanor.braviNexClass;
 
 namespace mivanor.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using braviNex.Class;
 using mivanor.Class;
 
 namespace mivanor.ViewModels

@@ -2,7 +2,6 @@ using mivanor.Class;
 using mivanor.Pages;
 using vellaNixCore;
 using Newtonsoft.Json.Linq;
-using braviNex.Class;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,7 +10,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static vellaNixCore.vellaNixCore;
-using static braviNex.Class.braviNexClass;
+using static mivanor.braviNexClass;
 
 namespace mivanor.ViewModels
 {

@@ -1,7 +1,6 @@
 using mivanor.Class;
 using mivanor.Pages;
 using vellaNixCore;
-using braviNex.Class;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,7 +9,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static vellaNixCore.vellaNixCore;
-using static braviNex.Class.braviNexClass;
+using static mivanor.braviNexClass;
 
 namespace mivanor.ViewModels
 {

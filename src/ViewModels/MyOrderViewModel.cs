@@ -11,6 +11,7 @@ using Xamarin.Forms;
 
 namespace mivanor.ViewModels
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     /// <summary>
     /// Lists the signed-in customer's orders for the date range chosen on MyOrderPage, fetched from
     /// the cloud server.

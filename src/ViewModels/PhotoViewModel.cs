@@ -11,6 +11,7 @@ using Xamarin.Forms;
 
 namespace mivanor.ViewModels
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     /// <summary>
     /// Lets the customer set how many of each photo to order and shows the subtotal from the unit
     /// price.

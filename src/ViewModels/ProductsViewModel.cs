@@ -11,6 +11,7 @@ using InteractiveAlert;
 
 namespace mivanor.ViewModels
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     /// <summary>
     /// Loads the products of one category from local data and shows image, price and unit.
     /// </summary>

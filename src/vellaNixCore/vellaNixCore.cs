@@ -57,7 +57,9 @@ namespace vellaNixCore
 
 
         // Server Urls  --
-        public static string strServerUrl = "http://server.example/cgi-bin/";
+        // G1_SERVER: the server's base, read once.
+        public static string strServerBase = Environment.GetEnvironmentVariable("G1_SERVER") ?? "http://server.example";
+        public static string strServerUrl = strServerBase + "/cgi-bin/";
         public static string strUrl = strServerUrl + "dstCloudsCore20.cgi";
         public static string strUrlDateTime = strServerUrl + "getServerTime.cgi";
 
@@ -69,7 +71,7 @@ namespace vellaNixCore
         public static string strUrlAppPhotoApk = strUrlApp + "oneSalesApk.png";
         public static string strUrlAppPhotoIpa = strUrlApp + "oneSalesIpa.png";
 
-        public static string strUrlPayment = "http://server.example/g1PayGateway.html";
+        public static string strUrlPayment = strServerBase + "/g1PayGateway.html";
         public static string strUrlPaymentCGI = strServerUrl + "g1PayConfirm.cgi";
         public static string strSyncProdListAfterSaved = "no";
         public static string strLoadStartupNews { get; set; } = "yes";
@@ -1147,5 +1149,9 @@ namespace vellaNixCore
 
 
 
+    }
+    enum eServerCode
+    {
+        ChangeUser = 15
     }
 }

@@ -1,5 +1,4 @@
 using mivanor.Class;
-using mivanor.Helper;
 using mivanor.Interface;
 using vellaNixCore;
 using Plugin.Messaging;
@@ -13,10 +12,10 @@ using System.Timers;
 using Timer = System.Timers.Timer;
 using System.Windows.Input;
 using mivanor.AppResources;
-using mivanor.Shop;
 
 namespace mivanor.Pages.Nav
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPageDetail : ContentPage
     {

@@ -1,3 +1,4 @@
+using Plugin.Toast;
 using Plugin.Messaging;
 using Plugin.Share;
 using Plugin.Share.Abstractions;

@@ -3,23 +3,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using mivanor.AppResources;
 using Plugin.Connectivity;
-using mivanor.Pages.main.Announcement;
-using mivanor.Pages.main.Cart;
-using mivanor.Pages.main.Company.Card;
-using mivanor.Pages.main.HomeView;
-using mivanor.Pages.main.MenuView;
-using mivanor.Pages.main.ProductMenu;
-using mivanor.Pages.main.QRScanner;
-using mivanor.Pages.main.Support;
-using mivanor.Pages.main.UserControl;
-using mivanor.Pages.StartUp;
-using InteractiveAlert.Abstractions;
-using InteractiveAlert.Core.Abstractions;
 using AppRes = mivanor.AppResources.AppResources;
 
 namespace mivanor.Pages.Nav
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPageMaster : ContentPage
     {
         private static readonly Color HeaderColor = Color.FromRgb(39, 72, 160);
@@ -91,22 +78,6 @@ namespace mivanor.Pages.Nav
         private StackLayout trAboutSL;
         private Label trAboutLB;
         private Button trLogoutBtn;
-
-        public MainPageMaster()
-        {
-            InitializeComponent();
-            // Runs after InitializeComponent, so the localized title replaces the "Menu" text set
-            // there.
-            Title = AppRes.Menu;
-            BackgroundColor = Color.White;
-            // Posted to the main thread so the header fade runs after construction completes;
-            // opacity is zeroed first so the fade always starts from invisible.
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                trMenuIcon.Opacity = 0;
-                await trMenuIcon.FadeTo(1);
-            });
-        }
 
         /// <summary>
         /// Builds the whole menu in code. Every section menu starts hidden, with its down arrow
@@ -408,28 +379,6 @@ namespace mivanor.Pages.Nav
                 HeightRequest = 1,
                 Margin = new Thickness(0, 5, 0, 0)
             };
-        }
-
-        async void trLogoutBtn_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Awaited so nothing changes until the user answers; any answer other than Ok
-                // leaves the login and the current page untouched.
-                InteractiveAlert.Core.Abstractions.InteractiveViewDialogResult result = await InteractiveView.TryShowOkCancelAsync(AppRes.Logout, AppRes.MessageLogout, true);
-                if (result == InteractiveAlert.Core.Abstractions.InteractiveViewDialogResult.Ok)
-                {
-                    bool err = false;
-                    // Saved login data is removed only when the status check reports no error, but
-                    // the main page is replaced either way.
-                    AppData.CheckLoginStatus(out err);
-                    if(!err) SettingHelper.RemoveLoginData();
-                    // Swapping the application's main page discards this whole navigation page,
-                    // including which sections were expanded.
-                    Application.Current.MainPage = new MainPage();
-                }
-            }
-            catch (Exception err) { }
         }
     }
 }

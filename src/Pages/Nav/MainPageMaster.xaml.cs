@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using mivanor.AppResources;
 using mivanor.Class;
-using mivanor.DPopup;
-using mivanor.Pages.Profile;
 using vellaNixCore;
 using Plugin.Permissions;
 using Plugin.Toast;
@@ -16,6 +14,7 @@ using Plugin.Share.Abstractions;
 
 namespace mivanor.Pages.Nav
 {
+    using vellaNixCore = global::vellaNixCore.vellaNixCore;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPageMaster : ContentPage
     {
@@ -27,6 +26,16 @@ namespace mivanor.Pages.Nav
         public MainPageMaster()
         {
             InitializeComponent();
+            // Runs after InitializeComponent, so the localized title replaces the "Menu" text set
+            // there.
+            Title = AppResources.AppResources.Menu;
+            // Posted to the main thread so the header fade runs after construction completes;
+            // opacity is zeroed first so the fade always starts from invisible.
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                trMenuIcon.Opacity = 0;
+                await trMenuIcon.FadeTo(1);
+            });
             // Labels are read from AppResources here, before the culture is set further down. They
             // take whatever culture the resources already had when this page was built, not the
             // one chosen below.
