@@ -147,13 +147,12 @@ namespace FormsHost
             Drain();
         }
 
-        /// <summary>A phone whose app has just been launched: no lines, no alerts, network on, and
+        /// <summary>A phone whose app has just been launched: no lines, no alerts, and
         /// no push handler left from an app that ran before.</summary>
         static void ResetDevice()
         {
             StandIn.Device.Lines.Clear();
             StandIn.Device.Alerts.Clear();
-            StandIn.Device.NetworkOn = true;
             typeof(Microsoft.AppCenter.Push.Push)
                 .GetField(nameof(Microsoft.AppCenter.Push.Push.PushNotificationReceived), BindingFlags.Static | BindingFlags.NonPublic)
                 ?.SetValue(null, null);

@@ -6,14 +6,13 @@ using Xunit;
 
 namespace mivanor.Tests
 {
-    public class CartDbTests
+    public class CartDbTests : AppTest
     {
+        public CartDbTests() : base(false) { }
+
         [Fact]
         public void CartLineIsStoredReadBackAndDeleted()
         {
-            var home = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            foreach (var f in new[] { "main.db", "sales.db" }) File.Delete(Path.Combine(home, f));
-
             Assert.StartsWith("OK", braviNexClass.trInitSqOkop());
             Assert.StartsWith("Done", braviNexClass.trCheckIfSalesTableExist("cart_User"));
             Assert.StartsWith("Done", braviNexClass.trUpdateCartPhoto("4R", "P4RGL", "PH001=2;PH002=1", "1.50", "3", "pcs", "4.50", "", "C12345", "Glossy"));
