@@ -655,8 +655,13 @@ namespace FormsHost
         }
 
         /// <summary>Puts a page of the test's own on the app's navigation: MainPage becomes a
-        /// NavigationPage holding it.</summary>
-        public void Navigate(Page page) => Act(() => App.MainPage = new NavigationPage(page));
+        /// NavigationPage holding it. As on the phone, a new MainPage drops the modal pages of the old.</summary>
+        public void Navigate(Page page) => Act(() =>
+        {
+            while (App.MainPage != null && App.MainPage.Navigation.ModalStack.Count > 0)
+                App.MainPage.Navigation.PopModalAsync(false);
+            App.MainPage = new NavigationPage(page);
+        });
 
         /// <summary>Navigate, then show.</summary>
         public string Show(Page page)
@@ -725,10 +730,18 @@ namespace FormsHost
 
         // ---- input ----
 
-        /// <summary>`type NAME TEXT`: text typed into an Entry, Editor or SearchBar.</summary>
+        /// <summary>`type NAME TEXT`: text typed into an Entry, Editor or SearchBar, or a date
+        /// (yyyy-MM-dd) chosen in a DatePicker.</summary>
         public void Type(string name, string text) => Act(() =>
         {
-            var item = Need(name, i => i.Element is InputView);
+            var item = Need(name, i => i.Element is InputView || i.Element is DatePicker);
+            if (item.Element is DatePicker date)
+            {
+                if (!date.IsEnabled || !DateTime.TryParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime day))
+                    throw new InputException(name + " can't take the date \"" + text + "\"");
+                date.Date = day;
+                return;
+            }
             var input = (InputView)item.Element;
             if (!input.IsEnabled || input.IsReadOnly)
                 throw new InputException(name + " can't be typed into");
@@ -858,6 +871,15 @@ namespace FormsHost
             }
         }
 
+        /// <summary>`refresh NAME`: the user pulls a list down, where its pull to refresh is enabled.</summary>
+        public void Refresh(string name) => Act(() =>
+        {
+            var list = Need(name, i => i.Kind != "item" && i.Element is ListView).Element as IListViewController;
+            if (!((ListView)list).IsPullToRefreshEnabled || !list.RefreshAllowed)
+                throw new InputException(name + " can't be pulled to refresh");
+            list.SendRefreshing();
+        });
+
         /// <summary>`answer TEXT`: presses the button TEXT of the first open alert that has it.</summary>
         public void Answer(string text) => Act(() =>
         {
@@ -928,7 +950,7 @@ namespace FormsHost
         // ---- commands ----
 
         public const string Usage =
-            "commands: show | type NAME TEXT | tap NAME | pick NAME INDEX | answer TEXT | back | "
+            "commands: show | type NAME TEXT | tap NAME | pick NAME INDEX | refresh NAME | answer TEXT | back | "
             + "push TITLE|MESSAGE[|key=value;key2=value2] | scan FILE | net on|off | quit";
 
         /// <summary>Runs one command line and returns what to print.</summary>
@@ -965,6 +987,9 @@ namespace FormsHost
                         Pick(rest.Substring(0, split).Trim(), index);
                         break;
                     }
+                    case "refresh" when rest.Length > 0:
+                        Refresh(rest);
+                        break;
                     case "answer" when rest.Length > 0:
                         Answer(rest);
                         break;

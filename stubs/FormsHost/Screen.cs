@@ -145,6 +145,10 @@ namespace FormsHost
                         + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)")
                         + "  {" + string.Join(", ", picker.Items.Select((s, i) => i + ": " + s)) + "}";
                     break;
+                case DatePicker date:
+                    kind = "date";
+                    text = date.Date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + Disabled(date);
+                    break;
                 case Switch toggle:
                     kind = "switch";
                     text = toggle.IsToggled ? "on" : "off";
