@@ -562,6 +562,8 @@ namespace mivanor.Pages
 
             vellaNixCore.vellaNixCore.strRemark = "targetId=" + vellaNixCore.vellaNixCore.strMercId + ";custId=" + vellaNixCore.vellaNixCore.strUserId;
 
+            trGetCartInfo(); // the orderInfo line now holds the receipt that the status check stored
+
             var alert_loading = braviNexClass.trShowLoadingAlert("Submitting order", "Processing...");
 
             var alert_loading_displayed = braviNexClass.trShow_Interative(alert_loading);
