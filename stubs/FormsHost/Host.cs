@@ -129,6 +129,10 @@ namespace FormsHost
             DependencyService.Register<IClearCookies, ClearCookies>();
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, OnAlert);
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, OnActionSheet);
+            // An app closing itself (Process.CloseMainWindow, which Mono turns into SIGTERM to its
+            // own process) ends the app, as on the phone, and not the phone with it.
+            var term = new Mono.Unix.UnixSignal(Mono.Unix.Native.Signum.SIGTERM);
+            new Thread(() => { while (term.WaitOne()) { term.Reset(); Current?.MarkQuit(); } }) { IsBackground = true }.Start();
         }
 
         /// <summary>Starts the app: new App(), then SendStart, and waits for it to settle.</summary>
