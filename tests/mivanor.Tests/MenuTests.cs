@@ -246,13 +246,14 @@ namespace mivanor.Tests
             Assert.Equal("ProfilePage", Top);
         }
 
-        static string QrPicture(string text)
+        void ScanQr(string text)
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
             var writer = new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } };
             using (var bitmap = writer.Write(text))
                 bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
-            return file;
+            Host.Scan(file);
+            File.Delete(file);
         }
 
         [Fact]
@@ -261,7 +262,7 @@ namespace mivanor.Tests
             Login();
             OpenMenu("trUserControlLB");
             Host.Tap("trQRScannerLB");
-            Host.Scan(QrPicture("Hello QR"));
+            ScanQr("Hello QR");
             Assert.Contains("label trResultLB: Hello QR", Host.Show());
             Host.Tap("trCopyBut");
             var screen = Host.Show();
@@ -269,11 +270,11 @@ namespace mivanor.Tests
             Assert.EndsWith("clipboard: Hello QR", screen);
             Host.Answer(R.Ok);
             Assert.DoesNotContain("trResultLB", Host.Show());
-            Host.Scan(QrPicture("Hello again"));
+            ScanQr("Hello again");
             Host.Tap("trShareBut");
             Assert.EndsWith("share: http://play.google.com/store/apps/details?id=com.g1.sampleapp", Host.Show());
 
-            Host.Scan(QrPicture(V.strUrlPayment));
+            ScanQr(V.strUrlPayment);
             Assert.NotEqual("QrScannerPage", Top);
             Host.Back();
             Assert.Matches(@"\[MainPageDetail\] ==\s+toolbar: \[menu\]\s+web trScanResultWV: Sample Photo Print Shop payment", Host.Show());
