@@ -698,6 +698,10 @@ namespace FormsHost
 
         ScreenItem FindItem(string name, Func<ScreenItem, bool> filter = null)
         {
+            // "NAME@N": NAME inside item N of a list, such as the + of the second photo.
+            var at = Regex.Match(name, @"^(.+)@(\d+)$");
+            if (at.Success && FindItem(at.Groups[1].Value, i => i.Index == int.Parse(at.Groups[2].Value) && (filter == null || filter(i))) is ScreenItem inItem)
+                return inItem;
             var items = Walk().Items.Where(i => filter == null || filter(i)).ToList();
             return items.FirstOrDefault(i => i.Name == name)
                 ?? items.FirstOrDefault(i => i.Kind != "item" && TextOf(i) == name)
@@ -736,7 +740,7 @@ namespace FormsHost
         });
 
         /// <summary>`tap NAME`: a button, toolbar item, switch or check box, an element with a tap
-        /// gesture (or inside one), or a list item.</summary>
+        /// gesture (or inside one), or a list item; `tap NAME@N` one inside list item N.</summary>
         public void Tap(string name) => Act(() =>
         {
             var item = FindItem(name);
@@ -858,6 +862,15 @@ namespace FormsHost
             }
         }
 
+        /// <summary>`pull NAME`: the list is pulled down to refresh, as the list renderer reports it.</summary>
+        public void Pull(string name) => Act(() =>
+        {
+            var list = Need(name, i => i.Element is ListView).Element as ListView;
+            if (!list.IsEnabled || !list.IsPullToRefreshEnabled)
+                throw new InputException(name + " can't be pulled to refresh");
+            ((IListViewController)list).SendRefreshing();
+        });
+
         /// <summary>`answer TEXT`: presses the button TEXT of the first open alert that has it.</summary>
         public void Answer(string text) => Act(() =>
         {
@@ -928,7 +941,7 @@ namespace FormsHost
         // ---- commands ----
 
         public const string Usage =
-            "commands: show | type NAME TEXT | tap NAME | pick NAME INDEX | answer TEXT | back | "
+            "commands: show | type NAME TEXT | tap NAME | pick NAME INDEX | pull NAME | answer TEXT | back | "
             + "push TITLE|MESSAGE[|key=value;key2=value2] | scan FILE | net on|off | quit";
 
         /// <summary>Runs one command line and returns what to print.</summary>
@@ -965,6 +978,9 @@ namespace FormsHost
                         Pick(rest.Substring(0, split).Trim(), index);
                         break;
                     }
+                    case "pull" when rest.Length > 0:
+                        Pull(rest);
+                        break;
                     case "answer" when rest.Length > 0:
                         Answer(rest);
                         break;
