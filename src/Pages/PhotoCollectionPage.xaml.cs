@@ -145,12 +145,9 @@ namespace mivanor.Pages
                     x.Value.strPaperSize = _strPaperSize;
                     x.Value.strPaperType = _strPaperType;
 
-                    // A new order starts every photo at zero; when editing, the old quantities
-                    // stay until the cart values below overwrite them.
-                    if (_strAction == "new")
-                    {
-                        x.Value.ordered = 0;
-                    }
+                    // A new order and an edit both start every photo at zero; the cart values
+                    // below then set the quantities of the photos in the line.
+                    x.Value.ordered = 0;
                 }
             }
             ///////////////////////////////////////////////
