@@ -168,7 +168,7 @@ namespace mivanor.Tests
             Assert.Equal(mine, list.ItemsSource.Cast<Class.OrderItem>().Select(i => i.OrderMain));
 
             int requests = Server.RequestCount("custGetSalesOrderInfo");
-            Host.Refresh("MyOrderListView");
+            Host.Pull("MyOrderListView");
             Assert.Equal(requests + 1, Server.RequestCount("custGetSalesOrderInfo"));
             Assert.Equal(mine.Count, list.ItemsSource.Cast<object>().Count());
 
