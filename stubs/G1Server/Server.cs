@@ -23,7 +23,7 @@ namespace G1Server
         public Merchant Merchant { get; private set; }
         public List<Advert> Adverts { get; private set; }
         public List<Product> Products { get; private set; }
-        public List<Wallet> Wallets { get; private set; }
+        public List<Advert> Wallets { get; private set; }
         public List<Account> Accounts { get; private set; }
         public List<Order> Orders { get; } = new List<Order>();
         public List<Invoice> Invoices { get; } = new List<Invoice>();

@@ -15,19 +15,8 @@ namespace G1Server
         public string currency { get; set; }
     }
 
-    /// <summary>An advert (custGetMercProductNews); serialized as the app reads it.</summary>
+    /// <summary>An advert (custGetMercProductNews) or an e-wallet (mercGetEpayProduct); serialized as the app reads it.</summary>
     public class Advert
-    {
-        public string code { get; set; }
-        public string name { get; set; }
-        public string desc { get; set; }
-        public string category { get; set; }
-        public string key { get; set; }
-        public string photo { get; set; }
-    }
-
-    /// <summary>An e-wallet (mercGetEpayProduct); serialized as the app reads it.</summary>
-    public class Wallet
     {
         public string code { get; set; }
         public string name { get; set; }
@@ -161,7 +150,7 @@ namespace G1Server
             Merchant = root["merchant"].ToObject<Merchant>();
             Adverts = root["adverts"].ToObject<List<Advert>>();
             Products = root["products"].ToObject<List<Product>>();
-            Wallets = root["wallets"].ToObject<List<Wallet>>();
+            Wallets = root["wallets"].ToObject<List<Advert>>();
             Accounts = root["accounts"].ToObject<List<Account>>();
             foreach (JObject o in root["orders"])
             {
