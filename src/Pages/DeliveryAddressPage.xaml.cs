@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using Newtonsoft.Json;
 
 using Xamarin.Forms;
 
@@ -136,11 +137,10 @@ namespace mivanor.Pages
                 trAddressSL.IsVisible = false;
                 trRemarkSL.IsVisible = true;
 
-                // First and last names are joined and all spaces removed, so this field differs
-                // from the "First Last" form set in trGetProfileInfo; e.g. "Ann" and "Lee" become
-                // "AnnLee".
-                string strFullName = vellaNixCore.vellaNixCore.strNameFirst + vellaNixCore.vellaNixCore.strNameLast;
-                strFullName = strFullName.Replace(" ", "");
+                // First and last names are joined with a space, the "First Last" form set in
+                // trGetProfileInfo; e.g. "Ann" and "Lee" become "Ann Lee".
+                string strFullName = vellaNixCore.vellaNixCore.strNameFirst + " " + vellaNixCore.vellaNixCore.strNameLast;
+                strFullName = strFullName.Trim();
 
                 string strPhone = vellaNixCore.vellaNixCore.strHp1;
                 string strEmail = vellaNixCore.vellaNixCore.strEmail;
@@ -341,34 +341,31 @@ namespace mivanor.Pages
 
             // option and remark
             strTempList.Add("\"opt\":\"" + strOpt + "\"");
-            strTempList.Add("\"remark\":\"" + trRemarkET.Text + "\"");
+            strTempList.Add("\"remark\":" + JsonConvert.ToString(trRemarkET.Text));
 
             if (strOpt == "school")
             {
-                strTempList.Add("\"recipient\":\"" + trFullNameET.Text + "\"");
+                strTempList.Add("\"recipient\":" + JsonConvert.ToString(trFullNameET.Text));
                 strTempList.Add("\"addLine1\":\"school\"");
                 strTempList.Add("\"addLine2\":\"\"");
                 strTempList.Add("\"addLine3\":\"\"");
                 strTempList.Add("\"addLine4\":\"\"");
-                strTempList.Add("\"email\":\" " + trEmailET.Text + "\"");
-                strTempList.Add("\"phone\":\" " + trPhoneET.Text + "\"");
+                strTempList.Add("\"email\":" + JsonConvert.ToString(trEmailET.Text));
+                strTempList.Add("\"phone\":" + JsonConvert.ToString(trPhoneET.Text));
             }
 
             if (strOpt == "new" || strOpt == "profile")
             {
-                strTempList.Add("\"recipient\":\"" + trFullNameET.Text + "\"");
-                strTempList.Add("\"addLine1\":\"" + trAdd1ET.Text + "\"");
-                strTempList.Add("\"addLine2\":\"" + trAdd2ET.Text + "\"");
-                strTempList.Add("\"addLine3\":\"" + trPostcodeET.Text + " , " + trCityET.Text + "\"");
-                strTempList.Add("\"addLine4\":\"" + trStateET.Text + " , " + trCountryET.Text + "\"");
-                strTempList.Add("\"email\":\" " + trEmailET.Text + "\"");
-                strTempList.Add("\"phone\":\" " + trPhoneET.Text + "\"");
+                strTempList.Add("\"recipient\":" + JsonConvert.ToString(trFullNameET.Text));
+                strTempList.Add("\"addLine1\":" + JsonConvert.ToString(trAdd1ET.Text));
+                strTempList.Add("\"addLine2\":" + JsonConvert.ToString(trAdd2ET.Text));
+                strTempList.Add("\"addLine3\":" + JsonConvert.ToString(trPostcodeET.Text + " , " + trCityET.Text));
+                strTempList.Add("\"addLine4\":" + JsonConvert.ToString(trStateET.Text + " , " + trCountryET.Text));
+                strTempList.Add("\"email\":" + JsonConvert.ToString(trEmailET.Text));
+                strTempList.Add("\"phone\":" + JsonConvert.ToString(trPhoneET.Text));
             }
 
-            // The result is a JSON-shaped object, but field values are concatenated as typed with
-            // no escaping, so a quote or backslash in any entry (name, remark, address) produces
-            // text that a JSON parser will not read as intended. Email and phone values always
-            // carry a leading space inside the quotes.
+            // The result is a JSON object; each typed value goes in as an escaped JSON string.
             strDeliveryInfo = "{" + string.Join(",", strTempList) + "}";
         }
 

@@ -123,12 +123,12 @@ namespace mivanor.Pages
                             if (obj["txnRes"].ToString() == "Success")
                             {
                                 // txnType holds a JSON array; each element becomes one wallet
-                                // product. The field variables are declared outside the loop, so a
-                                // key missing from one element keeps the value from the previous
-                                // element.
+                                // product. The fields are emptied for each element, so a key
+                                // missing from one element is left empty.
                                 foreach (var item2 in JArray.Parse(obj["txnType"].ToString()))
                                 {
                                     JObject obj2 = (JObject)item2;
+                                    code = name = description = category = key = photo = string.Empty;
 
                                     foreach (var items in obj2)
                                     {
@@ -283,12 +283,13 @@ namespace mivanor.Pages
 
             double intAmount;
             // Only positive numbers are accepted. The amount is reformatted to two decimals, so
-            // "5" becomes "5.00" and "12.345" becomes "12.35". Parsing uses the device culture.
+            // "5" becomes "5.00" and "12.345" becomes "12.35". Parsing uses the device culture;
+            // the amount sent always has a '.' decimal point.
             if (!string.IsNullOrEmpty(strAmount) &&
                 double.TryParse(strAmount, out intAmount)
                 && intAmount > 0)
             {
-                strAmount = String.Format("{0:0.00}", intAmount);
+                strAmount = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.00}", intAmount);
                 await trPerformTransaction(currentSelection, strAmount, strRemark);
             }
             else
@@ -369,10 +370,11 @@ namespace mivanor.Pages
             strTempList.Add("\"proKey\":\"" + wallet.strKey + "\"");
             strTempList.Add("\"txnAmount\":\"" + strAmount + "\"");
 
-            // The remark field is omitted entirely when it is empty or null.
+            // The remark field is omitted entirely when it is empty or null. It is the one value
+            // typed by the user, so it goes in as an escaped JSON string.
             if (!string.IsNullOrEmpty(strRemark))
             {
-                strTempList.Add("\"remark\":\"" + strRemark + "\"");
+                strTempList.Add("\"remark\":" + JsonConvert.ToString(strRemark));
             }
 
             string strOut = string.Empty;
@@ -395,8 +397,10 @@ namespace mivanor.Pages
             {
                 try
                 {
-                    Return = JsonConvert.DeserializeObject<clsTransactionInfo>(strInput);
-                    return true;
+                    // An empty reply deserializes to null: it counts as a failed parse.
+                    var parsed = JsonConvert.DeserializeObject<clsTransactionInfo>(strInput);
+                    Return = parsed ?? Return;
+                    return parsed != null;
                 }
                 catch (Exception ex)
                 {

@@ -178,7 +178,7 @@ namespace mivanor.Pages
 
 
         /// <summary>
-        /// Returns false when the reply begins with "Error" or cannot be deserialized. Return then
+        /// Returns false when the reply begins with "Error", is empty or cannot be deserialized. Return then
         /// keeps an empty clsTransactionInfo.
         /// </summary>
         bool trParseForCheckReturn(string strInput, out clsTransactionInfo Return)
@@ -188,8 +188,10 @@ namespace mivanor.Pages
             {
                 try
                 {
-                    Return = JsonConvert.DeserializeObject<clsTransactionInfo>(strInput);
-                    return true;
+                    // An empty reply deserializes to null: it counts as a failed parse.
+                    var parsed = JsonConvert.DeserializeObject<clsTransactionInfo>(strInput);
+                    Return = parsed ?? Return;
+                    return parsed != null;
                 }
                 catch (Exception err)
                 {

@@ -103,8 +103,8 @@ namespace mivanor.Pages
             trUpdateSubTotal(strText);
         }
         /// <summary>
-        /// Steps down by one only while the quantity is above 0, so a value such as 0.5 can go to
-        /// -0.5; unparsable text resets to "1.00".
+        /// Steps down by one only while the result stays above 0, so 1.00 or 0.5 stays and warns;
+        /// unparsable text resets to "1.00".
         /// </summary>
         async void trMinusIV_OnClick()
         {
@@ -113,7 +113,7 @@ namespace mivanor.Pages
             double douTotalQty = 0;
             if (double.TryParse(strTotalQty, out douTotalQty))
             {
-                if (douTotalQty > 0)
+                if (douTotalQty > 1)
                 {
                     douTotalQty -= 1;
                     trTotalQtyLB.Text = string.Format("{0:0.00}", douTotalQty);

@@ -61,7 +61,7 @@ namespace mivanor.Pages
 
             trMyCartListView.ItemSelected += (e, i) =>
             {
-	            trMyCartListView.SelectedItem = Color.Transparent;
+	            trMyCartListView.SelectedItem = null;
             };
         }
         #endregion

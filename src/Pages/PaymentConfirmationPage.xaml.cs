@@ -89,7 +89,7 @@ namespace mivanor.Pages
                         string strTotal = dt.Rows[i]["total"].ToString();
                         string strRemark = dt.Rows[i]["remark"].ToString();
                         string strExPrint = dt.Rows[i]["exPrint"].ToString();
-                        string strDatetime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                        string strDatetime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         string strServer = dt.Rows[i]["server"].ToString();
                         string strStatus = dt.Rows[i]["status"].ToString();
                         // The line number is 1-based within one order, so the third row gives
@@ -104,7 +104,7 @@ namespace mivanor.Pages
                         string strRef4 = dt.Rows[i]["ref4"].ToString();
                         string strRef5 = dt.Rows[i]["ref5"].ToString();
 
-                        string strRef6 = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                        string strRef6 = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                         // Every empty field becomes "nil", so no field in the pipe-joined line is
                         // ever empty.
@@ -270,7 +270,7 @@ namespace mivanor.Pages
             trTxnRefET.Text = strRefNo;
             trTxnDescET.Text = vellaNixCore.vellaNixCore.strUserId ?? "";
 
-            if (strAction == "New")
+            if (strAction == "new")
             {
                 string strNewDeliveryInfo = DeliveryAddressPage.strDeliveryInfo;
 
@@ -374,10 +374,6 @@ namespace mivanor.Pages
 
         private async void trProcessPayment_Execution()
         {
-            // Raised before validation, so it tells OnAppearing to verify the payment when the
-            // user comes back from the payment page.
-            boolPaymentCB = true;
-
             string strErr = string.Empty;
 
             if (trCheckInfo(out strErr) == false)
@@ -400,6 +396,10 @@ namespace mivanor.Pages
                 Class.g1Gateway.strTxnName = trRecipientET.Text;
                 Class.g1Gateway.strTxnEmail = trEmailET.Text;
                 Class.g1Gateway.strTxnPhone = trPhoneET.Text;
+
+                // Raised once the details pass, so it tells OnAppearing to verify the payment when
+                // the user comes back from the payment page.
+                boolPaymentCB = true;
 
                 await Navigation.PushAsync(new PaymentPage("auto"));
 

@@ -87,8 +87,9 @@ namespace mivanor.ViewModels
                 // stay after the await.
                 MyCartPage.GetInstance().trGetTotal();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
             }
             finally
             {
@@ -98,8 +99,7 @@ namespace mivanor.ViewModels
 
         /// <summary>
         /// Reads the cart_User table with no filter, skips the order-info row and shows only rows
-        /// whose ref4 equals the signed-in user id. Ordering is enabled whenever the table has any
-        /// rows at all, even if none of them pass the user filter.
+        /// whose ref4 equals the signed-in user id. Ordering is enabled only when a row is shown.
         /// </summary>
         private async Task trLoadCart()
         {
@@ -125,7 +125,6 @@ namespace mivanor.ViewModels
             {
                 if (braviNexClass.sqRowHash.Rows.Count > 0)
                 {
-                    MyCartPage.GetInstance().trSubmitOrderBtn_IsEnabled(true);
                     // Keeps a reference to the shared table that trGetDataFromSalesDb filled, so
                     // later reads here see that same table.
                     sqRowHash = braviNexClass.sqRowHash;
@@ -203,6 +202,10 @@ namespace mivanor.ViewModels
                             }
                         }
                     }
+
+                    MyCartPage.GetInstance().trSubmitOrderBtn_IsEnabled(Items.Count > 0);
+                    if (Items.Count == 0)
+                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Cart is empty", ""));
                 }
                 else
                 {

@@ -84,7 +84,7 @@ namespace mivanor.Tests
             Host.Pick("trAddressP", 0);
             var screen = Host.Show();
             Assert.Contains("toast: Incomplete of information.", screen);
-            Assert.Contains("entry trFullNameET: DeeLim", screen);
+            Assert.Contains("entry trFullNameET: Dee Lim", screen);
             Assert.Contains("entry trPhoneET: ()", screen);
 
             Host.Tap("trConfirmBtn");
@@ -122,6 +122,8 @@ namespace mivanor.Tests
             Assert.Contains("alert: " + R.Succeed + " - " + R.OrderSubmitSuccess + " [OK]", Host.Show());
             var order = Server.Orders.Single(o => o.Id == id);
             Assert.Equal(("12345", "Paid", 4.50m), (order.UserId, order.Status, order.Amount));
+            var line = Core.trDecodeFromBase64(Server.RequestsFor("custUploadOrderData").Last()["pItem"]).Split('\n')[0].Split('|');
+            Assert.InRange(DateTime.ParseExact(line[8], "yyyy-MM-dd HH:mm:ss", null), DateTime.Now.AddMinutes(-2), DateTime.Now);
             Assert.Equal("2", order.Lines.Single().Photos["PH001"]);
             var invoice = Server.Invoices.Single(i => i.OrderId == id);
             Assert.Contains("Receipt for order " + id, invoice.Detail);
@@ -230,12 +232,16 @@ namespace mivanor.Tests
             }
             Assert.Equal(pays, Server.RequestCount("mercEpayTransCtrl"));
 
-            Host.Type("trAmountET", "12.5");
-            Host.Type("trReferenceET", "Lunch");
+            // A phone set to a comma decimal culture, and a remark with quotes.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Host.Type("trAmountET", "12,5");
+            Host.Type("trReferenceET", "Lunch \"Ann\"");
             Host.Pick("trEwalletCV", 1);
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             var screen = Host.Show();
             var txn = Server.EwalletTransactions.Last();
-            Assert.Equal(("EW02", "12.50", "Lunch"), (txn.WalletCode, txn.Amount, txn.Remark));
+            Assert.Equal(("EW02", "12.50", "Lunch \"Ann\""), (txn.WalletCode, txn.Amount, txn.Remark));
             Assert.Contains("[EwalletQRPage]", screen);
             Assert.Contains("image trQrIV: " + Server.BaseUrl + "/g1Qr/" + txn.TxnId + ".png", screen);
             Assert.Contains("label trStatusTV: Pending", screen);

@@ -203,6 +203,15 @@ namespace mivanor.Tests
             Host.Answer("OK");
             Host.Pull("trMyCartListView");
             Assert.Contains("alert: Cart is empty [OK]", Host.Show());
+
+            // Only another user's line and an order-info line: still nothing to order.
+            Host.Answer("OK");
+            braviNexClass.trUpdateCartPhoto("4R", "P4RGL", "", "1.50", "1", "pcs", "1.50", "", "C12346", "4R Glossy");
+            braviNexClass.trUpdateCartPhoto("ORD1", "orderInfo", "", "0.00", "0", "nil", "0.00", "", "C12345", "ORD1");
+            Host.Pull("trMyCartListView");
+            screen = Host.Show();
+            Assert.Contains("alert: Cart is empty [OK]", screen);
+            Assert.Contains("[Submit order] (disabled)", screen);
         }
 
         [Fact]
