@@ -148,10 +148,10 @@ namespace mivanor
         public static void trClearCartItem()
         {
             dtCartInfo.Rows.Clear();
-            // Each of the 20 values is the two-character text '' (two single quotes), not an empty
-            // string. The row is added only so it gets the table's 20-column schema. It is
-            // captured before the table is cleared again.
-            dtCartInfo.Rows.Add(new object[] { "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''", "''" });
+            // Each of the 20 values is an empty string, so a column left unset is stored empty.
+            // The row is added only so it gets the table's 20-column schema. It is captured
+            // before the table is cleared again.
+            dtCartInfo.Rows.Add(new object[] { "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" });
             // After the Clear below, this row is detached from dtCartInfo but keeps its schema and
             // values. Writes to dtCartItem never show up in dtCartInfo.Rows, and dtCartInfo stays
             // empty.
@@ -265,7 +265,7 @@ namespace mivanor
                             //insert into info_prod
                             if (strArr[0].Contains("prod"))
                             {
-                                if (v > 12)
+                                if (v > 18)
                                 {
                                     
                                     // Fields used: 1 is merchant id, 2 code, 3 name, 4
@@ -549,7 +549,7 @@ namespace mivanor
                 {
                     // Activity definitions are read through the product lookup with this fixed
                     // condition. This replaces sqRowHash, whose rows are then searched by code.
-                    strReturn = trGetProductInfo("gId='M999999'");
+                    strReturn = trGetProductInfo("mercId='M999999'");
                     if (strReturn.Contains("Done"))
                     {
                         if (sqRowHash.Rows.Count > 0)
@@ -920,17 +920,19 @@ namespace mivanor
             string sDateTime = string.Empty;
 
             // Each part is padded to two digits, so 7 becomes "07". The year is left unpadded.
-            sHour = DateTime.Now.Hour.ToString();
+            // Every part is read from the same instant.
+            DateTime dtNow = DateTime.Now;
+            sHour = dtNow.Hour.ToString();
             if (sHour.Length < 2) { sHour = "0" + sHour;}
-            sMinute = DateTime.Now.Minute.ToString();
+            sMinute = dtNow.Minute.ToString();
             if (sMinute.Length < 2) { sMinute = "0" + sMinute;}
-            sSecond = DateTime.Now.Second.ToString();
+            sSecond = dtNow.Second.ToString();
             if (sSecond.Length < 2) { sSecond = "0" + sSecond;}
 
-            sYear = DateTime.Now.Year.ToString();
-            sMonth = DateTime.Now.Month.ToString();
+            sYear = dtNow.Year.ToString();
+            sMonth = dtNow.Month.ToString();
             if (sMonth.Length < 2) { sMonth = "0" + sMonth;}
-            sDay = DateTime.Now.Day.ToString();
+            sDay = dtNow.Day.ToString();
             if (sDay.Length < 2) { sDay = "0" + sDay;}
             if (strOpt == "date")
             {
@@ -1040,10 +1042,8 @@ namespace mivanor
                             dtCartItem["ref5"] = "photo";
                             dtCartItem["status"] = "ok";
                             for (int i = 0; i < MaxP; i++){
-                                // Names here run photo-0 to photo-8, because i is used without
-                                // adding one. This differs from the photo-1 to photo-9 names made
-                                // by trInitSqTablePhoto.
-                                strName = "photo-" + i.ToString();
+                                // Names run photo-1 to photo-9, as trInitSqTablePhoto makes them.
+                                strName = "photo-" + (i + 1).ToString();
                                 dtCartItem["name"] = strName;
         			            dtCartItem["code"] = strName;
         			            strReturn = trInsertIntoPhotoDb(strTablePhoto);
@@ -1388,7 +1388,7 @@ namespace mivanor
             string strSqFile = strSqSalesFile;
             // Removes every cart row whose ref4 customer id differs from the one given, so only
             // that customer's lines are kept. This includes rows added by trUpdateCart, which
-            // leave ref4 as the placeholder ''.
+            // leave ref4 empty.
             string strWhere = "ref4!='" + trSqEscape(strUserId) + "'";
             return g1SqLite.trNSqDeleteFromTable(strSqFile, strTableCart, strWhere);
         }

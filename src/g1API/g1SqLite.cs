@@ -2,6 +2,7 @@ using Mono.Data.Sqlite;
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 
 namespace g1API
 {
@@ -242,10 +243,12 @@ namespace g1API
                     {
                         try
                         {
-                            SqliteDataReader sqReader = new SqliteCommand(strQuery, sqCon).ExecuteReader();
-                            dtResult.Clear();
-                            dtResult.Load(sqReader);
-                            sqReader.Close();
+                            using ( SqliteCommand sqCmd = new SqliteCommand(strQuery, sqCon) )
+                            using ( SqliteDataReader sqReader = sqCmd.ExecuteReader() )
+                            {
+                                dtResult.Clear();
+                                dtResult.Load(sqReader);
+                            }
 
                             strMsg = "Done: " + dtResult.Rows.Count.ToString() + " items fetched !";
                         }// <-- Perform query execution
@@ -376,9 +379,15 @@ namespace g1API
                             {
                                 strMsg = "Done: Query executed!";
                             }
-                            else if ( iResult == 0 )
+                            else if ( iResult == 0 && ( strQuery.StartsWith("INSERT") || strQuery.StartsWith("UPDATE") ) )
                             {
                                 strMsg = "Error: Database not affected by query!";
+                            }
+                            else if ( iResult == 0 )
+                            {
+                                // Creating or dropping a table, or a delete that matched nothing,
+                                // changes no rows and still succeeds.
+                                strMsg = "Done: Query executed!";
                             }
                             else
                             {
@@ -456,7 +465,7 @@ namespace g1API
                     {
                         for ( int i = 0; i < strSqColumns.Length; i = i + 1 )
                         {
-                            strMsg = strSqColumns[i] + "=" + strSqValues[i];
+                            strMsg = strSqColumns[i] + " IS " + strSqValues[i];
 
                             if ( i == 0 )
                             {
@@ -571,11 +580,11 @@ namespace g1API
 
                 if ( strMsg.StartsWith("Done:") )
                 {
-                    strSqItems = strSqItem.Split('=');
+                    // The first "column = value" pair is checked: spaces around '=' are allowed, a
+                    // quoted value may hold '=' or ',' and ends at its closing quote.
+                    Match mItem = Regex.Match(strSqItem, @"^\s*([^=\s]+)\s*=\s*(?:'((?:[^']|'')*)'|([^,]*))");
 
-                    strSqItems[1] = strSqItems[1].TrimStart('\'');
-
-                    strSqItems[1] = strSqItems[1].TrimEnd('\'');
+                    strSqItems = new string[] { mItem.Groups[1].Value, mItem.Groups[2].Success ? mItem.Groups[2].Value.Replace("''", "'") : mItem.Groups[3].Value.Trim() };
 
                     strQuery = "SELECT " + strSqItems[0] + " FROM " + strSqTable + " WHERE " + strSqOpt + ";";
 
@@ -817,7 +826,7 @@ namespace g1API
                         {
                             for ( int i = 0; i < strSqColumns.Length; i = i + 1 )
                             {
-                                strMsg = strSqColumns[i] + "=" + strSqValues[i];
+                                strMsg = strSqColumns[i] + " IS " + strSqValues[i];
 
                                 if ( i == 0 )
                                 {
@@ -980,11 +989,11 @@ namespace g1API
 
                     if ( strMsg.StartsWith("Done:") )
                     {
-                        strSqItems = strSqItem.Split('=');
+                        // The first "column = value" pair is checked: spaces around '=' are allowed,
+                        // a quoted value may hold '=' or ',' and ends at its closing quote.
+                        Match mItem = Regex.Match(strSqItem, @"^\s*([^=\s]+)\s*=\s*(?:'((?:[^']|'')*)'|([^,]*))");
 
-                        strSqItems[1] = strSqItems[1].TrimStart('\'');
-
-                        strSqItems[1] = strSqItems[1].TrimEnd('\'');
+                        strSqItems = new string[] { mItem.Groups[1].Value, mItem.Groups[2].Success ? mItem.Groups[2].Value.Replace("''", "'") : mItem.Groups[3].Value.Trim() };
 
                         strQuery = "SELECT " + strSqItems[0] + " FROM " + strSqTable + " WHERE " + strSqOpt + ";";
 
@@ -1215,9 +1224,15 @@ namespace g1API
                         {
                             strMsg = "Done: Query executed!";
                         }
-                        else if ( iResult == 0 )
+                        else if ( iResult == 0 && ( strQuery.StartsWith("INSERT") || strQuery.StartsWith("UPDATE") ) )
                         {
                             strMsg = "Error: Database not affected by query!";
+                        }
+                        else if ( iResult == 0 )
+                        {
+                            // Creating or dropping a table, or a delete that matched nothing,
+                            // changes no rows and still succeeds.
+                            strMsg = "Done: Query executed!";
                         }
                         else
                         {
@@ -1359,10 +1374,12 @@ namespace g1API
                 {
                     try
                     {
-                        SqliteDataReader sqReader = new SqliteCommand(strQuery, sqDbh).ExecuteReader();
-                        dtResult.Clear();
-                        dtResult.Load(sqReader);
-                        sqReader.Close();
+                        using ( SqliteCommand sqCmd = new SqliteCommand(strQuery, sqDbh) )
+                        using ( SqliteDataReader sqReader = sqCmd.ExecuteReader() )
+                        {
+                            dtResult.Clear();
+                            dtResult.Load(sqReader);
+                        }
 
                         strMsg = "Done: " + dtResult.Rows.Count.ToString() + " items fetched !";
                     }// <-- Perform query execution
@@ -1426,7 +1443,7 @@ namespace g1API
 
                     if ( !strMsg.StartsWith("Done:") )
                     {
-                        return ( strMsg = "Error: Failed to access database!" );
+                        strMsg = "Error: Failed to access database!";
                     }
                 }
 

@@ -57,8 +57,9 @@ namespace vellaNixCore
 
 
         // Server Urls  --
-        // G1_SERVER: the server's base, read once.
-        public static string strServerBase = Environment.GetEnvironmentVariable("G1_SERVER") ?? "http://server.example";
+        // G1_SERVER: the server's base, read once. The default is reached over HTTPS, so the
+        // credentials and profile data in each request are not sent in the clear.
+        public static string strServerBase = Environment.GetEnvironmentVariable("G1_SERVER") ?? "https://server.example";
         public static string strServerUrl = strServerBase + "/cgi-bin/";
         public static string strUrl = strServerUrl + "dstCloudsCore20.cgi";
         public static string strUrlDateTime = strServerUrl + "getServerTime.cgi";
@@ -627,7 +628,7 @@ namespace vellaNixCore
             {
                 strAgentIc = strAgentIc.Replace("-", "");
                 strAgentIc = strAgentIc.Replace("-", "");
-                strInputData.Add("agentIc:" + strTemp);
+                strInputData.Add("agentIc:" + strAgentIc);
             }
 
             strTemp = strGender;
@@ -1142,7 +1143,7 @@ namespace vellaNixCore
             strCode = string.Format("{0:000000}", intRandom);
 
             strOrderId = strHeader;
-            strOrderId += DateTime.Now.ToString("yyyyMMddhhmmss");
+            strOrderId += DateTime.Now.ToString("yyyyMMddHHmmss");
             strOrderId += strCode;
             return strOrderId;
         }

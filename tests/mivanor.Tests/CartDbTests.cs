@@ -26,6 +26,10 @@ namespace mivanor.Tests
             Assert.StartsWith("Done", braviNexClass.trDeleteCartItemPhoto("P4RGL", "4R", "3"));
             braviNexClass.trGetDataFromSalesDb("cart_User", "ref4='C12345'");
             Assert.Empty(braviNexClass.sqRowHash.Rows);
+
+            // A delete that matches nothing, and emptying the cart (Settings), succeed.
+            Assert.StartsWith("Done", braviNexClass.trDeleteOtherUserItemInCart("C12345"));
+            Assert.StartsWith("Done", braviNexClass.trDropSqTableSales("cart_User"));
         }
     }
 }
