@@ -28,7 +28,8 @@ namespace mivanor
         {
             DependencyService.Get<INotificationManager>().Initialize();
 
-            if (AppCenter.Configured)
+            // The handler is attached before AppCenter.Start configures the SDK, once per launch.
+            if (!AppCenter.Configured)
             {
                 Microsoft.AppCenter.Push.Push.PushNotificationReceived += (sender, e) =>
                 {

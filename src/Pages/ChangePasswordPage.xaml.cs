@@ -237,7 +237,9 @@ namespace mivanor.Pages
             Application.Current.Properties.Clear();
             if (!Application.Current.Properties.ContainsKey("IsLoginOrNot"))
             {
-                strRecord = vellaNixCore.vellaNixCore.strUserId + "-;-" + vellaNixCore.vellaNixCore.strUserPass;
+                // As at login: the password goes to SecureStorage, the property keeps "<userId>-;-".
+                await Xamarin.Essentials.SecureStorage.SetAsync("IsLoginOrNot", vellaNixCore.vellaNixCore.strUserPass);
+                strRecord = vellaNixCore.vellaNixCore.strUserId + "-;-";
                 Application.Current.Properties.Add("IsLoginOrNot", strRecord);
                 await Application.Current.SavePropertiesAsync();
             }

@@ -93,7 +93,7 @@ namespace mivanor.Pages
                 foreach (string strKey in _keyValuePairs.Keys)
                 {
 
-                    lstTemp.Add("\"" + strKey + "\" : \"" + _keyValuePairs[strKey] + "\"");
+                    lstTemp.Add(JsonConvert.ToString(strKey) + " : " + JsonConvert.ToString(_keyValuePairs[strKey]));
 
                 }
 
@@ -186,8 +186,6 @@ namespace mivanor.Pages
                 {
 
                     await trGetAdv();
-
-                    isAdvOK = true;
 
                     if (isAdvOK)
                     {

@@ -36,11 +36,11 @@ namespace mivanor.Pages
             {
                 string strUserId = vellaNixCore.vellaNixCore.strUserId;
                 // The stored ID carries the "C" prefix that trLoginBut_Execution adds. It is
-                // removed before showing it, and the login step adds it back. Every "C" in the ID
-                // is removed, not only the leading one.
-                if (strUserId.Contains("C")) 
+                // removed before showing it, and the login step adds it back. Only the leading
+                // "C" is removed.
+                if (strUserId.StartsWith("C")) 
                 {
-                    strUserId = strUserId.Replace("C", "");                   
+                    strUserId = strUserId.Substring(1);                   
                 }
                 
                 trUserET.Text = strUserId;
@@ -183,21 +183,20 @@ namespace mivanor.Pages
                     alert = braviNexClass.trShow_Interative(trLoadingAlert);
                     
                     //--------Write file for auto login------
-                    if (!Application.Current.Properties.ContainsKey("IsLoginOrNot"))
+                    // Written on every login, so a login by hand replaces stored credentials that
+                    // no longer work.
+                    try
                     {
-                        try
-                        {
-                            // The password goes to SecureStorage. The plain app property keeps
-                            // only "<userId>-;-", the format IsLoggedIn expects.
-                            await Xamarin.Essentials.SecureStorage.SetAsync("IsLoginOrNot", vellaNixCore.vellaNixCore.strUserPass);
-                            string strAutMode = vellaNixCore.vellaNixCore.strUserId + "-;-";
-                            Application.Current.Properties.Add("IsLoginOrNot", strAutMode);
-                            await Application.Current.SavePropertiesAsync();
-                        }
-                        catch (Exception ex)
-                        {
-                            Crashes.TrackError(ex);
-                        }
+                        // The password goes to SecureStorage. The plain app property keeps
+                        // only "<userId>-;-", the format IsLoggedIn expects.
+                        await Xamarin.Essentials.SecureStorage.SetAsync("IsLoginOrNot", vellaNixCore.vellaNixCore.strUserPass);
+                        string strAutMode = vellaNixCore.vellaNixCore.strUserId + "-;-";
+                        Application.Current.Properties["IsLoginOrNot"] = strAutMode;
+                        await Application.Current.SavePropertiesAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
                     }
                     await trInitDBAndStartPollData();
 

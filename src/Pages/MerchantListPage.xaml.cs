@@ -104,6 +104,7 @@ namespace mivanor.Pages
                 }
             }
             else if (action == "Navigate with GoogleMaps") {
+                Address = item.Address;
                 trNavigate();
             }
             else if (action == "Navigate with Waze")
@@ -124,8 +125,8 @@ namespace mivanor.Pages
         void trNavigate() {
             if (Device.RuntimePlatform == Device.iOS)
             {
-                // Navigation always targets the page's fixed Address, never the tapped merchant's
-                // address; the address goes into the query unescaped.
+                // Navigation targets Address, set to the tapped merchant's address; the address goes
+                // into the query unescaped.
                 Device.OpenUri(new Uri("http://maps.apple.com/?daddr=" + Address));
             }
             else if (Device.RuntimePlatform == Device.Android)

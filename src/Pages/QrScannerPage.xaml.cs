@@ -57,7 +57,9 @@ namespace mivanor.Pages
 
                     // Pausing analysis first keeps frames that arrive while this result is handled
                     // from queuing more callbacks. Each branch turns analysis back on once it
-                    // finishes.
+                    // finishes; a result queued by a frame decoded before the pause is dropped.
+                    if (!zxing.IsAnalyzing)
+                        return;
                     zxing.IsAnalyzing = false;
                     Uri uriResult;
                     // Any absolute URI counts here, not only http or https, so schemes like mailto

@@ -152,7 +152,7 @@ namespace FormsHost
         }
 
         /// <summary>A phone whose app has just been launched: no lines, no alerts, and
-        /// no push handler left from an app that ran before.</summary>
+        /// no push handler or AppCenter start left from an app that ran before.</summary>
         static void ResetDevice()
         {
             StandIn.Device.Lines.Clear();
@@ -160,6 +160,9 @@ namespace FormsHost
             typeof(Microsoft.AppCenter.Push.Push)
                 .GetField(nameof(Microsoft.AppCenter.Push.Push.PushNotificationReceived), BindingFlags.Static | BindingFlags.NonPublic)
                 ?.SetValue(null, null);
+            typeof(Microsoft.AppCenter.AppCenter)
+                .GetField("configured", BindingFlags.Static | BindingFlags.NonPublic)
+                ?.SetValue(null, false);
         }
 
         internal void MarkQuit() => HasQuit = true;

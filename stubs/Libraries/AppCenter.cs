@@ -10,11 +10,14 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        // The phone's platform project configures AppCenter before the app starts.
-        public static bool Configured => true;
+        // True once Start has run in this app process.
+        public static bool Configured => configured;
+
+        static bool configured;
 
         public static void Start(string appSecret, params Type[] services)
         {
+            configured = true;
         }
 
         public static Task<Guid?> GetInstallIdAsync()

@@ -107,6 +107,20 @@ namespace mivanor.Tests
             // The menu reads the stored login too: the password stays for later requests.
             Host.Tap("menu");
             Assert.Equal("secret1", vellaNixCore.vellaNixCore.strUserPass);
+
+            // The stored password stops working: the login typed by hand replaces it.
+            var account = NewAccount("oldpass1");
+            Host.App.Properties["IsLoginOrNot"] = "C" + account.id + "-;-";
+            Xamarin.Essentials.SecureStorage.SetAsync("IsLoginOrNot", "stale99").Wait();
+            Relaunch();
+            Host.Show(new LoginPage());
+            Assert.IsType<LoginPage>(Host.TopPage);
+            Host.Type("trPassET", "oldpass1");
+            Host.Tap("trLoginBtn");
+            Assert.IsType<MainPageDetail>(Host.TopPage);
+            Relaunch();
+            Host.Show(new LoginPage());
+            Assert.IsType<MainPageDetail>(Host.TopPage);
         }
 
         [Fact]
@@ -252,6 +266,8 @@ namespace mivanor.Tests
             TypePasswords("oldpass1", "newpass2");
             Assert.Contains(R.PasswordUpdated, AlertText());
             Assert.Equal("newpass2", account.password);
+            Assert.Equal("C" + account.id + "-;-", Host.App.Properties["IsLoginOrNot"]);
+            Assert.Equal("newpass2", Xamarin.Essentials.SecureStorage.GetAsync("IsLoginOrNot").Result);
             Host.Answer("OK");
 
             Host.Tap("menu");

@@ -210,6 +210,7 @@ namespace mivanor.Pages.Nav
                 Xamarin.Essentials.Launcher.OpenAsync(new Uri("mailto:" + trEmailLB.Text));
             } catch (Exception eError)
             {
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, eError.Message));
             }
         }
 
@@ -308,7 +309,7 @@ namespace mivanor.Pages.Nav
         {
             if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
             {
-                LoadingView.IsVisible = false;
+                LoadingView.IsVisible = true;
                 trLoadingIndicator.IsRunning = true;
                 trOnlineStoreWV.Reload();
             }

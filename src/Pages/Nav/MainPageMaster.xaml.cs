@@ -20,12 +20,30 @@ namespace mivanor.Pages.Nav
     {
         #region Initial Setup
         /// <summary>
-        /// Builds the side menu. It fills the localized labels, loads the menu icon, sets the
-        /// platform margin, wires one tap handler per row and then sets the resource culture.
+        /// Builds the side menu. It sets the resource culture, fills the localized labels, loads
+        /// the menu icon, sets the platform margin and wires one tap handler per row.
         /// </summary>
         public MainPageMaster()
         {
             InitializeComponent();
+            // Language is picked by which key exists, not by its value. If more than one key is
+            // present, English wins over Chinese and Chinese over Malay.
+            if (Application.Current.Properties.ContainsKey("IsLanguageIsEnglish"))
+            {
+                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("en-US");
+            }
+            else if (Application.Current.Properties.ContainsKey("IsLanguageIsChinese"))
+            {
+                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("zh-Hans");
+            }
+            else if (Application.Current.Properties.ContainsKey("IsLanguageIsMalay"))
+            {
+                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("ms");
+            }
+            else
+            {
+                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("en-US");
+            }
             // Runs after InitializeComponent, so the localized title replaces the "Menu" text set
             // there.
             Title = AppResources.AppResources.Menu;
@@ -36,9 +54,7 @@ namespace mivanor.Pages.Nav
                 trMenuIcon.Opacity = 0;
                 await trMenuIcon.FadeTo(1);
             });
-            // Labels are read from AppResources here, before the culture is set further down. They
-            // take whatever culture the resources already had when this page was built, not the
-            // one chosen below.
+            // Labels are read from AppResources here, in the culture chosen above.
             trInitView();
             trLoadMenuImg();
             // On iOS the icon gets 25 units of top margin, so it clears the status bar area.
@@ -161,24 +177,6 @@ namespace mivanor.Pages.Nav
                 OnAboutClicked();
             };
             trAboutSL.GestureRecognizers.Add(trAbout_Tap);
-            // Language is picked by which key exists, not by its value. If more than one key is
-            // present, English wins over Chinese and Chinese over Malay.
-            if (Application.Current.Properties.ContainsKey("IsLanguageIsEnglish"))
-            {
-                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("en-US");
-            }
-            else if (Application.Current.Properties.ContainsKey("IsLanguageIsChinese"))
-            {
-                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("zh-Hans");
-            }
-            else if (Application.Current.Properties.ContainsKey("IsLanguageIsMalay"))
-            {
-                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("ms");
-            }
-            else
-            {
-                AppResources.AppResources.Culture = new System.Globalization.CultureInfo("en-US");
-            }
         }
         void trInitView()
         {
