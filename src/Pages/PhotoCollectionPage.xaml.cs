@@ -69,7 +69,10 @@ namespace mivanor.Pages
 
         protected override async void OnAppearing()
         {
-            await trGetPhotoCol();
+            // Loaded on the first appearing only: coming back from the cart keeps the counts
+            // picked and not yet added.
+            if (!(BindingContext is PhotoViewModel))
+                await trGetPhotoCol();
         }
 
         private async Task trGetPhotoCol()

@@ -69,34 +69,39 @@ namespace mivanor.Pages
 
             _strPaperSize = item.CartCode;
             _strPaperType = item.CartName;
-            if (trParseJson(item.CartPhotoLstJson, out Dictionary<string, string> outDic))
+            trLoadPhotoCol();
+
+            // The shared photo cache is fetched once, and waited for, when it is null or empty;
+            // the keys are then looked up in it, and keys not found in it are skipped.
+            async void trLoadPhotoCol()
             {
-                foreach (var vv in outDic)
+                if (vellaNixCore.vellaNixCore._Photo == null || vellaNixCore.vellaNixCore._Photo.Count <= 0)
                 {
-                    string key = vv.Key;
-                    // A quantity that is not an integer leaves value at 0, and the photo is still
-                    // listed.
-                    int.TryParse(vv.Value, out int value);
+                    await trGetPhoto();
+                }
 
-                    // The shared photo cache is fetched only when it is null or empty; keys not
-                    // found in it are skipped.
-                    if (vellaNixCore.vellaNixCore._Photo == null || vellaNixCore.vellaNixCore._Photo.Count <= 0)
+                if (trParseJson(item.CartPhotoLstJson, out Dictionary<string, string> outDic))
+                {
+                    foreach (var vv in outDic)
                     {
-                        trGetPhoto();
-                    }
+                        string key = vv.Key;
+                        // A quantity that is not an integer leaves value at 0, and the photo is still
+                        // listed.
+                        int.TryParse(vv.Value, out int value);
 
-                    if (vellaNixCore.vellaNixCore._Photo.TryGetValue(key, out Class.Photo xx))
-                    {
-                        string tt = xx.strImage;
-                        // Images that fail the base64 check show the placeholder image instead.
-                        if (!vellaNixCore.vellaNixCore.trBase64Check(tt))
-                        { tt = braviNexClass.strImageNotFound; }
-
-                        PhotoCol.Add(new Class.Photo()
+                        if (vellaNixCore.vellaNixCore._Photo.TryGetValue(key, out Class.Photo xx))
                         {
-                            Image = Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(tt))),
-                            ordered = value
-                        });
+                            string tt = xx.strImage;
+                            // Images that fail the base64 check show the placeholder image instead.
+                            if (!vellaNixCore.vellaNixCore.trBase64Check(tt))
+                            { tt = braviNexClass.strImageNotFound; }
+
+                            PhotoCol.Add(new Class.Photo()
+                            {
+                                Image = Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(tt))),
+                                ordered = value
+                            });
+                        }
                     }
                 }
             }

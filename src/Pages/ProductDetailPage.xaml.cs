@@ -195,7 +195,7 @@ namespace mivanor.Pages
             // Unparsable text is reset to "1.00" with a warning, instead of being decremented.
             if (double.TryParse(strOldQty, out dOldQty))
             {
-                if (dOldQty > 0)
+                if (dOldQty > 1)
                 {
                     dOldQty -= 1;
 

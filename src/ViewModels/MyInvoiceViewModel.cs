@@ -53,8 +53,8 @@ namespace mivanor.ViewModels
 
         private async Task ExecuteLoadItemsCommand()
         {
-            // Ignores repeat requests while a load is running; any exception is swallowed and
-            // IsBusy is always reset in finally.
+            // Ignores repeat requests while a load is running; any exception is shown to the user
+            // and IsBusy is always reset in finally.
             if (IsBusy)
                 return;
 
@@ -71,8 +71,9 @@ namespace mivanor.ViewModels
 
                 await trPreviewOrderExecution(strDateFrom, strDateTo);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
             }
             finally
             {
@@ -164,7 +165,7 @@ namespace mivanor.ViewModels
                             // A record is reqNo|merchantName|status|merchantId|date|amount. A date
                             // like "2022-04-22_10:00" is shown only up to the '_'. A record with
                             // fewer than six fields throws IndexOutOfRangeException; the caller
-                            // swallows it, so the rows already added stay in the list.
+                            // shows it, and the rows already added stay in the list.
                             string[] strData = item.Split('|');
                             string strReqNo = string.Empty;
                             string strStatus = string.Empty;

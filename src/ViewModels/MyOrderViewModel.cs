@@ -79,12 +79,13 @@ namespace mivanor.ViewModels
                 string strLoadFrom = trChangeDateFormat(MyOrderPage.strStartDate);
                 string strLoadTo = trChangeDateFormat(MyOrderPage.strEndDate);
 
-                // Failures here are swallowed by the empty catch; only the alert inside the call
-                // tells the user.
+                // Failures here are shown by the catch, as the alert inside the call shows a
+                // failed reply.
                 await trPreviewOrderExecution(strLoadFrom, strLoadTo);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
             }
             finally
             {

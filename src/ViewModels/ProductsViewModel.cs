@@ -38,6 +38,8 @@ namespace mivanor.ViewModels
             bool bSlash = false, bUom = false;
 
             strReturn = string.Empty;
+            // A second load replaces the list instead of adding to it.
+            Products.Clear();
             // The category is upper-cased and single quotes are doubled, so a name like O'NEIL
             // stays inside the quoted filter value.
             string strKeyFilter = "category='" + strCategory.ToUpper().Replace("'", "''") + "'";
@@ -75,8 +77,9 @@ namespace mivanor.ViewModels
                         imageSrc = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(braviNexClass.strImageNotFound)));
                     }
 
-                    // The flags are never reset, so once one product has a unit, every later
-                    // product also shows the slash and unit.
+                    // Each product shows the slash and unit only when it has a unit of its own.
+                    bSlash = false;
+                    bUom = false;
                     if (!string.IsNullOrEmpty(strUom))
                     {
                         bSlash = true;

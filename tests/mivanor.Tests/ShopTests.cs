@@ -121,6 +121,14 @@ namespace mivanor.Tests
             Assert.Contains("ID: PH003 | [-] | 1 | [+]", screen);
             Assert.Contains("SubTotal: RM 4.50", screen);
 
+            // A look at the cart and back keeps the counts picked and not yet added.
+            Host.Tap("ic_cart");
+            Host.Answer("OK");
+            Host.Back();
+            screen = Host.Show();
+            Assert.Contains("ID: PH001 | [-] | 2 | [+]", screen);
+            Assert.Contains("SubTotal: RM 4.50", screen);
+
             Assert.Contains("alert: Done - Added to cart. [OK]", AddToCart());
             Assert.Contains("[ProductsCollectionPage]", Host.Show());
             var line = Assert.Single(CartLines());
@@ -158,7 +166,7 @@ namespace mivanor.Tests
             Host.Tap("trClosePopupIV");
             Assert.DoesNotContain("trImageIV", Host.Show());
 
-            AddToCart("+@1");
+            AddToCart("+@0", "+@1");
             Host.Tap("ic_cart");
             Host.Pick("trMyCartListView", 0);
             Host.Answer("Preview photos");
@@ -169,6 +177,16 @@ namespace mivanor.Tests
             Assert.Contains("image trImageIV: (picture)", Host.Show());
             Host.Tap("trClosePopupIV");
             Assert.DoesNotContain("trImageIV", Host.Show());
+
+            // With the photo cache empty, the photos are fetched once and then shown.
+            Host.Back();
+            vellaNixCore.vellaNixCore._Photo.Clear();
+            int fetches = Server.RequestCount("custGetMercProductListSlave");
+            Host.Pick("trMyCartListView", 0);
+            Host.Answer("Preview photos");
+            Assert.Contains("[1] (picture) | (1)", Host.Show());
+            Assert.Equal(fetches + 1, Server.RequestCount("custGetMercProductListSlave"));
+            Assert.Empty(Host.Crashes);
         }
 
         [Fact]
