@@ -779,9 +779,7 @@ namespace g1API
         {
             strSqMsg = string.Empty; strSqErr = string.Empty;
 
-            string strMsg = string.Empty; string strQuery = string.Empty;
-
-            string[] strSqColumns = strEmptyArray; string[] strSqValues = strEmptyArray;
+            string strMsg = string.Empty;
 
             #region Pre-Condition
 
@@ -810,57 +808,7 @@ namespace g1API
 
                 if ( strMsg.StartsWith("Done") )
                 {
-                    strQuery = "INSERT INTO " + strSqTable + " ( " + strSqColumn + " ) VALUES ( " + strSqValue + " );";
-                    
-                    strMsg = trSqQueryExecution(sqDbh, strQuery);
-
-                    if ( strMsg.StartsWith("Done:") )
-                    {
-                        strQuery = string.Empty;
-
-                        strSqColumns = strSqColumn.Split(',');
-
-                        strSqValues = strSqValue.Split(',');
-
-                        if ( strSqColumns.Length == strSqValues.Length )
-                        {
-                            for ( int i = 0; i < strSqColumns.Length; i = i + 1 )
-                            {
-                                strMsg = strSqColumns[i] + " IS " + strSqValues[i];
-
-                                if ( i == 0 )
-                                {
-                                    strQuery = strMsg;
-                                }
-                                else
-                                {
-                                    strQuery = strQuery + " AND " + strMsg;
-                                }
-                            }
-
-                            strMsg = trSqGetRowCount(sqDbh, strSqTable, strQuery);
-
-                            if ( !strMsg.StartsWith("Error") )
-                            {
-                                if ( strMsg == null )
-                                {
-                                    strMsg = "Erorr: Failed to insert into database!";
-                                }
-                                else if ( Convert.ToInt16(strMsg) > 0 )
-                                {
-                                    strMsg = "Done: Data inserted into database!";
-                                }
-                                else
-                                {
-                                    strMsg = "Error: Unknown error occur during insert!";
-                                }
-                            }
-                        }
-                    }
-                    else
-                    {
-                        strSqErr = strMsg;
-                    }
+                    strMsg = trSqInsertIntoTable(sqDbh, strSqTable, strSqColumn, strSqValue);
 
                     trSqDbDisconnect(sqDbh);
                 }
@@ -952,9 +900,7 @@ namespace g1API
         {
             strSqMsg = string.Empty; strSqErr = string.Empty;
 
-            string strMsg = string.Empty, strQuery = string.Empty;
-
-            string[] strSqItems = strEmptyArray;
+            string strMsg = string.Empty;
 
             #region Pre-Condition
 
@@ -983,37 +929,7 @@ namespace g1API
 
                 if ( strMsg.StartsWith("Done") )
                 {
-                    strQuery = "UPDATE " + strSqTable + " SET " + strSqItem + " WHERE " + strSqOpt + ";";
-
-                    strMsg = trSqQueryExecution(sqDbh, strQuery);
-
-                    if ( strMsg.StartsWith("Done:") )
-                    {
-                        // The first "column = value" pair is checked: spaces around '=' are allowed,
-                        // a quoted value may hold '=' or ',' and ends at its closing quote.
-                        Match mItem = Regex.Match(strSqItem, @"^\s*([^=\s]+)\s*=\s*(?:'((?:[^']|'')*)'|([^,]*))");
-
-                        strSqItems = new string[] { mItem.Groups[1].Value, mItem.Groups[2].Success ? mItem.Groups[2].Value.Replace("''", "'") : mItem.Groups[3].Value.Trim() };
-
-                        strQuery = "SELECT " + strSqItems[0] + " FROM " + strSqTable + " WHERE " + strSqOpt + ";";
-
-                        strMsg = trSqGetQueryResult(sqDbh, strQuery);
-
-                        if ( strMsg == strSqItems[1] )
-                        {
-                            strMsg = "Done: Item [" + strSqItems[0] + "] updated to [" + strSqItems[1] + "] !";
-                        }
-                        else
-                        {
-                            strMsg = "Error: Failed to update Item [" + strSqItems[0] + "] to [" + strSqItems[1] + "] from [" + strMsg + "] !";
-
-                            strSqErr = strMsg;
-                        }
-                    }
-                    else
-                    {
-                        strSqErr = strMsg;
-                    }
+                    strMsg = trSqUpdateRowItem(sqDbh, strSqTable, strSqItem, strSqOpt);
 
                     trSqDbDisconnect(sqDbh);
                 }
@@ -1186,7 +1102,7 @@ namespace g1API
         {
             strSqMsg = string.Empty; strSqErr = string.Empty;
 
-            int iResult = 0; string strMsg = string.Empty;
+            string strMsg = string.Empty;
 
             #region Pre-Condition
 
@@ -1212,37 +1128,7 @@ namespace g1API
 
                 if ( strMsg.StartsWith("Done") )
                 {
-                    try
-                    {
-                        SqliteCommand sqCmd = new SqliteCommand(strQuery, sqDbh);
-
-                        iResult = sqCmd.ExecuteNonQuery();
-
-                        sqCmd.Dispose();
-
-                        if ( iResult > 0 )
-                        {
-                            strMsg = "Done: Query executed!";
-                        }
-                        else if ( iResult == 0 && ( strQuery.StartsWith("INSERT") || strQuery.StartsWith("UPDATE") ) )
-                        {
-                            strMsg = "Error: Database not affected by query!";
-                        }
-                        else if ( iResult == 0 )
-                        {
-                            // Creating or dropping a table, or a delete that matched nothing,
-                            // changes no rows and still succeeds.
-                            strMsg = "Done: Query executed!";
-                        }
-                        else
-                        {
-                            strMsg = "Error: Found error during query execution!";
-                        }
-                    }// <-- Perform Sqlite Query
-                    catch
-                    {
-                        strMsg = "Error: Found syntax error!";
-                    }
+                    strMsg = trSqQueryExecution(sqDbh, strQuery);
 
                     trSqDbDisconnect(sqDbh);
                 }
@@ -1372,21 +1258,9 @@ namespace g1API
 
                 if ( strMsg.StartsWith("Done") )
                 {
-                    try
-                    {
-                        using ( SqliteCommand sqCmd = new SqliteCommand(strQuery, sqDbh) )
-                        using ( SqliteDataReader sqReader = sqCmd.ExecuteReader() )
-                        {
-                            dtResult.Clear();
-                            dtResult.Load(sqReader);
-                        }
+                    dtResult = trSqGetRowHash(sqDbh, strQuery);
 
-                        strMsg = "Done: " + dtResult.Rows.Count.ToString() + " items fetched !";
-                    }// <-- Perform query execution
-                    catch
-                    {
-                        strMsg = "Error: Found syntax error!";
-                    }
+                    strMsg = strSqMsg;
 
                     trSqDbDisconnect(sqDbh);
                 }
