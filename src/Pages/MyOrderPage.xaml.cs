@@ -53,8 +53,8 @@ namespace mivanor.Pages
                 return;
 
             string result = await trGetDetails(item.OrderMain);
-            // Failures, local or from the server, start with "Error" and reach this alert.
-            if (!result.StartsWith("Error"))
+            // Server failures start with "Error"; the local failures are the two localized messages.
+            if (!result.StartsWith("Error") && result != AppResources.AppResources.FailToProcessDetail && result != AppResources.AppResources.InvalidTicketItem)
             {
                 await Navigation.PushAsync(new MyOrderDetailPage(result));
             }
