@@ -9,7 +9,7 @@ using R = mivanor.AppResources.AppResources;
 
 namespace mivanor.Tests
 {
-    /// <summary>Delivery address, card payment, orders, invoices and the e-wallet (issue 7).</summary>
+    /// <summary>Delivery address, card payment, orders, invoices and the e-wallet.</summary>
     public class CheckoutTests : AppTest
     {
         static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));

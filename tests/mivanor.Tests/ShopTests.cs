@@ -5,7 +5,7 @@ using Xunit;
 
 namespace mivanor.Tests
 {
-    /// <summary>Issue 6: paper sizes and types, picking photos, the cart.</summary>
+    /// <summary>Paper sizes and types, picking photos, the cart.</summary>
     public class ShopTests : AppTest
     {
         /// <summary>Logs in and opens Product menu from the side menu.</summary>
