@@ -1280,11 +1280,11 @@ namespace g1API
         /// </summary>
         /// <param name="strSqFile">SQL database file</param>
         /// <param name="strSqTable">SQL Table</param>
-        /// <param name="strSqUpdataData">SQL Updated data</param>
+        /// <param name="strSqUpdateData">SQL Updated data</param>
         /// <param name="strSqCondition">SQL Condition</param>
         /// <returns>"Done: ..." on true
         /// "Error: ..." on false</returns>
-        public static string trNSqUpdateIntoTable01( string strSqFile, string strSqTable, string strSqUpdataData, string strSqCondition )
+        public static string trNSqUpdateIntoTable01( string strSqFile, string strSqTable, string strSqUpdateData, string strSqCondition )
         {
             strSqMsg = string.Empty; strSqErr = string.Empty;
 
@@ -1296,9 +1296,9 @@ namespace g1API
             {
                 strMsg = "Error: Unspecified sqlTable (" + strSqTable + ")!";
             }
-            else if ( strSqUpdataData == null )
+            else if ( strSqUpdateData == null )
             {
-                strMsg = "Error: Unspecified update data (" + strSqUpdataData + ")!";
+                strMsg = "Error: Unspecified update data (" + strSqUpdateData + ")!";
             }
             else if ( strSqCondition == null )
             {
@@ -1312,7 +1312,7 @@ namespace g1API
 
                 if ( strMsg.StartsWith("Done") )
                 {
-                    strQuery = "UPDATE " + strSqTable + " SET " + strSqUpdataData + " WHERE " + strSqCondition + ";";
+                    strQuery = "UPDATE " + strSqTable + " SET " + strSqUpdateData + " WHERE " + strSqCondition + ";";
                     strMsg = trSqQueryExecution(sqDbh, strQuery);
 
                     if ( !strMsg.StartsWith("Done:") )
