@@ -558,9 +558,7 @@ namespace vellaNixCore
 
         public static string trPreparePostData()
         {
-            string strOutput, strInput, strTemp;
-            strOutput = string.Empty;
-            strInput = string.Empty;
+            string strTemp;
             strTemp = string.Empty;
             List<string> strInputData = new List<string>();
 
@@ -626,7 +624,6 @@ namespace vellaNixCore
             strTemp = strAgentIc;
             if (string.IsNullOrEmpty(strTemp) == false)
             {
-                strAgentIc = strAgentIc.Replace("-", "");
                 strAgentIc = strAgentIc.Replace("-", "");
                 strInputData.Add("agentIc:" + strAgentIc);
             }
@@ -766,15 +763,13 @@ namespace vellaNixCore
             if (string.IsNullOrEmpty(strTemp) == false) strInputData.Add("poiName:" + strTemp);
 
 
-            strOutput = string.Join("|", strInputData.ToArray());
-            return strOutput;
+            return string.Join("|", strInputData.ToArray());
         }
 
 
         public static string trWebPost(string strUrl, string strInput, int timeout)
         {
             string strOutput = string.Empty;
-            string[] strParseInput = { };
             string strPostData = string.Empty;
 
             strPostData = "mivanor=" + trEncodeToBase64(strInput);
@@ -869,31 +864,30 @@ namespace vellaNixCore
         public static string trParseWebReturnData(string strInput)
         {
             string strOutput = string.Empty;
-            string strNewInput, strChkData, strTemp;
-            strNewInput = string.Empty;
+            string strChkData, strTemp;
             strChkData = string.Empty;
             strTemp = string.Empty;
 
-            string[] strInputData1 = { };
-            string[] strInputData2 = { };
+            string[] strInputItems = { };
+            string[] strKeyValue = { };
 
             char[] separator = { '|' };
 
 
-            strInputData1 = strInput.Split(separator);
+            strInputItems = strInput.Split(separator);
 
-            if (strInputData1.Length > 0) // Items found
+            if (strInputItems.Length > 0) // Items found
             {
-                strOutput = "Done: Parse " + strInputData1.Length.ToString() + " items!";
+                strOutput = "Done: Parse " + strInputItems.Length.ToString() + " items!";
 
-                for (int i = 0; i < strInputData1.Length; i++)
+                for (int i = 0; i < strInputItems.Length; i++)
                 {
-                    strInputData2 = strInputData1[i].Split(':');
+                    strKeyValue = strInputItems[i].Split(':');
 
-                    if (strInputData2.Length == 2)
+                    if (strKeyValue.Length == 2)
                     {
-                        strChkData = trTrimSpc(strInputData2[0]);
-                        strTemp = trTrimSpc(strInputData2[1]);
+                        strChkData = trTrimSpc(strKeyValue[0]);
+                        strTemp = trTrimSpc(strKeyValue[1]);
 
                         if (strChkData == "act") { if (strTemp.Length > 0) strAction = strTemp; }
                         else if (strChkData == "mId") { if (strTemp.Length > 0) strMercId = strTemp; }
@@ -1002,7 +996,7 @@ namespace vellaNixCore
                 {
                     for (int i = 1; i < strWorkData.Length; i++)
                     { 
-                        strDataList.Add(strWorkData[i].ToString());
+                        strDataList.Add(strWorkData[i]);
                     }
 
                     strListData = strDataList;
@@ -1052,8 +1046,8 @@ namespace vellaNixCore
 
         public static ImageSource trGetImg(string strImg)
         {
-            var Base64Stream = Convert.FromBase64String(strImg);
-            return ImageSource.FromStream(() => new MemoryStream(Base64Stream));
+            var imageBytes = Convert.FromBase64String(strImg);
+            return ImageSource.FromStream(() => new MemoryStream(imageBytes));
         }
 
 
@@ -1061,14 +1055,14 @@ namespace vellaNixCore
         {
             try
             {
-                var Base64Stream = Convert.FromBase64String(strImg);
-                source = ImageSource.FromStream(() => new MemoryStream(Base64Stream));
+                var imageBytes = Convert.FromBase64String(strImg);
+                source = ImageSource.FromStream(() => new MemoryStream(imageBytes));
                 return true;
             }
             catch (Exception)
             {
-                var Base64Stream = Convert.FromBase64String(mivanor.braviNexClass.strImageNotFound);
-                source = ImageSource.FromStream(() => new MemoryStream(Base64Stream));
+                var imageBytes = Convert.FromBase64String(mivanor.braviNexClass.strImageNotFound);
+                source = ImageSource.FromStream(() => new MemoryStream(imageBytes));
                 return false;
             }
         }
@@ -1087,9 +1081,8 @@ namespace vellaNixCore
                 }
 
                 byte[] data = Convert.FromBase64String(strBase64);
-                int charCount = Int32.Parse(data.Length.ToString());
 
-                Encoding.UTF8.GetString(data, 0, charCount);
+                Encoding.UTF8.GetString(data, 0, data.Length);
 
                 return true;
             }
@@ -1104,8 +1097,7 @@ namespace vellaNixCore
         public static string trEncodeToBase64(string toEncode)
         {
             byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
-            var returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return System.Convert.ToBase64String(toEncodeAsBytes);
         }
 
 
@@ -1113,33 +1105,26 @@ namespace vellaNixCore
         {
             byte[] data = Convert.FromBase64String(encodedData);
 
-            int charCount = Int32.Parse(data.Length.ToString());
-
-            return Encoding.UTF8.GetString(data, 0, charCount);
+            return Encoding.UTF8.GetString(data, 0, data.Length);
         }
 
 
         public static string trTrimSpc(string strInput)
         {
-            string strOutput = string.Empty;
             char[] trimmedChar = { };
 
-            strOutput = strInput.TrimStart(trimmedChar).TrimEnd(trimmedChar);
-
-            return strOutput;
+            return strInput.TrimStart(trimmedChar).TrimEnd(trimmedChar);
         }
 
 
         public static string trGetOrderId(string strHeader)
         {
-            string strDateTime = string.Empty;
             string strCode = string.Empty;
             string strOrderId = string.Empty;
             Random rnd = new Random();
             int intRandom;
 
             intRandom = rnd.Next(1, 999999);
-            strCode = intRandom.ToString();
             strCode = string.Format("{0:000000}", intRandom);
 
             strOrderId = strHeader;
