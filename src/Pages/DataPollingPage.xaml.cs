@@ -177,8 +177,6 @@ namespace mivanor.Pages
 
             trGetLang();
 
-            var strResult = string.Empty;
-
             if (CrossConnectivity.Current.IsConnected)
             {
 
@@ -231,24 +229,24 @@ namespace mivanor.Pages
         public async void trGetLang()
         {
 
-            string strTemp;
+            string strLanguage;
 
-            if (trTryGetCurrentLanguage(out strTemp))
+            if (trTryGetCurrentLanguage(out strLanguage))
             {
 
-                if (strTemp == "en")
+                if (strLanguage == "en")
                 {
 
                     AppResources.AppResources.Culture = new CultureInfo("en-US");
 
                 }
-                else if (strTemp == "my")
+                else if (strLanguage == "my")
                 {
 
                     AppResources.AppResources.Culture = new CultureInfo("ms");
 
                 }
-                else if (strTemp == "ch")
+                else if (strLanguage == "ch")
                 {
 
                     AppResources.AppResources.Culture = new CultureInfo("zh-Hans");
@@ -516,19 +514,17 @@ namespace mivanor.Pages
         {
             if (item == null || item.gId == null) { return; }
 
-            clsCompInfo _item = (clsCompInfo)item;
-
-            if (_item.gId == vellaNixCore.strMercId)
+            if (item.gId == vellaNixCore.strMercId)
             {
 
-                sInfo.strMainCompanyName = _item.name;
+                sInfo.strMainCompanyName = item.name;
 
             }
 
-            if (!dic.ContainsKey(_item.gId))
+            if (!dic.ContainsKey(item.gId))
             {
 
-                dic.Add(_item.gId, _item);
+                dic.Add(item.gId, item);
 
             }
         }
@@ -547,33 +543,33 @@ namespace mivanor.Pages
             }
         }
 
-        private static void AddToG1MkeyEaccDic( clsG1MkeyEacc lstItem)
+        private static void AddToG1MkeyEaccDic( clsG1MkeyEacc eaccItem)
         {
 
-            if (lstItem == null) { return; }
+            if (eaccItem == null) { return; }
 
-            if (!string.IsNullOrEmpty(lstItem.key))
+            if (!string.IsNullOrEmpty(eaccItem.key))
             {
 
-                vellaNixCore.dicG1MkeyEacc_EW.Add(lstItem.key);
+                vellaNixCore.dicG1MkeyEacc_EW.Add(eaccItem.key);
 
                 return;
 
             }
 
-            if (!string.IsNullOrEmpty(lstItem.ccKey))
+            if (!string.IsNullOrEmpty(eaccItem.ccKey))
             {
 
-                vellaNixCore.dicG1MkeyEacc_CC.Add(lstItem.ccKey);
+                vellaNixCore.dicG1MkeyEacc_CC.Add(eaccItem.ccKey);
 
                 return;
 
             }
 
-            if (!string.IsNullOrEmpty(lstItem.ccInfo))
+            if (!string.IsNullOrEmpty(eaccItem.ccInfo))
             {
 
-                vellaNixCore.dicG1MkeyEacc_WebF.Add(lstItem.ccInfo);
+                vellaNixCore.dicG1MkeyEacc_WebF.Add(eaccItem.ccInfo);
 
             }
 
@@ -692,8 +688,6 @@ namespace mivanor.Pages
                 catch (Exception e)
                 {
 
-                    var strErr = "Error: Fail to parse advertisement details return. " + e.Message;
-
                     return false;
 
                 }
@@ -800,7 +794,6 @@ namespace mivanor.Pages
         {
 
             string strResult = string.Empty;
-            string strCategory = string.Empty;
 
             strResult = braviNexClass.trGetProductInfo("");
 
@@ -823,7 +816,7 @@ namespace mivanor.Pages
 
                             uniqCategory.Add(strCat);
 
-                            AddToCategorytDic(vellaNixCore.SplashCategory, strCat, sqRowHash.Rows[i]["photo"].ToString());
+                            AddToCategoryDic(vellaNixCore.SplashCategory, strCat, sqRowHash.Rows[i]["photo"].ToString());
 
                         }
 
@@ -835,7 +828,7 @@ namespace mivanor.Pages
 
         }
 
-        private static void AddToCategorytDic(Dictionary<string, HomeCategoryCol> category, string strCategory, string strImage)
+        private static void AddToCategoryDic(Dictionary<string, HomeCategoryCol> category, string strCategory, string strImage)
         {
 
             HomeCategoryCol tempCategory = new HomeCategoryCol();
