@@ -280,17 +280,17 @@ namespace mivanor.Pages
             {
                 if (braviNexClass.sqRowHash.Rows.Count > 0)
                 {
-                    DataTable getHashTable = braviNexClass.sqRowHash;
-                    for (int i = 0; i < getHashTable.Rows.Count; i++)
+                    DataTable dtRowHash = braviNexClass.sqRowHash;
+                    for (int i = 0; i < dtRowHash.Rows.Count; i++)
                     {
 
-                        strCategory = getHashTable.Rows[(i)]["category"].ToString();
+                        strCategory = dtRowHash.Rows[(i)]["category"].ToString();
                         // Categories that differ only in letter case count as the same, and the
                         // first spelling wins.
                         if (!trDupCategory.Where(o => string.Equals(strCategory, o, StringComparison.OrdinalIgnoreCase)).Any())
                         {
                             trDupCategory.Add(strCategory);
-                            AddToCategorytDic(vellaNixCore.vellaNixCore.SplashCategory, strCategory, getHashTable.Rows[(i)]["photo"].ToString());
+                            AddToCategoryDic(vellaNixCore.vellaNixCore.SplashCategory, strCategory, dtRowHash.Rows[(i)]["photo"].ToString());
                         }
                     }
                 }
@@ -302,7 +302,7 @@ namespace mivanor.Pages
         /// Replaces an image that is not valid Base64 with the placeholder. A category already in
         /// the dictionary is skipped, so SplashCategory and SplashCategoryL stay in step.
         /// </summary>
-        static void AddToCategorytDic(Dictionary<string, mivanor.Class.HomeCategoryCol> category, string strCategory, string strImage)
+        static void AddToCategoryDic(Dictionary<string, mivanor.Class.HomeCategoryCol> category, string strCategory, string strImage)
         {
             mivanor.Class.HomeCategoryCol g1Category = new mivanor.Class.HomeCategoryCol();
             g1Category.Category = strCategory;
@@ -330,8 +330,8 @@ namespace mivanor.Pages
             vellaNixCore.vellaNixCore._Photo.Clear();
 
             string strReturn = string.Empty;
-            var getLoading = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var alert = braviNexClass.trShow_Interative(getLoading);
+            var loadingAlert = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
+            var alert = braviNexClass.trShow_Interative(loadingAlert);
             await Task.Run(async () =>
             {
                 vellaNixCore.vellaNixCore.strAction = "custGetMercProductListSlave";
@@ -347,7 +347,7 @@ namespace mivanor.Pages
                 
                 if (trPhotoList.Count > 0)
                 {
-                    string strId = string.Empty, strBarcode = string.Empty, strImage = string.Empty;
+                    string strId = string.Empty, strImage = string.Empty;
 
                     foreach (string trInfo in trPhotoList)
                     {
@@ -358,7 +358,7 @@ namespace mivanor.Pages
                         // 18 is the image, and shorter rows are skipped.
                         if (strInfoSplits.Count() > 18)
                         {
-                            strId = strInfoSplits[2]; strBarcode = strInfoSplits[3]; strImage = strInfoSplits[18];
+                            strId = strInfoSplits[2]; strImage = strInfoSplits[18];
 
                             // The first row for an ID wins, and later duplicates are ignored.
                             if (!vellaNixCore.vellaNixCore._Photo.ContainsKey(strId))
