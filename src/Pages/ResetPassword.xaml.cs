@@ -89,8 +89,8 @@ namespace mivanor.Pages
             vellaNixCore.strPItem = "";
             vellaNixCore.strEmail = trEmailET.Text;
 
-            var SetupWorking = braviNexClass.trShowLoadingAlert(AppResources.AppResources.SubmitResetPass, "");
-            var alert = braviNexClass.trShow_Interative(SetupWorking);
+            var alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.SubmitResetPass, "");
+            var alert = braviNexClass.trShow_Interative(alertConfig);
 
             // The server call runs on a worker task so the loading alert stays responsive; the
             // page waits for it, with 15 passed as the wait limit.
@@ -106,13 +106,13 @@ namespace mivanor.Pages
             // reply leaves the page with no feedback after the loading alert closes.
             if (strReturn.Contains(AppResources.AppResources.Done))
             {
-                SetupWorking = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.RequestSubmit);
-                braviNexClass.trShow_Interative(SetupWorking);
+                alertConfig = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.RequestSubmit);
+                braviNexClass.trShow_Interative(alertConfig);
             }
             else if (strReturn.Contains(AppResources.AppResources.Error))
             {
-                SetupWorking = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(SetupWorking);
+                alertConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
+                braviNexClass.trShow_Interative(alertConfig);
             }
         }
     }
