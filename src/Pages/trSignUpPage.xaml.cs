@@ -102,13 +102,13 @@ namespace mivanor.Pages
 		{
             // Home opens a fresh MainPage in its own navigation bar, pushed modally on top of this
             // page.
-            var strNavPage = new NavigationPage(new MainPage())
+            var mainNavPage = new NavigationPage(new MainPage())
             {
                 BarBackgroundColor = Color.FromHex(App.strBarColor),
                 BarTextColor = Color.White
             };
 
-            Navigation.PushModalAsync(strNavPage);
+            Navigation.PushModalAsync(mainNavPage);
         }
 
         /// <summary>
