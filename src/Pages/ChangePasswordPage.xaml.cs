@@ -199,12 +199,12 @@ namespace mivanor.Pages
 
             if (strReturn.Contains(AppResources.AppResources.Done))
             {
-                var sucessAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.PasswordUpdated);
+                var successAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.PasswordUpdated);
 
-                braviNexClass.trShow_Interative(sucessAlert);
+                braviNexClass.trShow_Interative(successAlert);
                 vellaNixCore.vellaNixCore.strUserPass = strNewPass;
                 trResetRecordLogin();
-                sucessAlert.OkButton.Action += () =>
+                successAlert.OkButton.Action += () =>
                 {
                     Navigation.PushModalAsync(new NavigationPage(new mivanor.Pages.Nav.MainPage())
                     {
