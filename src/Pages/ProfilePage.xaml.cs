@@ -130,14 +130,14 @@ namespace mivanor.Pages
         {
             if (DataPollingPage.GetInstance().IsOnline())
             {
-                string strGet = trCheckVariable();
-                if (strGet.StartsWith("Done"))
+                string strCheck = trCheckVariable();
+                if (strCheck.StartsWith("Done"))
                 {
                     await trSaveProfileInfo();
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strGet));
+                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strCheck));
                 }
             }
             else
