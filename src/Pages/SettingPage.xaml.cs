@@ -46,8 +46,7 @@ namespace mivanor.Pages
 
         private bool trCheckForLoggedIn()
         {
-            DataPollingPage page = DataPollingPage.GetInstance();
-            return page.IsLoggedIn();
+            return DataPollingPage.GetInstance().IsLoggedIn();
         }
 
         //Chuyển sang trang thông tin user
