@@ -253,9 +253,9 @@ namespace mivanor.Pages
 
             // An empty filter is passed to load every product row, from which distinct categories
             // are built.
-            string kResult = braviNexClass.trGetProductInfo(string.Empty);
+            string strResult = braviNexClass.trGetProductInfo(string.Empty);
 
-            if (kResult.Contains("Done"))
+            if (strResult.Contains("Done"))
             {
                 if (braviNexClass.sqRowHash.Rows.Count > 0)
                 {
@@ -273,14 +273,14 @@ namespace mivanor.Pages
                         if (!result.Any())
                         {
                             strCatRecord.Add(strCat);
-                            AddToCategorytDic(vellaNixCore.SplashCategory, strCat, dt.Rows[i]["photo"].ToString());
+                            AddToCategoryDic(vellaNixCore.SplashCategory, strCat, dt.Rows[i]["photo"].ToString());
                         }
                     }
                 }
             }            
         }
 
-        private static void AddToCategorytDic(Dictionary<string, HomeCategoryCol> category, string strCategory, string strImage)
+        private static void AddToCategoryDic(Dictionary<string, HomeCategoryCol> category, string strCategory, string strImage)
         {
             var item = new HomeCategoryCol();
             item.Category = strCategory;

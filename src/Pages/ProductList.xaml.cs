@@ -17,20 +17,20 @@ namespace mivanor.Pages
     public class ProductRefreshViewModel : INotifyPropertyChanged
     {
         private bool isRefreshing;
-        private Color ahh;
+        private Color _refreshColor;
 
         public Color refreshColor
         {
-            get { return ahh; }
+            get { return _refreshColor; }
             set
             {
                 // Unchanged values raise no PropertyChanged, so bindings are not refreshed for
                 // nothing.
-                if (ahh == value)
+                if (_refreshColor == value)
                 {
                     return;
                 }
-                ahh = value;
+                _refreshColor = value;
                 this.OnPropertyChanged("refreshColor");
             }
         }
@@ -89,8 +89,8 @@ namespace mivanor.Pages
             }
 
             // The redraw runs on every path, including after an error alert.
-            ProductCategoryCollectionPage productListCollectionPage = ProductCategoryCollectionPage.GetInstance();
-            productListCollectionPage.trRefreshView();
+            ProductCategoryCollectionPage productCategoryCollectionPage = ProductCategoryCollectionPage.GetInstance();
+            productCategoryCollectionPage.trRefreshView();
         }
 
         void trGetCategoryGroup()                               // Get Category Group List from Product Hash
@@ -109,13 +109,13 @@ namespace mivanor.Pages
                     if (!CatKeys.Where(o => string.Equals(strCat, o, StringComparison.OrdinalIgnoreCase)).Any())
                     {
                         CatKeys.Add(strCat);
-                        AddToCategorytDic(vellaNixCore.SplashCategory, strCat, dtProductInfo.Rows[i]["photo"].ToString());
+                        AddToCategoryDic(vellaNixCore.SplashCategory, strCat, dtProductInfo.Rows[i]["photo"].ToString());
                     }
                 };
             }
         }
 
-        static void AddToCategorytDic(Dictionary<string, HomeCategoryCol> category, string strCategory, string strImage)
+        static void AddToCategoryDic(Dictionary<string, HomeCategoryCol> category, string strCategory, string strImage)
         {
             HomeCategoryCol CatInform = new HomeCategoryCol();
 
