@@ -23,17 +23,17 @@ namespace mivanor.Pages
             // toolbar items.
             trCheckModule();
 
-            var trLeftImg = new TapGestureRecognizer();
-            trLeftImg.Tapped += Minus_Tapped;
-            trMinusIV.GestureRecognizers.Add(trLeftImg);
+            var trMinusTap = new TapGestureRecognizer();
+            trMinusTap.Tapped += Minus_Tapped;
+            trMinusIV.GestureRecognizers.Add(trMinusTap);
 
-            var trRightImg = new TapGestureRecognizer();
-            trRightImg.Tapped += Plus_Tapped;
-            trPlusIV.GestureRecognizers.Add(trRightImg);
+            var trPlusTap = new TapGestureRecognizer();
+            trPlusTap.Tapped += Plus_Tapped;
+            trPlusIV.GestureRecognizers.Add(trPlusTap);
 
-            var trAddImg = new TapGestureRecognizer();
-            trAddImg.Tapped += AddToCart_Tapped;
-            trAddToCartSL.GestureRecognizers.Add(trAddImg);
+            var trAddToCartTap = new TapGestureRecognizer();
+            trAddToCartTap.Tapped += AddToCart_Tapped;
+            trAddToCartSL.GestureRecognizers.Add(trAddToCartTap);
 
 
             trTotalQtyLB.TextChanged += trTotalQtyLB_TextChanged;
@@ -181,9 +181,7 @@ namespace mivanor.Pages
                 }
             }
 
-            string strBuffer = trTotalQtyLB.Text.ToString();
-
-            trUpdateSubTotal(strBuffer);
+            trUpdateSubTotal(trTotalQtyLB.Text);
         }
 
         void Minus_Tapped(object sender, EventArgs e)
@@ -293,11 +291,9 @@ namespace mivanor.Pages
             }
             else
             {
-                string s2 = AppResources.AppResources.Reorder;
-
                 braviNexClass.trShow_Interative(
                     braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty,
-                                                         s2));
+                                                         AppResources.AppResources.Reorder));
             }
         }
 
@@ -395,12 +391,12 @@ namespace mivanor.Pages
             string strOldQty = sqRowHash.Rows[0]["unit"].ToString();
             double dOldQty = 0, dQty = 0, dUPrice = 0, dSubTotal = 0;
 
-            bool boolNum1 = double.TryParse(strOldQty, out dOldQty);
-            bool boolNum2 = double.TryParse(strQty, out dQty);
-            bool boolNum3 = double.TryParse(strUPrice, out dUPrice);
+            bool isOldQtyParsed = double.TryParse(strOldQty, out dOldQty);
+            bool isQtyParsed = double.TryParse(strQty, out dQty);
+            bool isUPriceParsed = double.TryParse(strUPrice, out dUPrice);
 
 
-            if (boolNum2 && boolNum1 && boolNum3)
+            if (isQtyParsed && isOldQtyParsed && isUPriceParsed)
             {
                 // Merge rule: the cart line keeps the sum of the old and new quantities, priced at
                 // the current unit price. For example, 2.00 in the cart plus 1.50 at 4.00 gives
@@ -425,14 +421,11 @@ namespace mivanor.Pages
                     await Navigation.PopAsync(true);
                 };
 
-                InteractiveAlertConfig alertConfig = successAlert;
-
-                InteractiveAlerts.Instance.ShowAlert(alertConfig);
+                InteractiveAlerts.Instance.ShowAlert(successAlert);
             }
             else
             {
-                InteractiveAlertConfig alertConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToAddCartItem);
-                InteractiveAlerts.Instance.ShowAlert(alertConfig);
+                InteractiveAlerts.Instance.ShowAlert(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToAddCartItem));
             }
         }
 
