@@ -34,9 +34,9 @@ namespace mivanor.Pages
             trInitView();
             Title = _strPaperSize + ", " + _strProductName;
 
-            TapGestureRecognizer ClosePopUp_Tapped = new TapGestureRecognizer();
-            trClosePopupIV.GestureRecognizers.Add(ClosePopUp_Tapped);
-            ClosePopUp_Tapped.Tapped += (e, i) =>
+            TapGestureRecognizer ClosePopUpTap = new TapGestureRecognizer();
+            trClosePopupIV.GestureRecognizers.Add(ClosePopUpTap);
+            ClosePopUpTap.Tapped += (e, i) =>
             {
                 // The navigation bar is hidden while the full-screen preview is open, so closing
                 // it must restore the bar.
@@ -83,8 +83,8 @@ namespace mivanor.Pages
             // or yields no photos.
             trEmptyViewReloadBtn.IsVisible = false;
 
-            var strBusy = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var strBusyAlert = braviNexClass.trShow_Interative(strBusy);
+            var loadingConfig = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
+            var loadingAlert = braviNexClass.trShow_Interative(loadingConfig);
 
             ///////////////////////////////////////////////
 
@@ -105,22 +105,20 @@ namespace mivanor.Pages
                     if (vellaNixCore.vellaNixCore.strListData.Count > 0)
                     {
                         string strproduct_code = string.Empty;
-                        string strproduct_desc = string.Empty;
-                        string strproduct_imageurl = string.Empty;
+                        string strproduct_image = string.Empty;
 
                         foreach (string strData in vellaNixCore.vellaNixCore.strListData)
                         {
                             string[] strReturnData = strData.Split('|');
                             // Rows with 18 or fewer fields are ignored because index 18 holds the
-                            // image URL; codes 2 and 3 hold the product code and description.
+                            // image; codes 2 and 3 hold the product code and description.
                             if (strReturnData.Count() > 18)
                             {
                                 strproduct_code = strReturnData[2];
-                                strproduct_desc = strReturnData[3];
-                                strproduct_imageurl = strReturnData[18];
+                                strproduct_image = strReturnData[18];
                                 // Dictionary.Add throws if the server returns the same product
                                 // code twice.
-                                vellaNixCore.vellaNixCore._Photo.Add(strproduct_code, new Class.Photo { id = strproduct_code, strImage = strproduct_imageurl, ordered = 0, strPaperSize = _strPaperSize, strPaperType = _strPaperType });
+                                vellaNixCore.vellaNixCore._Photo.Add(strproduct_code, new Class.Photo { id = strproduct_code, strImage = strproduct_image, ordered = 0, strPaperSize = _strPaperSize, strPaperType = _strPaperType });
                             }
                         }
 
@@ -162,20 +160,20 @@ namespace mivanor.Pages
                     Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Product exist in cart.", Plugin.Toast.Abstractions.ToastLength.Long);
                 }
 
-                int item = 0;
+                int iRestoredQty = 0;
                 for (int i = 0; i < sqRowHash.Rows.Count; i++)
                 {
-                    if (trParseJson(sqRowHash.Rows[i]["ref3"].ToString(), out Dictionary<string, string> Return) == true)
+                    if (trParseJson(sqRowHash.Rows[i]["ref3"].ToString(), out Dictionary<string, string> dicPhotoQty) == true)
                     {
-                        foreach (KeyValuePair<string, string> singleRecord in Return)
+                        foreach (KeyValuePair<string, string> singleRecord in dicPhotoQty)
                         {
                             // Cart entries whose photo id is no longer in the loaded list, or
                             // whose quantity is not an integer, are skipped and do not count
                             // toward the total.
-                            if ((vellaNixCore.vellaNixCore._Photo.TryGetValue(singleRecord.Key, out Photo blci) == true) && (int.TryParse(singleRecord.Value, out int qtyitm) == true))
+                            if ((vellaNixCore.vellaNixCore._Photo.TryGetValue(singleRecord.Key, out Photo cartPhoto) == true) && (int.TryParse(singleRecord.Value, out int intItemQty) == true))
                             {
-                                blci.ordered = qtyitm;  //set order qty
-                                item += qtyitm;
+                                cartPhoto.ordered = intItemQty;  //set order qty
+                                iRestoredQty += intItemQty;
                             }
                         }
                     }
@@ -183,7 +181,7 @@ namespace mivanor.Pages
                 // _iToChoose becomes the sum of all restored quantities across every matching cart
                 // row, e.g. rows {"A1":"2"} and {"B7":"3"} give 5; the view model is built from
                 // this count.
-                _iToChoose = item;
+                _iToChoose = iRestoredQty;
             }
             else
             {
@@ -195,7 +193,7 @@ namespace mivanor.Pages
             BindingContext = new PhotoViewModel(_iToChoose, _strUPrice);
             /////////////////////////////////////////////////////
 
-            strBusyAlert.Dispose();
+            loadingAlert.Dispose();
         }
 
         /// <summary>
@@ -244,9 +242,8 @@ namespace mivanor.Pages
                 }
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strMsg = @"Error: Fail to parse notification details return. " + ex.Message;
                 return false;
             }
         }
@@ -287,11 +284,11 @@ namespace mivanor.Pages
 
             // The preview overlay is shown before this check, so a cleared selection also reveals
             // it, with no image set.
-            if (!(e.CurrentSelection.FirstOrDefault() is Photo Image))
+            if (!(e.CurrentSelection.FirstOrDefault() is Photo photo))
                 return;
 
             NavigationPage.SetHasNavigationBar(this, false);
-            trImageIV.Source = Image.Image;
+            trImageIV.Source = photo.Image;
             try
             {
                 if (trPhotoCV.SelectedItem != null)
@@ -328,47 +325,45 @@ namespace mivanor.Pages
         private void trAddToCartExecution(Dictionary<string, Photo> _Photo)
         {
             //check & edit or new add
-            if (trCheckIfProductExistInCart(_strPaperSize, _strPaperType, out DataTable sqRowHash) == true)
+            if (trCheckIfProductExistInCart(_strPaperSize, _strPaperType, out _) == true)
             {
                 trEditCartExecution(_strPaperSize, _strPaperType, _Photo, _strUPrice, _strProductName);
             }
             else
             {
-                string str1 = string.Empty, strPort1 = string.Empty, str2 = string.Empty, str3 = string.Empty, str4 = string.Empty;
+                string strPhotoQtyJson = string.Empty, strPhotoQtyBase64 = string.Empty, strRemark = string.Empty;
 
-                List<string> asd = new List<string>();
-                int iShoot = 0;
+                List<string> strPhotoQtyPairs = new List<string>();
+                int iTotalPrints = 0;
                 foreach (var data in _Photo)
                 {
                     if (data.Value.ordered > 0)
                     {
                         // Only photos with a positive quantity are written, as "id":"qty" pairs,
                         // e.g. {"A1":"2","B7":"3"}, then Base64 encoded for storage.
-                        asd.Add(string.Format("\"{0}\":\"{1}\"", data.Value.id, data.Value.ordered));
-                        iShoot += data.Value.ordered;
+                        strPhotoQtyPairs.Add(string.Format("\"{0}\":\"{1}\"", data.Value.id, data.Value.ordered));
+                        iTotalPrints += data.Value.ordered;
                     }
                 }
-                str1 = "{" + string.Join(",", asd) + "}";
-                strPort1 = vellaNixCore.vellaNixCore.trEncodeToBase64(str1);
+                strPhotoQtyJson = "{" + string.Join(",", strPhotoQtyPairs) + "}";
+                strPhotoQtyBase64 = vellaNixCore.vellaNixCore.trEncodeToBase64(strPhotoQtyJson);
 
                 double UPrice = 0;
                 double.TryParse(_strUPrice, out UPrice);
                 // The line total is unit price times total prints, e.g. 1.50 x 5 = 7.50, formatted
                 // with two decimals; an unparsable price gives 0.
-                double PaperSub = UPrice * iShoot;
-                str2 = string.Empty;
-                str3 = string.Empty;
-                str4 = string.Empty;
-                string strReturn = braviNexClass.trUpdateCartPhoto(_strPaperSize, _strPaperType, strPort1, _strUPrice, iShoot.ToString(), "pcs", string.Format("{0:0.00}", PaperSub), str2, vellaNixCore.vellaNixCore.strUserId, _strProductName);
+                double PaperSub = UPrice * iTotalPrints;
+                strRemark = string.Empty;
+                string strReturn = braviNexClass.trUpdateCartPhoto(_strPaperSize, _strPaperType, strPhotoQtyBase64, _strUPrice, iTotalPrints.ToString(), "pcs", string.Format("{0:0.00}", PaperSub), strRemark, vellaNixCore.vellaNixCore.strUserId, _strProductName);
                 if (strReturn.StartsWith("Done"))
                 {
-                    var asdasd = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Done, AppResources.AppResources.CartSuccessAdd);
+                    var successAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Done, AppResources.AppResources.CartSuccessAdd);
                     // The page is popped only after the user confirms the success alert.
-                    asdasd.OkButton.Action += async () =>
+                    successAlert.OkButton.Action += async () =>
                     {
                         await Navigation.PopAsync(true);
                     };
-                    braviNexClass.trShow_Interative(asdasd);
+                    braviNexClass.trShow_Interative(successAlert);
                 }
                 else
                 {
@@ -387,36 +382,34 @@ namespace mivanor.Pages
         /// <param name="strProName"></param>
         private void trEditCartExecution(string strPaperSize, string strPaperType, Dictionary<string, Photo> _Photo, string strUPrice, string strProName)
         {
-            string str2 = string.Empty, str3 = string.Empty, str4 = string.Empty;
+            string strRemark = string.Empty;
 
-            List<string> asd = new List<string>();
-            int iShoot = 0;
+            List<string> strPhotoQtyPairs = new List<string>();
+            int iTotalPrints = 0;
             foreach (var data in _Photo)
             {
                 if (data.Value.ordered > 0)
                 {
-                    asd.Add(string.Format("\"{0}\":\"{1}\"", data.Value.id, data.Value.ordered));
-                    iShoot += data.Value.ordered;
+                    strPhotoQtyPairs.Add(string.Format("\"{0}\":\"{1}\"", data.Value.id, data.Value.ordered));
+                    iTotalPrints += data.Value.ordered;
                 }
             }
-            string str1 = "{" + string.Join(",", asd) + "}";
-            string strPort1 = vellaNixCore.vellaNixCore.trEncodeToBase64(str1);
+            string strPhotoQtyJson = "{" + string.Join(",", strPhotoQtyPairs) + "}";
+            string strPhotoQtyBase64 = vellaNixCore.vellaNixCore.trEncodeToBase64(strPhotoQtyJson);
 
             double UPrice = 0;
             double.TryParse(strUPrice, out UPrice);
-            double PaperSub = UPrice * iShoot;
-            str2 = "";
-            str3 = "";
-            str4 = "";
-            string strReturn = braviNexClass.trEditCartItemPhoto(strPaperSize, strPaperType, strPort1, strUPrice, iShoot.ToString(), "pcs", string.Format("{0:0.00}", PaperSub), str2, vellaNixCore.vellaNixCore.strUserId, strProName);
+            double PaperSub = UPrice * iTotalPrints;
+            strRemark = "";
+            string strReturn = braviNexClass.trEditCartItemPhoto(strPaperSize, strPaperType, strPhotoQtyBase64, strUPrice, iTotalPrints.ToString(), "pcs", string.Format("{0:0.00}", PaperSub), strRemark, vellaNixCore.vellaNixCore.strUserId, strProName);
             if (strReturn.StartsWith("Done"))
             {
-                var busyalert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.CartSuccessAdd);
-                busyalert.OkButton.Action += async () =>
+                var successAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.CartSuccessAdd);
+                successAlert.OkButton.Action += async () =>
                 {
                     await Navigation.PopAsync(true);
                 };
-                braviNexClass.trShow_Interative(busyalert);
+                braviNexClass.trShow_Interative(successAlert);
             }
             else
             {
