@@ -33,15 +33,15 @@ namespace mivanor.Pages
             // hide it again.
             trImageView.IsVisible = true;
 
-            var gg = e.CurrentSelection.FirstOrDefault() as Class.Photo;
-            if (gg == null)
+            var photo = e.CurrentSelection.FirstOrDefault() as Class.Photo;
+            if (photo == null)
             {
                 return;
             }
 
             // Hiding the bar gives the full-screen overlay the whole page.
             NavigationPage.SetHasNavigationBar(this, false);
-            trImageIV.Source = gg.Image;
+            trImageIV.Source = photo.Image;
             try
             {
                 if (trPhotoCV.SelectedItem != null)
@@ -82,23 +82,23 @@ namespace mivanor.Pages
 
                 if (trParseJson(item.CartPhotoLstJson, out Dictionary<string, string> outDic))
                 {
-                    foreach (var vv in outDic)
+                    foreach (var photoQty in outDic)
                     {
-                        string key = vv.Key;
+                        string key = photoQty.Key;
                         // A quantity that is not an integer leaves value at 0, and the photo is still
                         // listed.
-                        int.TryParse(vv.Value, out int value);
+                        int.TryParse(photoQty.Value, out int value);
 
-                        if (vellaNixCore.vellaNixCore._Photo.TryGetValue(key, out Class.Photo xx))
+                        if (vellaNixCore.vellaNixCore._Photo.TryGetValue(key, out Class.Photo cachedPhoto))
                         {
-                            string tt = xx.strImage;
+                            string strImage = cachedPhoto.strImage;
                             // Images that fail the base64 check show the placeholder image instead.
-                            if (!vellaNixCore.vellaNixCore.trBase64Check(tt))
-                            { tt = braviNexClass.strImageNotFound; }
+                            if (!vellaNixCore.vellaNixCore.trBase64Check(strImage))
+                            { strImage = braviNexClass.strImageNotFound; }
 
                             PhotoCol.Add(new Class.Photo()
                             {
-                                Image = Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(tt))),
+                                Image = Xamarin.Forms.ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(strImage))),
                                 ordered = value
                             });
                         }
@@ -149,8 +149,8 @@ namespace mivanor.Pages
         {
             string strReturn = string.Empty;
 
-            InteractiveAlert.InteractiveAlertConfig dsUI = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var alert = braviNexClass.trShow_Interative(dsUI);
+            InteractiveAlert.InteractiveAlertConfig loadingConfig = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
+            var alert = braviNexClass.trShow_Interative(loadingConfig);
             if (vellaNixCore.vellaNixCore._Photo.Count <= 0)
             {
                 await Task.Run(async () =>
