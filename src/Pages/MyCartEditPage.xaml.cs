@@ -17,7 +17,6 @@ namespace mivanor.Pages
         /// up on screen.
         /// </summary>
         DataTable sqRowHash = new DataTable();
-        static string strEntryQty = "";
         /// <summary>
         /// Expects "code|qty"; input with no '|' makes strProEdit[1] throw, and anything after a
         /// second '|' is ignored.
@@ -99,8 +98,7 @@ namespace mivanor.Pages
                     trTotalQtyLB.Text = strQty[0] + "." + strQty[1].Substring(0, 2);
                 }
             }
-            var strText = trTotalQtyLB.Text;
-            trUpdateSubTotal(strText);
+            trUpdateSubTotal(trTotalQtyLB.Text);
         }
         /// <summary>
         /// Steps down by one only while the result stays above 0, so 1.00 or 0.5 stays and warns;
@@ -164,9 +162,6 @@ namespace mivanor.Pages
         }
         void trGetProductDetailInfo(string strCode, string strQty)
         {
-            var strConfigCode = string.Empty;
-            var strConfigValue = string.Empty;
-
             var strImage = braviNexClass.strImageNotFound;
             string strProductName = string.Empty;
             string strPrice = string.Empty;
@@ -193,10 +188,10 @@ namespace mivanor.Pages
                     {
                         strImage = braviNexClass.strImageNotFound;
                     }
-                    byte[] Base64Stream = Convert.FromBase64String(strImage);
+                    byte[] ImageBytes = Convert.FromBase64String(strImage);
                     // The byte array is captured by the lambda, so each stream request gets a
                     // fresh MemoryStream over the same bytes.
-                    trProductIV.Source = ImageSource.FromStream(() => new MemoryStream(Base64Stream));
+                    trProductIV.Source = ImageSource.FromStream(() => new MemoryStream(ImageBytes));
                     trProductNameLB.Text = strProductName;
                     trProductPriceLB.Text = strPrice;
                     trProductDesLB.Text = strProductDes;
@@ -268,8 +263,7 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    string strReorder = AppResources.AppResources.Reorder;
-                    braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty, strReorder));
+                    braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty, AppResources.AppResources.Reorder));
                 }
             }
         }
@@ -294,26 +288,25 @@ namespace mivanor.Pages
         }
         void trEditCartExecution(string strProduct, string strCode, string strUPrice, string strQty, string strSubTotal, string strUom, string strRemark)
         {
-            string strResult = string.Empty;
             // Success is recognised only by a result starting with "Done"; any other text is
             // treated as failure.
             if (braviNexClass.trEditCartItem(strProduct, strCode, strUPrice, strQty, strSubTotal, strUom, strRemark).StartsWith("Done"))
             {
-                var appearance = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.SuccessCartEdit);
+                var successAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.SuccessCartEdit);
                 // Both outcomes close the page when OK is pressed, so a failed edit also returns
                 // to the caller.
-                appearance.OkButton.Action += (() => {
+                successAlert.OkButton.Action += (() => {
                     Navigation.PopModalAsync();
                 });
-                braviNexClass.trShow_Interative(appearance);
+                braviNexClass.trShow_Interative(successAlert);
             }
             else
             {
-                var appearance = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToEdit);
-                appearance.OkButton.Action += (() => {
+                var errorAlert = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToEdit);
+                errorAlert.OkButton.Action += (() => {
                     Navigation.PopModalAsync();
                 });
-                braviNexClass.trShow_Interative(appearance);
+                braviNexClass.trShow_Interative(errorAlert);
             }
         }
     }

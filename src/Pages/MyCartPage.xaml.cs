@@ -41,8 +41,6 @@ namespace mivanor.Pages
         private static MyCartPage _instance;
         private MyCartViewModel viewModel;
         private DataTable sqRowHash = new DataTable();
-        private List<string> strCartList = new List<string>();
-        private List<string> strProList = new List<string>();
 
 		#endregion
 
@@ -214,16 +212,16 @@ namespace mivanor.Pages
 		{
 			if (braviNexClass.trDeleteCartItemPhoto(strProdCode,strProduct,strQty).StartsWith("Done"))
 			{
-				InteractiveAlertConfig sqIntCfg =
+				InteractiveAlertConfig successAlert =
 					braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.ItemDeleteFromCart);
 				// The list reload and total refresh run only after the user presses OK on the
 				// success alert.
-				sqIntCfg.OkButton.Action += () =>
+				successAlert.OkButton.Action += () =>
 				{
 					viewModel.LoadItemsCommand.Execute(null);
 					trGetTotal();
 				};
-				braviNexClass.trShow_Interative(sqIntCfg);
+				braviNexClass.trShow_Interative(successAlert);
 			}
 			else
 			{
