@@ -104,14 +104,14 @@ namespace mivanor.ViewModels
         private async Task trLoadCart()
         {
             string strCartItemCode, strCartItemName = string.Empty;
-            string strCartItemReg, strCartItemPriceMod = string.Empty;
+            string strPhotoLstDisplay = string.Empty;
             string strCartItemQty, strCartItemUOM = string.Empty;
             string strCartItemPrice, strCartItemSubTotal = string.Empty;
             string strCartItemCategory, strCartItemRemark = string.Empty;
 
             string strPhotoLst = string.Empty;
 
-            string strItemMerchId = string.Empty;
+            string strItemUserId = string.Empty;
 
             string strActionRemark = "orderInfo";
 
@@ -147,7 +147,7 @@ namespace mivanor.ViewModels
                             strCartItemSubTotal = sqRowHash.Rows[i]["total"].ToString();
                             strCartItemRemark = sqRowHash.Rows[i]["remark"].ToString();
 
-                            strItemMerchId = sqRowHash.Rows[i]["ref4"].ToString();
+                            strItemUserId = sqRowHash.Rows[i]["ref4"].ToString();
 
                             string strImgSource = string.Empty;
 
@@ -166,8 +166,8 @@ namespace mivanor.ViewModels
 
                             // Decoded once here; the stream factory below wraps the same byte
                             // array each time the image is loaded.
-                            byte[] Base64StreamHTTP = System.Convert.FromBase64String(strImgSource);
-                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(Base64StreamHTTP));
+                            byte[] ImageBytes = System.Convert.FromBase64String(strImgSource);
+                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(ImageBytes));
 
                             List<string> getPhotoLst = new List<string>();
                             Dictionary<string, string> myDict;
@@ -181,16 +181,16 @@ namespace mivanor.ViewModels
                                     getPhotoLst.Add(entry.Key + "(" + entry.Value + ")");
                                 }
                             }
-                            strCartItemPriceMod = string.Join(", ", getPhotoLst);
+                            strPhotoLstDisplay = string.Join(", ", getPhotoLst);
 
-                            if (strItemMerchId == vellaNixCore.vellaNixCore.strUserId)
+                            if (strItemUserId == vellaNixCore.vellaNixCore.strUserId)
                             {
                                 CartItem row = new CartItem
                                 {
                                     CartCode = strCartItemCode,
                                     CartImageSource = PhotoSource,
                                     CartPhotoLstJson = strPhotoLst,
-                                    CartPhotoLstDisplay = strCartItemPriceMod,
+                                    CartPhotoLstDisplay = strPhotoLstDisplay,
                                     CartName = strCartItemName,
                                     CartQty = strCartItemQty,
                                     CartUOM = strCartItemUOM,
@@ -257,10 +257,9 @@ namespace mivanor.ViewModels
 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Error parsing json string.
-                string strErr = "Error: Fail to parse notification details return. " + ex.Message;
                 return false;
             }
         }

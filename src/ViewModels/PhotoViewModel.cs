@@ -22,13 +22,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return nt;
+                return _PhotoCol;
             }
             set
             {
-                if (object.Equals(nt, value))
+                if (object.Equals(_PhotoCol, value))
                     return;
-                nt = value;
+                _PhotoCol = value;
                 OnPropertyChanged("PhotoCol");
             }
         }
@@ -37,13 +37,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return nu;
+                return _iBalance;
             }
             set
             {
-                if (nu == value)
+                if (_iBalance == value)
                     return;
-                nu = value;
+                _iBalance = value;
                 OnPropertyChanged("iBalance");
             }
         }
@@ -52,13 +52,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return nv;
+                return _isRemain;
             }
             set
             {
-                if (nv == value)
+                if (_isRemain == value)
                     return;
-                nv = value;
+                _isRemain = value;
                 OnPropertyChanged("isRemain");
             }
         }
@@ -67,13 +67,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return nw;
+                return _isFull;
             }
             set
             {
-                if (nw == value)
+                if (_isFull == value)
                     return;
-                nw = value;
+                _isFull = value;
                 OnPropertyChanged("isFull");
             }
         }
@@ -82,13 +82,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return nx;
+                return _strSubTotal;
             }
             set
             {
-                if (string.Equals(nx, value, StringComparison.Ordinal))
+                if (string.Equals(_strSubTotal, value, StringComparison.Ordinal))
                     return;
-                nx = value;
+                _strSubTotal = value;
                 OnPropertyChanged("strSubTotal");
             }
         }
@@ -97,13 +97,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return ny;
+                return _MinusCommand;
             }
             set
             {
-                if (object.Equals(ny, value))
+                if (object.Equals(_MinusCommand, value))
                     return;
-                ny = value;
+                _MinusCommand = value;
                 OnPropertyChanged("MinusCommand");
             }
         }
@@ -112,13 +112,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return nz;
+                return _AddCommand;
             }
             set
             {
-                if (object.Equals(nz, value))
+                if (object.Equals(_AddCommand, value))
                     return;
-                nz = value;
+                _AddCommand = value;
                 OnPropertyChanged("AddCommand");
             }
         }
@@ -173,22 +173,22 @@ namespace mivanor.ViewModels
         void OnMinus(object obj)
         {
             var photo = obj as Photo;
-            var n = PhotoCol.FirstOrDefault(i => i.id == photo.id);
+            var shownPhoto = PhotoCol.FirstOrDefault(i => i.id == photo.id);
 
-            // Stops the count going below zero; this reads n before the null check below, so a
+            // Stops the count going below zero; this reads shownPhoto before the null check below, so a
             // missing photo throws here.
-            if (n.ordered == 0)
+            if (shownPhoto.ordered == 0)
                 return;
 
-            if (n != null)
-                n.ordered--;
+            if (shownPhoto != null)
+                shownPhoto.ordered--;
 
-            Photo photo1;
-            if (vellaNixCore._Photo.TryGetValue(photo.id, out photo1))
+            Photo storedPhoto;
+            if (vellaNixCore._Photo.TryGetValue(photo.id, out storedPhoto))
             {
                 // Writes the new count back to the shared photo store so it outlives this view
                 // model.
-                photo1.ordered = n.ordered;
+                storedPhoto.ordered = shownPhoto.ordered;
             }
 
             // The running total moves by one with each single-photo change, keeping it equal to
@@ -201,15 +201,15 @@ namespace mivanor.ViewModels
         void OnAdd(object obj)
         {
             var photo = obj as Photo;
-            var n = PhotoCol.FirstOrDefault(i => i.id == photo.id);
+            var shownPhoto = PhotoCol.FirstOrDefault(i => i.id == photo.id);
 
-            if (n != null)
-                n.ordered++;
+            if (shownPhoto != null)
+                shownPhoto.ordered++;
 
-            Photo photo1;
-            if (vellaNixCore._Photo.TryGetValue(photo.id, out photo1))
+            Photo storedPhoto;
+            if (vellaNixCore._Photo.TryGetValue(photo.id, out storedPhoto))
             {
-                photo1.ordered = n.ordered;
+                storedPhoto.ordered = shownPhoto.ordered;
             }
 
             ttlOrdered++;
@@ -256,11 +256,11 @@ namespace mivanor.ViewModels
 
         int ttlToOrder, ttlOrdered;
         double _dUPrice;
-        ObservableCollection<Photo> nt;
-        int nu;
-        bool nv, nw;
-        string nx;
-        Command<object> ny;
-        Command<object> nz;
+        ObservableCollection<Photo> _PhotoCol;
+        int _iBalance;
+        bool _isRemain, _isFull;
+        string _strSubTotal;
+        Command<object> _MinusCommand;
+        Command<object> _AddCommand;
     }
 }

@@ -37,7 +37,6 @@ namespace mivanor.ViewModels
                 strUom = string.Empty;
             bool bSlash = false, bUom = false;
 
-            strReturn = string.Empty;
             // A second load replaces the list instead of adding to it.
             Products.Clear();
             // The category is upper-cased and single quotes are doubled, so a name like O'NEIL
