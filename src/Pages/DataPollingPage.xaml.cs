@@ -514,17 +514,19 @@ namespace mivanor.Pages
         {
             if (item == null || item.gId == null) { return; }
 
-            if (item.gId == vellaNixCore.strMercId)
+            clsCompInfo _item = (clsCompInfo)item;
+
+            if (_item.gId == vellaNixCore.strMercId)
             {
 
-                sInfo.strMainCompanyName = item.name;
+                sInfo.strMainCompanyName = _item.name;
 
             }
 
-            if (!dic.ContainsKey(item.gId))
+            if (!dic.ContainsKey(_item.gId))
             {
 
-                dic.Add(item.gId, item);
+                dic.Add(_item.gId, _item);
 
             }
         }
@@ -543,33 +545,33 @@ namespace mivanor.Pages
             }
         }
 
-        private static void AddToG1MkeyEaccDic( clsG1MkeyEacc eaccItem)
+        private static void AddToG1MkeyEaccDic( clsG1MkeyEacc lstItem)
         {
 
-            if (eaccItem == null) { return; }
+            if (lstItem == null) { return; }
 
-            if (!string.IsNullOrEmpty(eaccItem.key))
+            if (!string.IsNullOrEmpty(lstItem.key))
             {
 
-                vellaNixCore.dicG1MkeyEacc_EW.Add(eaccItem.key);
+                vellaNixCore.dicG1MkeyEacc_EW.Add(lstItem.key);
 
                 return;
 
             }
 
-            if (!string.IsNullOrEmpty(eaccItem.ccKey))
+            if (!string.IsNullOrEmpty(lstItem.ccKey))
             {
 
-                vellaNixCore.dicG1MkeyEacc_CC.Add(eaccItem.ccKey);
+                vellaNixCore.dicG1MkeyEacc_CC.Add(lstItem.ccKey);
 
                 return;
 
             }
 
-            if (!string.IsNullOrEmpty(eaccItem.ccInfo))
+            if (!string.IsNullOrEmpty(lstItem.ccInfo))
             {
 
-                vellaNixCore.dicG1MkeyEacc_WebF.Add(eaccItem.ccInfo);
+                vellaNixCore.dicG1MkeyEacc_WebF.Add(lstItem.ccInfo);
 
             }
 
