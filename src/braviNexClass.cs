@@ -41,7 +41,6 @@ namespace mivanor
         private static string strQuery { get; set; }
         private static string strTable { get; set; }
         public static DataTable sqRowHash { get; set; }
-        private static string[] strEmptyArray { get; set; }
         private static List<string> strList { get; set; }
         public static List<string> strListData { get; set; }
 
@@ -83,7 +82,6 @@ namespace mivanor
             sqRowHash = new DataTable();
             dtMercInfo = new DataTable();
             strListData = new List<string>();
-            strEmptyArray = new string[] { };
             trInitCartInfo();
             // All three database files sit in the app's personal documents folder, and their paths
             // are fixed here. Every other method relies on this initialization having run first.
@@ -116,8 +114,6 @@ namespace mivanor
 
         public static void trInitCartInfo()
         {
-            DataColumn col = new DataColumn();
-            col.DataType = Type.GetType("System.String");
             dtCartInfo = new DataTable();
             dtCartInfo.Columns.Add("code", typeof(string));
             dtCartInfo.Columns.Add("name", typeof(string));
@@ -178,7 +174,6 @@ namespace mivanor
             string strArf = string.Empty;
             string[] strArr = new string[] { };
             int v = 0;
-            List<string> lstRes = new List<string>();
             strListData = new List<string>();
             strList = new List<string>();
             string strSqFile = strSqMainFile;
@@ -401,8 +396,6 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strSqFile = string.Empty;
-            string[] strArr = new string[] { };
-            List<string> lstRes = new List<string>();
             strSqFile = strSqSalesFile;
             if (!File.Exists(strSqFile))
             {
@@ -482,7 +475,6 @@ namespace mivanor
 
                 object[] LocalArray = dtCartItem.ItemArray;
 
-                System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 // Values are mapped to SQL columns by position, not by name. ItemArray follows the
                 // order of the columns added in trInitCartInfo, which must match the column list
                 // in strItem one for one. strArr has exactly 20 slots, so a 21st column in
@@ -526,8 +518,6 @@ namespace mivanor
             string strReturn = string.Empty;
             string actCode = string.Empty;
             int cRow = -1;
-            string strItem = string.Empty;
-            string strWhere = string.Empty;
 
             // Maps activity keywords to activity codes. An unknown keyword returns an error before
             // the database is touched.
@@ -746,8 +736,6 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strSqFile = string.Empty;
-            string[] strArr = new string[] { };
-            List<string> lstRes = new List<string>();
             strSqFile = strSqPhotoFile;
             if (!File.Exists(strSqFile))
             {
@@ -871,7 +859,6 @@ namespace mivanor
 
                 object[] LocalArray = dtCartItem.ItemArray;
 
-                System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 for (var i = 0; i <= LocalArray.Length - 1; i++)
                 {
                     strReturn = Convert.ToString(LocalArray[i]);
@@ -1090,8 +1077,6 @@ namespace mivanor
         public static string trCheckIfSalesTableExist(string strSqTable) {
             string strReturn = string.Empty;
             string strSqFile = string.Empty;
-            string[] strArr = new string[] { };
-            List<string> lstRes = new List<string>();
             strSqFile = strSqSalesFile;
             if (!File.Exists(strSqFile))
             {
@@ -1154,7 +1139,6 @@ namespace mivanor
 
             object[] LocalArray = dtCartItem.ItemArray;
 
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
             for (var i = 0; i <= LocalArray.Length - 1; i++)
             {
                 strReturn = Convert.ToString(LocalArray[i]);
@@ -1167,7 +1151,6 @@ namespace mivanor
 
         public static string trDeleteCartItem(string strProCode, string strProduct, string strQty)
         {
-            string strReturn = string.Empty;
             string strTableCart = "cart_User";
             string strSqFile = strSqSalesFile;
             // Every row with this product code is deleted. The name and quantity arguments do not
@@ -1372,7 +1355,6 @@ namespace mivanor
 
         public static string trDeleteCartItemPhoto(string strProCode, string strProduct, string strQty)
         {
-            string strReturn = string.Empty;
             string strTableCart = "cart_User";
             string strSqFile = strSqSalesFile;
             // Here the second argument is matched against ref2, the paper size, not against a
@@ -1383,7 +1365,6 @@ namespace mivanor
 
         public static string trDeleteOtherUserItemInCart(string strUserId)
         {
-            string strReturn = string.Empty;
             string strTableCart = "cart_User";
             string strSqFile = strSqSalesFile;
             // Removes every cart row whose ref4 customer id differs from the one given, so only
