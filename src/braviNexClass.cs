@@ -157,14 +157,12 @@ namespace mivanor
 
         public static async Task<string> trGetProductInfoFromServer()
         {
-            string strReturn = string.Empty;
             vellaNixCore.strAction = "custGetMercProductListMaster";
             vellaNixCore.strRemark = vellaNixCore.strMercId;
             vellaNixCore.strRef3 = string.Empty;
             // 30 is passed as the wait limit of the server request. The merchant id travels in
             // strRemark.
-            strReturn = await vellaNixCore.trSendToG1Server(30);
-            return strReturn;
+            return await vellaNixCore.trSendToG1Server(30);
         }
 
         public static async Task<string> trResetOkopMainDB()
@@ -446,12 +444,10 @@ namespace mivanor
 
         private static string trCreateSqTableSales(string strTable)
         {
-            string strReturn = string.Empty;
             strQuery = "CREATE TABLE [" + strTable + "] ([id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, [code] TEXT NULL, [name] TEXT NULL, [price] TEXT NULL, [unit] TEXT NULL, [total] TEXT NULL, " +
                 "[remark] TEXT NULL, [exPrint] TEXT NULL, [orderTime] TEXT NULL, [server] TEXT NULL, [status] TEXT NULL, [orderCount] TEXT NULL, [gstType] TEXT NULL, [gstTax] TEXT NULL, " +
                 "[gstAmount] TEXT NULL, [ref1] TEXT NULL, [ref2] TEXT NULL, [ref3] TEXT NULL, [ref4] TEXT NULL, [ref5] TEXT NULL, [dateTime] TEXT NULL)";
-            strReturn = g1SqLite.trNSqQueryExecution(strSqSalesFile, strQuery);
-            return strReturn;
+            return g1SqLite.trNSqQueryExecution(strSqSalesFile, strQuery);
         }
 
         public static string trInsertIntoSalesDb(string strSqTable)
@@ -493,7 +489,6 @@ namespace mivanor
 
         public static string trGetDataFromSalesDb(string strSqTable, string strSqCond)
         {
-            string strReturn = string.Empty;
             string strQuery = string.Empty;
             strQuery = "SELECT * FROM " + strSqTable;
                     // An empty condition selects every row. The condition is added after WHERE as
@@ -502,15 +497,12 @@ namespace mivanor
                     // Results are left in the shared sqRowHash, and the next query of any kind
                     // replaces them.
                     sqRowHash = g1SqLite.trNSqGetRowHash(strSqSalesFile, strQuery);
-                    strReturn = g1SqLite.strSqMsg;
-            return strReturn;
+            return g1SqLite.strSqMsg;
         }
 
         public static string trUpdateSalesDb(string strSqTable, string strItem, string strSqCond)
         {
-            string strReturn = string.Empty;
-            strReturn = g1SqLite.trNSqUpdateRowItem(strSqSalesFile, strSqTable, strItem, strSqCond);
-            return strReturn;
+            return g1SqLite.trNSqUpdateRowItem(strSqSalesFile, strSqTable, strItem, strSqCond);
         }
 
         public static string trUpdateActivity(string strOpt)
@@ -618,9 +610,7 @@ namespace mivanor
 
         public static string trGetAllSalesTableName()
         {
-            string strReturn = string.Empty;
-            strReturn = g1SqLite.trNSqGetTables(strSqSalesFile);
-            return strReturn;
+            return g1SqLite.trNSqGetTables(strSqSalesFile);
         }
 
         public static string trGetInfoLotNo() {
@@ -781,17 +771,14 @@ namespace mivanor
 
         private static string trCreateSqTablePhoto(string strTable)
         {
-            string strReturn = string.Empty;
             strQuery = "CREATE TABLE [" + strTable + "] ([id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, [code] TEXT NULL, [name] TEXT NULL, [price] TEXT NULL, [unit] TEXT NULL, [total] TEXT NULL, " +
                 "[remark] TEXT NULL, [exPrint] TEXT NULL, [orderTime] TEXT NULL, [server] TEXT NULL, [status] TEXT NULL, [orderCount] TEXT NULL, [gstType] TEXT NULL, [gstTax] TEXT NULL, " +
                 "[gstAmount] TEXT NULL, [ref1] TEXT NULL, [ref2] TEXT NULL, [ref3] TEXT NULL, [ref4] TEXT NULL, [ref5] TEXT NULL, [dateTime] TEXT NULL)";
-            strReturn = g1SqLite.trNSqQueryExecution(strSqPhotoFile, strQuery);
-            return strReturn;
+            return g1SqLite.trNSqQueryExecution(strSqPhotoFile, strQuery);
         }
 
         public static string trInitSqTablePhoto(string strTablePhoto) {
             string strReturn = string.Empty;
-            string strOpt = string.Empty;
             string strName = string.Empty;
             int MaxP = 9;
             int j =0;
@@ -802,7 +789,7 @@ namespace mivanor
                 strReturn = trCreateOkopPhotoTable(strTablePhoto);
                 if (strReturn.Contains("Done"))
                 {
-                    strReturn = g1SqLite.trNSqGetRowCount(strSqPhotoFile, strTablePhoto, strOpt);
+                    strReturn = g1SqLite.trNSqGetRowCount(strSqPhotoFile, strTablePhoto, "");
                     // The row count comes back as text and is compared with "9". Any other count,
                     // including 0, 5 or 18, inserts nine more rows. The insert does not first
                     // check for rows that already exist.
@@ -837,9 +824,7 @@ namespace mivanor
 
         public static string trDropSqTablePhoto(string strTablePhoto)
         {
-            string strReturn = string.Empty;
-            strReturn = g1SqLite.trNSqTableFunction(strSqPhotoFile, "drop", strTablePhoto);
-            return strReturn;
+            return g1SqLite.trNSqTableFunction(strSqPhotoFile, "drop", strTablePhoto);
         }
 
         public static string trInsertIntoPhotoDb(string strSqTable)
@@ -873,27 +858,21 @@ namespace mivanor
 
         public static string trGetDataFromPhotoDb(string strSqTable, string strSqCond)
         {
-            string strReturn = string.Empty;
             string strQuery = string.Empty;
             strQuery = "SELECT * FROM " + strSqTable;
             if (strSqCond.Length > 0) { strQuery = strQuery + " WHERE " + strSqCond; }
             sqRowHash = g1SqLite.trNSqGetRowHash(strSqPhotoFile, strQuery);
-            strReturn = g1SqLite.strSqMsg;
-            return strReturn;
+            return g1SqLite.strSqMsg;
         }
 
         public static string trUpdatePhotoDb(string strSqTable, string strItem, string strSqCond)
         {
-            string strReturn = string.Empty;
-            strReturn = g1SqLite.trNSqUpdateRowItem(strSqPhotoFile, strSqTable, strItem, strSqCond);
-            return strReturn;
+            return g1SqLite.trNSqUpdateRowItem(strSqPhotoFile, strSqTable, strItem, strSqCond);
         }
 
         public static string trGetAllPhotoTableName()
         {
-            string strReturn = string.Empty;
-            strReturn = g1SqLite.trNSqGetTables(strSqPhotoFile);
-            return strReturn;
+            return g1SqLite.trNSqGetTables(strSqPhotoFile);
         }
 
         public static string trGetCurDateTime(string strOpt)
@@ -1151,12 +1130,10 @@ namespace mivanor
 
         public static string trDeleteCartItem(string strProCode, string strProduct, string strQty)
         {
-            string strTableCart = "cart_User";
-            string strSqFile = strSqSalesFile;
             // Every row with this product code is deleted. The name and quantity arguments do not
             // narrow the match.
             string strWhere = "code='" + trSqEscape(strProCode) + "'";
-            return g1SqLite.trNSqDeleteFromTable(strSqFile, strTableCart, strWhere);
+            return g1SqLite.trNSqDeleteFromTable(strSqSalesFile, "cart_User", strWhere);
         }
 
         public static string trEditCartItem(string strProduct, string strCode, string strUPrice, string strQty, string strSubTotal, string strUom, string strRemark)
@@ -1180,9 +1157,7 @@ namespace mivanor
 
         public static string trDropSqTableSales(string strTableSales)
         {
-            string strReturn = string.Empty;
-            strReturn = g1SqLite.trNSqTableFunction(strSqSalesFile, "drop", strTableSales);
-            return strReturn;
+            return g1SqLite.trNSqTableFunction(strSqSalesFile, "drop", strTableSales);
         }
 
         public static string trGetCartInfo(string strOrderRemark, out double dSubTotal, out List<string> lstCart)
@@ -1355,23 +1330,19 @@ namespace mivanor
 
         public static string trDeleteCartItemPhoto(string strProCode, string strProduct, string strQty)
         {
-            string strTableCart = "cart_User";
-            string strSqFile = strSqSalesFile;
             // Here the second argument is matched against ref2, the paper size, not against a
             // product name.
             string strWhere = "code='" + trSqEscape(strProCode) + "' AND ref2='"+trSqEscape(strProduct)+"'";
-            return g1SqLite.trNSqDeleteFromTable(strSqFile, strTableCart, strWhere);
+            return g1SqLite.trNSqDeleteFromTable(strSqSalesFile, "cart_User", strWhere);
         }
 
         public static string trDeleteOtherUserItemInCart(string strUserId)
         {
-            string strTableCart = "cart_User";
-            string strSqFile = strSqSalesFile;
             // Removes every cart row whose ref4 customer id differs from the one given, so only
             // that customer's lines are kept. This includes rows added by trUpdateCart, which
             // leave ref4 empty.
             string strWhere = "ref4!='" + trSqEscape(strUserId) + "'";
-            return g1SqLite.trNSqDeleteFromTable(strSqFile, strTableCart, strWhere);
+            return g1SqLite.trNSqDeleteFromTable(strSqSalesFile, "cart_User", strWhere);
         }
 
         public static string trInsertReceiptInfoIntoCartItemPhoto(string strReceiptInfo)
@@ -1426,19 +1397,18 @@ namespace mivanor
         {
             // A processing alert has no buttons and cannot be cancelled. The caller must close it
             // with the handle from trShow_Interative.
-            var test = new InteractiveAlertConfig()
+            return new InteractiveAlertConfig()
             {
                 Title = strTitle,
                 Message = strMessage,
                 Style = InteractiveAlertStyle.Processing,
                 IsCancellable = false
             };
-            return test;
         }
 
         public static InteractiveAlertConfig trShowSuccessAlert(string strTitle, string strMessage)
         {
-            var test = new InteractiveAlertConfig()
+            return new InteractiveAlertConfig()
             {
                 Title = strTitle,
                 Message = strMessage,
@@ -1446,12 +1416,11 @@ namespace mivanor
                 OkButton = new InteractiveActionButton(),
                 IsCancellable = false
             };
-            return test;
         }
 
         public static InteractiveAlertConfig trShowErrorAlert(string strTitle, string strMessage)
         {
-            var test = new InteractiveAlertConfig()
+            return new InteractiveAlertConfig()
             {
                 Title = strTitle,
                 Message = strMessage,
@@ -1459,13 +1428,12 @@ namespace mivanor
                 OkButton = new InteractiveActionButton(),
                 IsCancellable = false
             };
-            return test;
         }
 
         public static InteractiveAlertConfig trShowWarningAlert(string strTitle, string strMessage)
         {
             // Only the warning alert can be cancelled and offers both OK and Cancel.
-            var test = new InteractiveAlertConfig()
+            return new InteractiveAlertConfig()
             {
                 Title = strTitle,
                 Message = strMessage,
@@ -1474,7 +1442,6 @@ namespace mivanor
                 CancelButton = new InteractiveActionButton(),
                 IsCancellable = true
             };
-            return test;
         }
 
         public static IDisposable trShow_Interative(InteractiveAlertConfig config)
