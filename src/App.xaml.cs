@@ -53,8 +53,8 @@ namespace mivanor
                             // A push with a title or message is shown again as a local
                             // notification through the shared polling page instance, with its
                             // custom data passed along.
-                            DataPollingPage ogjDataPollingPage = DataPollingPage.GetInstance();
-                            ogjDataPollingPage.trGenerateLocalNotification(e.Title, e.Message, e.CustomData);
+                            DataPollingPage objDataPollingPage = DataPollingPage.GetInstance();
+                            objDataPollingPage.trGenerateLocalNotification(e.Title, e.Message, e.CustomData);
                         }
                     }
 

@@ -169,9 +169,9 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strItem = string.Empty;
-            string strArf = string.Empty;
+            string strValues = string.Empty;
             string[] strArr = new string[] { };
-            int v = 0;
+            int intFieldCount = 0;
             strListData = new List<string>();
             strList = new List<string>();
             string strSqFile = strSqMainFile;
@@ -253,12 +253,12 @@ namespace mivanor
                             // only lines whose type contains "prod" are stored. Lines of other
                             // types are skipped without an error.
                             strArr = strListData[i].Split('|');
-                            v = strArr.Length;
+                            intFieldCount = strArr.Length;
 
                             //insert into info_prod
                             if (strArr[0].Contains("prod"))
                             {
-                                if (v > 18)
+                                if (intFieldCount > 18)
                                 {
                                     
                                     // Fields used: 1 is merchant id, 2 code, 3 name, 4
@@ -293,7 +293,7 @@ namespace mivanor
                                     }
 
                                     strItem = "mercId,code,name,description,category,status,price,qty,uom,promo,promoRate,taxType,taxRate,taxInclude,photo";
-                                    strArf = "'" + trSqEscape(mercId) +
+                                    strValues = "'" + trSqEscape(mercId) +
                                         "','" + trSqEscape(code) +
                                         "','" + trSqEscape(name) +
                                         "','" + trSqEscape(desc) +
@@ -308,7 +308,7 @@ namespace mivanor
                                         "','" + taxRate +
                                         "','" + trSqEscape(taxInc) +
                                         "','" + trSqEscape(photo) + "'";
-                                    strReturn = g1SqLite.trNSqInsertIntoTable(strSqFile, strSqTableProd, strItem, strArf);
+                                    strReturn = g1SqLite.trNSqInsertIntoTable(strSqFile, strSqTableProd, strItem, strValues);
                                     if (strReturn.Contains("Error")) { strList.Add("prod|mercId|" + strReturn); }
                                 }
                                 else
@@ -454,7 +454,7 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strItem = string.Empty;
-            string strArf = string.Empty;
+            string strValues = string.Empty;
             string[] strArr = new string[20];
 
             // Inserts are refused while the active record is locked by a time-out. The lock is
@@ -481,8 +481,8 @@ namespace mivanor
                         strArr[i] = "'" + trSqEscape(strReturn) + "'";
                     }
 
-                    strArf = string.Join(",", strArr);
-                strReturn = g1SqLite.trNSqInsertIntoTable(strSqSalesFile, strSqTable, strItem, strArf);
+                    strValues = string.Join(",", strArr);
+                strReturn = g1SqLite.trNSqInsertIntoTable(strSqSalesFile, strSqTable, strItem, strValues);
             }
             return strReturn;
         }
@@ -831,7 +831,7 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strItem = string.Empty;
-            string strArf = string.Empty;
+            string strValues = string.Empty;
             string[] strArr = new string[20];
 
             strReturn = trCheckTableLock();
@@ -850,8 +850,8 @@ namespace mivanor
                     strArr[i] = "'" + trSqEscape(strReturn) + "'";
                 }
 
-                strArf = string.Join(",", strArr);
-                strReturn = g1SqLite.trNSqInsertIntoTable(strSqPhotoFile, strSqTable, strItem, strArf);
+                strValues = string.Join(",", strArr);
+                strReturn = g1SqLite.trNSqInsertIntoTable(strSqPhotoFile, strSqTable, strItem, strValues);
             }
             return strReturn;
         }
@@ -946,7 +946,7 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strItem = string.Empty;
-            string strArf = string.Empty;
+            string strValues = string.Empty;
             string[] strArr = new string[20];
             string strVal = string.Empty;
             strItem = "code,name,price,unit,total,remark,exPrint,orderTime,server,status,orderCount,gstType,gstTax,gstAmount,ref1,ref2,ref3,ref4,ref5,dateTime";
@@ -968,8 +968,8 @@ namespace mivanor
                 strArr[7] = "'" + trGetCurDateTime("") + "'";
                 strArr[8] = "'" + trSqEscape(strCurUser) + "'";
                 strArr[19] = "'" + trGetCurDateTime("") + "'";
-                strArf = string.Join(",", strArr);
-                strReturn = g1SqLite.trNSqInsertIntoTable(strSqSalesFile, strSqTable, strItem, strArf);
+                strValues = string.Join(",", strArr);
+                strReturn = g1SqLite.trNSqInsertIntoTable(strSqSalesFile, strSqTable, strItem, strValues);
             }
             else
             {
@@ -1104,7 +1104,7 @@ namespace mivanor
         {
             string strReturn = string.Empty;
             string strItem = string.Empty;
-            string strArf = string.Empty;
+            string strValues = string.Empty;
             string[] strArr = new string[20];
 
             strItem = "code,name,price,unit,total,remark,exPrint,orderTime,server,status,orderCount,gstType,gstTax,gstAmount,ref1,ref2,ref3,ref4,ref5,dateTime";
@@ -1123,8 +1123,8 @@ namespace mivanor
                 strReturn = Convert.ToString(LocalArray[i]);
                 strArr[i] = "'" + trSqEscape(strReturn) + "'";
             }
-            strArf = string.Join(",", strArr);
-            strReturn = g1SqLite.trNSqInsertIntoTable(strSqSalesFile, strSqTable, strItem, strArf);
+            strValues = string.Join(",", strArr);
+            strReturn = g1SqLite.trNSqInsertIntoTable(strSqSalesFile, strSqTable, strItem, strValues);
             return strReturn;
         }
 
@@ -1172,7 +1172,7 @@ namespace mivanor
             {
                 if (sqRowHash.Rows.Count > 0)
                 {
-                    double dDouble = 0.0;
+                    double dRowSubTotal = 0.0;
                     DataTable myTable = sqRowHash;
                     for (int i = 0; i < myTable.Rows.Count; i++)
                     {
@@ -1239,9 +1239,9 @@ namespace mivanor
                         // TryParse uses the device's current culture. The subtotal therefore has
                         // to use that culture's decimal separator, or the row is left out of the
                         // sum.
-                        if (double.TryParse(subTotal, out dDouble))
+                        if (double.TryParse(subTotal, out dRowSubTotal))
                         {
-                            dSubTotal = dSubTotal + dDouble;
+                            dSubTotal = dSubTotal + dRowSubTotal;
                         }
                     }
                     // The total is formatted to two decimals, for example 12.5 + 3 becomes
@@ -1328,11 +1328,11 @@ namespace mivanor
             return strReturn;
         }
 
-        public static string trDeleteCartItemPhoto(string strProCode, string strProduct, string strQty)
+        public static string trDeleteCartItemPhoto(string strProCode, string strPaperSize, string strQty)
         {
             // Here the second argument is matched against ref2, the paper size, not against a
             // product name.
-            string strWhere = "code='" + trSqEscape(strProCode) + "' AND ref2='"+trSqEscape(strProduct)+"'";
+            string strWhere = "code='" + trSqEscape(strProCode) + "' AND ref2='"+trSqEscape(strPaperSize)+"'";
             return g1SqLite.trNSqDeleteFromTable(strSqSalesFile, "cart_User", strWhere);
         }
 
