@@ -128,7 +128,7 @@ namespace mivanor
             // The name of this DataTable column is never used when inserting, because inserts read
             // ItemArray by position. Its place as the 11th column is what lines it up with
             // orderCount in the SQL list.
-            dtCartInfo.Columns.Add("oderCount", typeof(string));
+            dtCartInfo.Columns.Add("orderCount", typeof(string));
             dtCartInfo.Columns.Add("gstType", typeof(string));
             dtCartInfo.Columns.Add("gstTax", typeof(string));
             dtCartInfo.Columns.Add("gstAmount", typeof(string));
