@@ -51,11 +51,10 @@ namespace mivanor.Pages.Nav
 
 	    private void OnWhatsappClicked()
 	    {
-		    string strPhone = sInfo.strCSWhatsApp;
-		    trWhatssap(strPhone);
+		    trWhatsApp(sInfo.strCSWhatsApp);
 	    }
 
-	    private async void trWhatssap(string strPhone)
+	    private async void trWhatsApp(string strPhone)
 	    {
 		    // An empty support number shows a toast instead of asking to confirm.
 		    if (string.IsNullOrEmpty(strPhone))
@@ -126,9 +125,7 @@ namespace mivanor.Pages.Nav
 
         private bool trCheckForLoggedIn()
         {
-            bool isLoggedIn = DataPollingPage.GetInstance().IsLoggedIn();                   
-
-            return isLoggedIn;
+            return DataPollingPage.GetInstance().IsLoggedIn();
         }
 
         /// <summary>

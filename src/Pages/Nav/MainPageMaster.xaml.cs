@@ -326,10 +326,10 @@ namespace mivanor.Pages.Nav
                 // The scroll is started but not awaited, so it runs while the section below is
                 // being shown. It targets the last child of the menu, so the expanded section at
                 // the bottom is brought into view.
-                var ch = trMenuSL.Children.LastOrDefault();
-                if (ch != null)
+                var lastChild = trMenuSL.Children.LastOrDefault();
+                if (lastChild != null)
                 {
-                    trNavSV.ScrollToAsync(ch, ScrollToPosition.MakeVisible, true);
+                    trNavSV.ScrollToAsync(lastChild, ScrollToPosition.MakeVisible, true);
                 }
                 trDeveloperInfoMenuSL.IsVisible = true;
                 trDeveloperInfoUpIV.IsVisible = true;
