@@ -107,7 +107,7 @@ namespace mivanor.Pages
             {
                 try
                 {
-                    trNavigateWithWave(item);
+                    trNavigateWithWaze(item);
                 }
                 catch
                 {
@@ -148,10 +148,10 @@ namespace mivanor.Pages
         /// <summary>
         /// navigate=yes asks Waze to start directions rather than just show the spot.
         /// </summary>
-        async void trNavigateWithWave(CompanyNavigation item)
+        async void trNavigateWithWaze(CompanyNavigation item)
         {
-            await Launcher.OpenAsync(new Uri(string.Format(@"https://waze.com/ul?ll=" + item.CompanyLongitude + "," + item.CompanyLatitude
-                                                           + "&navigate=yes")));
+            await Launcher.OpenAsync(new Uri(@"https://waze.com/ul?ll=" + item.CompanyLongitude + "," + item.CompanyLatitude
+                                                           + "&navigate=yes"));
         }
     }
 }

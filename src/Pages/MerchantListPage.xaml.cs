@@ -52,14 +52,14 @@ namespace mivanor.Pages
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
         {
-            var trdft = args.SelectedItem as MerchantListItems;
-            if (trdft == null)
+            var merchantItem = args.SelectedItem as MerchantListItems;
+            if (merchantItem == null)
                 return;
 
             try {
                 // Not awaited: the async void method returns at its first await, so exceptions
                 // thrown after the action sheet opens are not caught here.
-                OnItem_ClickExecution(trdft);
+                OnItem_ClickExecution(merchantItem);
             }
             catch (Exception ex) {
                 
@@ -90,10 +90,10 @@ namespace mivanor.Pages
             {
                 if (!string.IsNullOrEmpty(item.Phone))
                 {
-                    var phoneCallTask = CrossMessaging.Current.PhoneDialer;
+                    var phoneDialer = CrossMessaging.Current.PhoneDialer;
 
-                    if (phoneCallTask.CanMakePhoneCall)
-                        phoneCallTask.MakePhoneCall(item.Phone, null);
+                    if (phoneDialer.CanMakePhoneCall)
+                        phoneDialer.MakePhoneCall(item.Phone, null);
                     else
                         braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error",
                             "This device cannot support to make a call!"));
@@ -113,7 +113,7 @@ namespace mivanor.Pages
                 // sees exceptions raised synchronously by the call.
                 try
                 {
-                    trNavigateWithWave();
+                    trNavigateWithWaze();
                 }
                 catch {
                     braviNexClass.trShow_Interative(
@@ -136,10 +136,10 @@ namespace mivanor.Pages
             }
         }
 
-        void trNavigateWithWave() {
+        void trNavigateWithWaze() {
             // Coordinates are given as latitude first, then longitude, as Waze's ll parameter
             // expects.
-            Device.OpenUri(new Uri(string.Format("https://waze.com/ul?q=" + Address + "&ll=" + Latitude + "," + Longitude + "&navigate=yes")));
+            Device.OpenUri(new Uri("https://waze.com/ul?q=" + Address + "&ll=" + Latitude + "," + Longitude + "&navigate=yes"));
         }
     }
 }

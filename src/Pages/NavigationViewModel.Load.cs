@@ -36,7 +36,7 @@ namespace mivanor.Pages
             }
             catch (Exception e)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", e.Message.ToString()));
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", e.Message));
             }
             finally
             {
@@ -48,19 +48,19 @@ namespace mivanor.Pages
         private void trLoadFakeInfo()
         {
             string strImg = strImage;
-            ImageSource i;
+            ImageSource imgSource;
             if (vellaNixCore.trBase64Check(strImg))
             {
                 // The stream is built lazily by the factory each time the image loads, so the
                 // base64 text is decoded at that point, not here.
-                i = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(strImg)));
+                imgSource = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(strImg)));
             }
             else
             {
-                i = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(braviNexClass.strImageNotFound)));
+                imgSource = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(braviNexClass.strImageNotFound)));
             }
             // CompanyImage keeps the raw string even when the fallback picture is shown.
-            Items.Add(new CompanyNavigation { Image=i, CompanyImage= strImg, CompanyName = "Your Company Name", CompanyRegNo = "(Reg No)", CompanyAddress = "You Company street, 10150 Georgetown, Pulau Pinnang, Malaysia", CompanyContactNumber = "+604-1111 0000", CompanyLongitude = Longitude, CompanyLatitude = Latitude });
+            Items.Add(new CompanyNavigation { Image=imgSource, CompanyImage= strImg, CompanyName = "Your Company Name", CompanyRegNo = "(Reg No)", CompanyAddress = "You Company street, 10150 Georgetown, Pulau Pinnang, Malaysia", CompanyContactNumber = "+604-1111 0000", CompanyLongitude = Longitude, CompanyLatitude = Latitude });
         }
     }
 }

@@ -79,7 +79,7 @@ namespace mivanor.ViewModels
             {
                 // Any failure is shown to the user as an error alert instead of escaping the
                 // command.
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", ex.Message.ToString()));
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", ex.Message));
             }
             finally
             {
@@ -93,15 +93,14 @@ namespace mivanor.ViewModels
         /// </summary>
         private void trLoadFakeInfo()
         {
-            MerchantListItems Item = new MerchantListItems
+            Items.Add(new MerchantListItems
             {
-                ImageSource = (ImageSource)"cyletor_appicon.png",
+                ImageSource = "cyletor_appicon.png",
                 Name = "Your Company Name",
                 RegistrationNo = "(Reg No)",
                 Address = "Your Company street, 10150 Georgetown, Pulau Pinang, Malaysia",
                 Phone = "+604 - 1111 0000"
-            };
-            Items.Add(Item);
+            });
         }
 
     }
