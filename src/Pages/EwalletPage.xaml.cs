@@ -43,8 +43,7 @@ namespace mivanor.Pages
             // do not linger when the reply lists fewer.
             vellaNixCore.vellaNixCore.dicWallet.Clear();
 
-            var alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.Processing, AppResources.AppResources.DownloadEwallet);
-            var alert = braviNexClass.trShow_Interative(alertConfig);
+            var alert = braviNexClass.trShow_Interative(braviNexClass.trShowLoadingAlert(AppResources.AppResources.Processing, AppResources.AppResources.DownloadEwallet));
 
             // strAction and strRef3 are shared static request fields read by trSendToG1Server.
             // They must be set before the send call.
@@ -79,8 +78,7 @@ namespace mivanor.Pages
             {
                 // The raw server reply is shown, not strErr. When parsing fails on a
                 // "Success"-less reply, the user sees the full response text.
-                var errorConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(errorConfig);
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
             }
 
             alert.Dispose();
@@ -130,10 +128,10 @@ namespace mivanor.Pages
                                     JObject obj2 = (JObject)item2;
                                     code = name = description = category = key = photo = string.Empty;
 
-                                    foreach (var items in obj2)
+                                    foreach (var entry in obj2)
                                     {
-                                        string strKey = items.Key;
-                                        string stringValue = items.Value.ToString();
+                                        string strKey = entry.Key;
+                                        string stringValue = entry.Value.ToString();
 
                                         if (strKey == "code")
                                             code = stringValue;
@@ -281,21 +279,20 @@ namespace mivanor.Pages
             var strAmount = trAmountET.Text;
             var strRemark = trReferenceET.Text;
 
-            double intAmount;
+            double dAmount;
             // Only positive numbers are accepted. The amount is reformatted to two decimals, so
             // "5" becomes "5.00" and "12.345" becomes "12.35". Parsing uses the device culture;
             // the amount sent always has a '.' decimal point.
             if (!string.IsNullOrEmpty(strAmount) &&
-                double.TryParse(strAmount, out intAmount)
-                && intAmount > 0)
+                double.TryParse(strAmount, out dAmount)
+                && dAmount > 0)
             {
-                strAmount = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.00}", intAmount);
+                strAmount = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.00}", dAmount);
                 await trPerformTransaction(currentSelection, strAmount, strRemark);
             }
             else
             {
-                var alertConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidAmount);
-                braviNexClass.trShow_Interative(alertConfig); ;
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidAmount));
             }
             // The selection is cleared afterwards so the same product can be tapped again.
             // Otherwise SelectionChanged would not fire on a repeat tap.
@@ -311,8 +308,7 @@ namespace mivanor.Pages
         {
             string strReturn = string.Empty;
 
-            var alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.ProcessingTransaction, "");
-            var loadAlert = braviNexClass.trShow_Interative(alertConfig);
+            var loadAlert = braviNexClass.trShow_Interative(braviNexClass.trShowLoadingAlert(AppResources.AppResources.ProcessingTransaction, ""));
 
             strAction = "mercEpayTransCtrl";
             // The remark is read from the entry again here rather than taken from the strRemark
@@ -338,14 +334,12 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    var alertConfig1 = braviNexClass.trShowErrorAlert(transInfo.txnRes, transInfo.txnErr);
-                    braviNexClass.trShow_Interative(alertConfig1);
+                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(transInfo.txnRes, transInfo.txnErr));
                 }
             }
             else
             {
-                var alertConfig1 = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.TransactionFail);
-                braviNexClass.trShow_Interative(alertConfig1);
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.TransactionFail));
             }
 
             loadAlert.Dispose();
@@ -377,11 +371,7 @@ namespace mivanor.Pages
                 strTempList.Add("\"remark\":" + JsonConvert.ToString(strRemark));
             }
 
-            string strOut = string.Empty;
-
-            strOut = "{" + String.Join(",", strTempList) + "}";
-
-            return (strOut);
+            return "{" + String.Join(",", strTempList) + "}";
         }
 
         bool trParseForTransactionReturn(string strInput, out clsTransactionInfo Return)
@@ -404,7 +394,6 @@ namespace mivanor.Pages
                 }
                 catch (Exception ex)
                 {
-                    string strErr = "Error: Fail to parse notification details return. " + ex.Message;
                     return false;
                 }
             }

@@ -97,8 +97,7 @@ namespace mivanor.Pages
         {
 
             string strReturn = string.Empty;
-            var loadAlertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.CheckingTransaction, "");
-            var loadAlert = braviNexClass.trShow_Interative(loadAlertConfig);
+            var loadAlert = braviNexClass.trShow_Interative(braviNexClass.trShowLoadingAlert(AppResources.AppResources.CheckingTransaction, ""));
                  
             vellaNixCore.vellaNixCore.strAction = "mercEpayTransCtrl";
             vellaNixCore.vellaNixCore.trGetOrderId(vellaNixCore.vellaNixCore.strMercId.Replace("M", ""));
@@ -195,8 +194,6 @@ namespace mivanor.Pages
                 }
                 catch (Exception err)
                 {
-                    string strError = "Error: Fail to parse notification details return. " + err.Message;
-
                     return false;
                 }
             }
@@ -228,7 +225,7 @@ namespace mivanor.Pages
             string strWallet = _wallet.strName;
             try
             {
-                var img = DependencyService.Get<mivanor.Interface.IScreenshotService>().Capture();
+                DependencyService.Get<mivanor.Interface.IScreenshotService>().Capture();
                 var config = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Saved, AppResources.AppResources.QRCodeSaved);
 
 
@@ -245,7 +242,7 @@ namespace mivanor.Pages
                         // by package name. Any other platform does nothing.
                         switch(Device.RuntimePlatform){
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(BoostAppIOS)));
+                                Launcher.OpenAsync(new Uri(BoostAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(BoostAppDroid);
@@ -257,7 +254,7 @@ namespace mivanor.Pages
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(TouchNGoAppIOS)));
+                                Launcher.OpenAsync(new Uri(TouchNGoAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(TouchNGoAppDroid);
@@ -269,7 +266,7 @@ namespace mivanor.Pages
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(KiplePayAppIOS)));
+                                Launcher.OpenAsync(new Uri(KiplePayAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(KiplePayAppDroid);
@@ -282,7 +279,7 @@ namespace mivanor.Pages
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(MCashAppIOS)));
+                                Launcher.OpenAsync(new Uri(MCashAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(MCashAppDroid);
@@ -294,7 +291,7 @@ namespace mivanor.Pages
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(WechatAppIOS)));
+                                Launcher.OpenAsync(new Uri(WechatAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(WechatAppDroid);
@@ -306,7 +303,7 @@ namespace mivanor.Pages
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(AlipayAppIOS)));
+                                Launcher.OpenAsync(new Uri(AlipayAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(AlipayAppDroid);
@@ -319,7 +316,7 @@ namespace mivanor.Pages
                         switch (Device.RuntimePlatform)
                         {
                             case Device.iOS:
-                                Launcher.OpenAsync(new Uri(String.Format(MaybankQRAppIOS)));
+                                Launcher.OpenAsync(new Uri(MaybankQRAppIOS));
                                 break;
                             case Device.Android:
                                 DependencyService.Get<mivanor.Interface.IOpenApp>().OpenExternalApp(MaybankQRAppDroid);
