@@ -68,8 +68,7 @@ namespace mivanor.Pages
 
                     if (IsURI)
                     {
-                        MainPageDetail mainpage = MainPageDetail.GetInstance();
-                        mainpage.trShowWebView(result.Text);
+                        MainPageDetail.GetInstance().trShowWebView(result.Text);
                         // The web view is told to load the link before this page is popped, so the
                         // detail page already has it when it shows again.
                         await Navigation.PopAsync();
