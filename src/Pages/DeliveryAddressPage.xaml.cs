@@ -20,13 +20,6 @@ namespace mivanor.Pages
 
         private DataTable sqRowHash = new DataTable();
 
-        private string _strName = string.Empty;
-        private string _strAdd1 = string.Empty;
-        private string _strAdd2 = string.Empty;
-        private string _strPostcode = string.Empty;
-        private string _strState = string.Empty;
-        private string _strCountry = string.Empty;
-
         public DeliveryAddressPage()
         {
             InitializeComponent();
@@ -84,8 +77,8 @@ namespace mivanor.Pages
             vellaNixCore.vellaNixCore.strMethod = "uidpass";
             vellaNixCore.vellaNixCore.strRemark = "";
 
-            var i = braviNexClass.trShowLoadingAlert(AppResources.AppResources.LoadingUserProfile, "");
-            var alert = braviNexClass.trShow_Interative(i);
+            var alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.LoadingUserProfile, "");
+            var alert = braviNexClass.trShow_Interative(alertConfig);
 
             // The server call runs off the UI thread with a 15 argument; the loading alert is
             // disposed only after it returns, so it stays up for the whole wait.
@@ -116,8 +109,8 @@ namespace mivanor.Pages
             }
             else
             {
-                i = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(i);
+                alertConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
+                braviNexClass.trShow_Interative(alertConfig);
             }
 
             return strReturn;
@@ -375,14 +368,12 @@ namespace mivanor.Pages
             // The delivery details travel to the cart as a Base64 form of strDeliveryInfo, so
             // trPrepareDeliveryInfo must run before this call or the previous page visit's details
             // (or an empty string) get stored.
-            string strRemark = vellaNixCore.vellaNixCore.trEncodeToBase64(strDeliveryInfo);
-
-            string strName = "orderInfo";
+            string strRef3 = vellaNixCore.vellaNixCore.trEncodeToBase64(strDeliveryInfo);
 
             // The order id is passed as the product name and "orderInfo" as the code, so the cart
             // holds at most one delivery row: a second confirm finds the "orderInfo" code and
             // overwrites its ref3 instead of adding a row.
-            trAddToCartExecution(strOrderId, strName, "0.00", "0", "0.00", "nil", "", strRemark);
+            trAddToCartExecution(strOrderId, "orderInfo", "0.00", "0", "0.00", "nil", "", strRef3);
         }
 
         /// <summary>
