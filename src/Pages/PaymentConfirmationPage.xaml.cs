@@ -19,10 +19,6 @@ namespace mivanor.Pages
 
         bool boolPaymentCB = false;
 
-        string strMsg = string.Empty;
-
-        string strCurOrdId = string.Empty;
-
         public PaymentConfirmationPage(string strAction)
         {
             InitializeComponent();
@@ -272,9 +268,7 @@ namespace mivanor.Pages
 
             if (strAction == "new")
             {
-                string strNewDeliveryInfo = DeliveryAddressPage.strDeliveryInfo;
-
-                if (trParseForDeliveryInfo(strNewDeliveryInfo, out Class.clsDeliveryInfo dataReturn))
+                if (trParseForDeliveryInfo(DeliveryAddressPage.strDeliveryInfo, out Class.clsDeliveryInfo dataReturn))
                 {
                     trRecipientET.Text = dataReturn.recipient;
                     trEmailET.Text = dataReturn.email;
@@ -317,47 +311,44 @@ namespace mivanor.Pages
                     {
                         // A value that is not Base64 is reported to the user. A value that is
                         // Base64 but not valid JSON is dropped without any message.
-                        var alert_banking_transaction_result = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
+                        var alert_delivery_info_error = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             "Invalid delivery information.");
-                        braviNexClass.trShow_Interative(alert_banking_transaction_result);
+                        braviNexClass.trShow_Interative(alert_delivery_info_error);
                     }
                 }
                 else
                 {
-                    var alert_banking_transaction_result = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
+                    var alert_delivery_info_error = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             "Delivery information not found.");
-                        braviNexClass.trShow_Interative(alert_banking_transaction_result);
+                        braviNexClass.trShow_Interative(alert_delivery_info_error);
                 }
             }
             else
             {
-                var alert_banking_transaction_result = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
+                var alert_delivery_info_error = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             strReturn);
-                        braviNexClass.trShow_Interative(alert_banking_transaction_result);
+                        braviNexClass.trShow_Interative(alert_delivery_info_error);
             }
         }
 
         /// <summary>
-        /// Returns false on input that starts with "Error" or on JSON that cannot be parsed. Return
+        /// Returns false on input that starts with "Error" or on JSON that cannot be parsed. dataReturn
         /// is never left unassigned, so callers only read its fields after a true result.
         /// </summary>
-        private bool trParseForDeliveryInfo(string strInput, out Class.clsDeliveryInfo Return)
+        private bool trParseForDeliveryInfo(string strInput, out Class.clsDeliveryInfo dataReturn)
         {
-            string strRes = string.Empty;
-
-            Return = new Class.clsDeliveryInfo();
+            dataReturn = new Class.clsDeliveryInfo();
 
             if (strInput.StartsWith("Error") == false)
             {
                 try
                 {
-                    Return = Newtonsoft.Json.JsonConvert.DeserializeObject<Class.clsDeliveryInfo>(strInput);
+                    dataReturn = Newtonsoft.Json.JsonConvert.DeserializeObject<Class.clsDeliveryInfo>(strInput);
 
                     return true;
                 }
-                catch (Exception exc)
+                catch (Exception)
                 {
-                    strRes = "Error: Fail to parse delivery details . " + exc.Message;
                     return false;
                 }
             }
@@ -378,8 +369,8 @@ namespace mivanor.Pages
 
             if (trCheckInfo(out strErr) == false)
             {
-                var alert_banking_transaction_result = braviNexClass.trShowErrorAlert("Error", strErr);
-                braviNexClass.trShow_Interative(alert_banking_transaction_result);
+                var alert_invalid_info = braviNexClass.trShowErrorAlert("Error", strErr);
+                braviNexClass.trShow_Interative(alert_invalid_info);
 
                 return;
             }
