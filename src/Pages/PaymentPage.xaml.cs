@@ -25,20 +25,17 @@ namespace mivanor.Pages
         }
         private async void DisplayWebView_Manual()
         {
-            string strUrl = vellaNixCore.vellaNixCore.strUrlPayment;
-            trPaymentWV.Source = strUrl;
+            trPaymentWV.Source = vellaNixCore.vellaNixCore.strUrlPayment;
         }
         private async void DisplayWebView_Auto()
         {
-            string strUrl = trGetUrl();
-            trPaymentWV.Source = strUrl;
+            trPaymentWV.Source = trGetUrl();
         }
         public string trGetUrl()
         {
-            string strGetValue = string.Empty;
             string qString = string.Empty;
             List<string> qStrings = new List<string>();
-            string tmpUrl = vellaNixCore.vellaNixCore.strUrlPaymentCGI;
+            string strBaseUrl = vellaNixCore.vellaNixCore.strUrlPaymentCGI;
             qStrings.Add("mId=" + trEncode(vellaNixCore.vellaNixCore.strMercId));
             qStrings.Add("mCode=" + trEncode(vellaNixCore.vellaNixCore.strCCode));
             qStrings.Add("mKey=" + trEncode(vellaNixCore.vellaNixCore.strMercHid));
@@ -53,11 +50,11 @@ namespace mivanor.Pages
             qStrings.Add("pCustName=" + trEncode(mivanor.Class.g1Gateway.strTxnName));
             qStrings.Add("pCustEmail=" + trEncode(mivanor.Class.g1Gateway.strTxnEmail));
             qStrings.Add("pCustPhone=" + trEncode(mivanor.Class.g1Gateway.strTxnPhone));
-            qString = String.Join("&", qStrings.ToArray());
+            qString = String.Join("&", qStrings);
 
             // Assumes the base address carries no query string of its own; one already containing
             // '?' would get a second '?'.
-            return tmpUrl + "?" + qString;
+            return strBaseUrl + "?" + qString;
         }
 
         private static string trEncode(object objValue)
