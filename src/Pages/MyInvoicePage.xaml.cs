@@ -103,8 +103,6 @@ namespace mivanor.Pages
         void trSearchBut_OnClick(System.Object sender, System.EventArgs e)
         {
 
-            string strAlertMessage = string.Empty;
-
             // Equal dates are allowed, giving a single-day range.
             if (trStartDate.Date <= trEndDate.Date)
             {
@@ -115,8 +113,7 @@ namespace mivanor.Pages
             }
             else
             {
-                strAlertMessage = AppResources.AppResources.InvalidDateRange;
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strAlertMessage));
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidDateRange));
             }
         }
 
@@ -135,7 +132,7 @@ namespace mivanor.Pages
             // disposed only after the call completes.
             await Task.Run(async () =>
             {
-                strReturn = await trGetOrderDetails(strDocNo);
+                strReturn = await trGetInvoiceDetails(strDocNo);
             });
 
             alert.Dispose();
@@ -143,7 +140,7 @@ namespace mivanor.Pages
             return strReturn;
         }
 
-        private async Task<string> trGetOrderDetails(string strDoNo)
+        private async Task<string> trGetInvoiceDetails(string strDocNo)
         {
             string strResult = String.Empty;
             string[] strArray = new string[] { };
@@ -151,8 +148,8 @@ namespace mivanor.Pages
             // These shared static fields form the request that trSendToG1Server sends, so they are
             // all set before the call; "nil" marks unused filters.
             vellaNixCore.vellaNixCore.strAction = "custGetInvoiceInfo";
-            vellaNixCore.vellaNixCore.strPItem = strDoNo;
-            vellaNixCore.vellaNixCore.strRemark = "dateFrom=nil;dateTo=nil;status=nil;custId=" + vellaNixCore.vellaNixCore.strUserId + ";targetId=" + vellaNixCore.vellaNixCore.strMercId + ";docId=" + strDoNo + ";reportType=iDetail;opt=nil";
+            vellaNixCore.vellaNixCore.strPItem = strDocNo;
+            vellaNixCore.vellaNixCore.strRemark = "dateFrom=nil;dateTo=nil;status=nil;custId=" + vellaNixCore.vellaNixCore.strUserId + ";targetId=" + vellaNixCore.vellaNixCore.strMercId + ";docId=" + strDocNo + ";reportType=iDetail;opt=nil";
 
             strResult = await vellaNixCore.vellaNixCore.trSendToG1Server(15);
 
@@ -180,7 +177,7 @@ namespace mivanor.Pages
                         // The payload is the eighth '|'-separated field of the "data:" line,
                         // Base64-encoded; "_break_" markers in it become CRLF line breaks for the
                         // detail page.
-                        strResult = vellaNixCore.vellaNixCore.trDecodeFromBase64(strArray[7].ToString());
+                        strResult = vellaNixCore.vellaNixCore.trDecodeFromBase64(strArray[7]);
                         strResult = strResult.Replace("_break_", "\r\n");
                         
                     }

@@ -80,7 +80,6 @@ namespace mivanor.Pages
 
         private void trSearchBut_OnClick(object sender, EventArgs e)
         {
-            string strError = string.Empty;
             // Equal dates are allowed, giving a single-day range; a start after the end shows an
             // alert and leaves the current list unchanged.
             if (trStartDate.Date <= trEndDate.Date)
@@ -91,8 +90,7 @@ namespace mivanor.Pages
             }
             else
             {
-                strError = AppResources.AppResources.InvalidDateRange;
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strError));
+                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidDateRange));
             }
         }
 
@@ -114,7 +112,7 @@ namespace mivanor.Pages
             return strReturn;
         }
 
-        private async Task<string> trGetOrderDetails(string strDoNo)
+        private async Task<string> trGetOrderDetails(string strDocNo)
         {
             string strGetResult = string.Empty;
             string[] data;
@@ -126,9 +124,9 @@ namespace mivanor.Pages
             // The detail page reads the customer and document IDs from these static fields, so
             // they are set before it is pushed.
             MyOrderDetailPage.strCustID = strUserId;
-            MyOrderDetailPage.strDocID = strDoNo;
+            MyOrderDetailPage.strDocID = strDocNo;
             vellaNixCore.vellaNixCore.strRemark = "dateFrom=nil;dateTo=nil;status=nil;custId=" +
-                    strUserId + ";targetId=" + vellaNixCore.vellaNixCore.strMercId + ";docId=" + strDoNo + ";reportType=iDetail";
+                    strUserId + ";targetId=" + vellaNixCore.vellaNixCore.strMercId + ";docId=" + strDocNo + ";reportType=iDetail";
 
             strGetResult = await vellaNixCore.vellaNixCore.trSendToG1Server(15);
             if (strGetResult.Contains("Done"))
@@ -151,7 +149,7 @@ namespace mivanor.Pages
                         // The detail payload is taken from the eighth '|'-separated field of the
                         // last line containing "data:", Base64-decoded, and its "_break_" markers
                         // become CRLF line breaks.
-                        strGetResult = vellaNixCore.vellaNixCore.trDecodeFromBase64(data[7].ToString());
+                        strGetResult = vellaNixCore.vellaNixCore.trDecodeFromBase64(data[7]);
                         strGetResult = strGetResult.Replace("_break_", "\r\n");
                     }
                     else
