@@ -43,8 +43,6 @@ namespace mivanor.ViewModels
             }
         }
 
-        DataTable sqRowHash = new DataTable();
-
         public MyInvoiceViewModel()
         {
             Items = new ObservableCollection<InvoiceItem>();
@@ -69,7 +67,7 @@ namespace mivanor.ViewModels
                 string strDateFrom = trChangeDateFormat(MyInvoicePage.strStartDate);
                 string strDateTo = trChangeDateFormat(MyInvoicePage.strEndDate);
 
-                await trPreviewOrderExecution(strDateFrom, strDateTo);
+                await trPreviewInvoiceExecution(strDateFrom, strDateTo);
             }
             catch (Exception ex)
             {
@@ -89,7 +87,6 @@ namespace mivanor.ViewModels
         {
             //Input : 22/4/2022
             //Output : 2022-04-22
-            string strReturn = string.Empty;
             string[] strInputArray = new string[] { };
             strInputArray = strInput.Split('/');
             if (strInputArray[0].Length == 1)
@@ -100,13 +97,12 @@ namespace mivanor.ViewModels
             {
                 strInputArray[1] = "0" + strInputArray[1];
             }
-            strReturn = strInputArray[2] + "-" + strInputArray[1] + "-" + strInputArray[0];
-            return strReturn;
+            return strInputArray[2] + "-" + strInputArray[1] + "-" + strInputArray[0];
         }
 
-        private async Task<string> trPreviewOrderExecution(string strDateFrom, string strDateTo)
+        private async Task<string> trPreviewInvoiceExecution(string strDateFrom, string strDateTo)
         {
-            List<string> strOrderList = new List<string>();
+            List<string> strInvoiceList = new List<string>();
             string strReturn = string.Empty;
 
             // The request is sent through shared static fields, so strAction and strRemark must
@@ -146,7 +142,7 @@ namespace mivanor.ViewModels
                         // one invoice record.
                         for (int i = 1; i < strLVProcessArray.Length; i++)
                         {
-                            strOrderList.Add(strLVProcessArray[i].ToString());
+                            strInvoiceList.Add(strLVProcessArray[i]);
                         }
 
                         // The count includes that skipped leading field, so it is one more than
@@ -160,7 +156,7 @@ namespace mivanor.ViewModels
 
                     if (strReturn.StartsWith("Done"))
                     {
-                        foreach (var item in strOrderList)
+                        foreach (var item in strInvoiceList)
                         {
                             // A record is reqNo|merchantName|status|merchantId|date|amount. A date
                             // like "2022-04-22_10:00" is shown only up to the '_'. A record with
@@ -170,7 +166,6 @@ namespace mivanor.ViewModels
                             string strReqNo = string.Empty;
                             string strStatus = string.Empty;
                             string strMerchName = string.Empty;
-                            string strMerchId = string.Empty;
                             string strItemDt = string.Empty;
                             string strItemAmt = string.Empty;
 
@@ -179,7 +174,6 @@ namespace mivanor.ViewModels
                                 strReqNo = strData[0];
                                 strMerchName = strData[1];
                                 strStatus = strData[2];
-                                strMerchId = strData[3];
                                 strItemDt = strData[4];
                                 if (strItemDt.Contains("_"))
                                 {
@@ -189,8 +183,8 @@ namespace mivanor.ViewModels
                             }
 
                             //Image
-                            byte[] Base64StreamHTTP = System.Convert.FromBase64String(braviNexClass.strImageInvoice);
-                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(Base64StreamHTTP));
+                            byte[] Base64Stream = System.Convert.FromBase64String(braviNexClass.strImageInvoice);
+                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(Base64Stream));
 
                             // Every invoice row uses the same fixed image from strImageInvoice.
                             InvoiceItem row = new InvoiceItem
@@ -232,9 +226,8 @@ namespace mivanor.ViewModels
             strDocId = "nil";
             strReportType = "iListing";
 
-            string strMyBookingsSearch = "dateFrom=" + strDateFrom + ";dateTo=" + strDateTo + ";status=" + strStatus +
+            return "dateFrom=" + strDateFrom + ";dateTo=" + strDateTo + ";status=" + strStatus +
             ";custId=" + strSearchUserId + ";targetId=" + strTargetID + ";docId=" + strDocId + ";reportType=" + strReportType;
-            return strMyBookingsSearch;
         }
 
     }

@@ -26,13 +26,13 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return mw;
+                return _Items;
             }
             set
             {
-                if (object.Equals(mw, value))
+                if (object.Equals(_Items, value))
                     return;
-                mw = value;
+                _Items = value;
                 OnPropertyChanged("Items");
             }
         }
@@ -41,18 +41,16 @@ namespace mivanor.ViewModels
         {
             get
             {
-                return mx;
+                return _LoadItemsCommand;
             }
             set
             {
-                if (object.Equals(mx, value))
+                if (object.Equals(_LoadItemsCommand, value))
                     return;
-                mx = value;
+                _LoadItemsCommand = value;
                 OnPropertyChanged("LoadItemsCommand");
             }
         }
-
-        DataTable sqRowHash = new DataTable();
 
         public MyOrderViewModel()
         {
@@ -100,8 +98,6 @@ namespace mivanor.ViewModels
         /// </summary>
         private string trChangeDateFormat(string strInput)
         {
-            string strReturn = string.Empty;
-
             string[] strSplit = new string[] { };
             strSplit = strInput.Split('/');
 
@@ -165,7 +161,7 @@ namespace mivanor.ViewModels
                         {
                             if (string.IsNullOrEmpty(strSplit[i]))
                                 continue;
-                            strOrderList.Add(strSplit[i].ToString());
+                            strOrderList.Add(strSplit[i]);
                         }
 
                         // The count includes the skipped first part and any empty entries, so it
@@ -183,7 +179,7 @@ namespace mivanor.ViewModels
                         {
                             string[] strSplit2 = strOrder.Split('|');
 
-                            string strOID = string.Empty, strOwner = string.Empty, strStatus = string.Empty, strDO = string.Empty,
+                            string strOID = string.Empty, strOwner = string.Empty, strStatus = string.Empty,
                                 strDocDate = string.Empty, strValue = string.Empty;
 
                             // Rows with fewer than five fields are still added, with empty text in
@@ -193,7 +189,6 @@ namespace mivanor.ViewModels
                                 strOID = strSplit2[0];
                                 strOwner = strSplit2[1];
                                 strStatus = strSplit2[2];
-                                strDO = strSplit2[3];
                                 strDocDate = strSplit2[4];
                                 // Keeps only the part of the document date before the first '_'.
                                 if (strDocDate.Contains("_"))
@@ -232,7 +227,7 @@ namespace mivanor.ViewModels
         /// </summary>
         private string trSearchFilter(string strDateFrom, string strDateTo)
         {
-            string strReturn = string.Empty, strSelected = string.Empty, strDO = string.Empty, strCustomerId = string.Empty,
+            string strSelected = string.Empty, strCustomerId = string.Empty,
                 strMerchantId = string.Empty, strDocId = string.Empty, strReportType = string.Empty;
 
             strSelected = "nil";
@@ -243,9 +238,7 @@ namespace mivanor.ViewModels
             strReportType = "iListing";
 
             //Open Search Filter
-            strReturn = "dateFrom=" + strDateFrom + ";dateTo=" + strDateTo + ";status=" + strSelected + ";custId=" + strCustomerId + ";targetId=" + strMerchantId + ";docId=" + strDocId + ";reportType=" + strReportType;
-
-            return strReturn;
+            return "dateFrom=" + strDateFrom + ";dateTo=" + strDateTo + ";status=" + strSelected + ";custId=" + strCustomerId + ";targetId=" + strMerchantId + ";docId=" + strDocId + ";reportType=" + strReportType;
         }
 
         private IDisposable trShow_Interative(InteractiveAlertConfig config)
@@ -253,7 +246,7 @@ namespace mivanor.ViewModels
             return InteractiveAlerts.Instance.ShowAlert(config);
         }
 
-        ObservableCollection<OrderItem> mw;
-        Command mx;
+        ObservableCollection<OrderItem> _Items;
+        Command _LoadItemsCommand;
     }
 }
