@@ -1144,7 +1144,7 @@ namespace mivanor
                 "',price='"+trSqEscape(strUPrice)+"'";
             // All cart rows that share the code are edited together.
             string strWhere = "code='"+trSqEscape(strCode)+"'";
-            strReturn = g1SqLite.trNSqUpdateIntoTable01(strSqSalesFile, strTableCart, strItem, strWhere);
+            strReturn = g1SqLite.trNSqUpdateIntoTable(strSqSalesFile, strTableCart, strItem, strWhere);
             if (strReturn.StartsWith("Done")) {
                 strReturn = "Done: Cart item edited.";
             }
@@ -1316,7 +1316,7 @@ namespace mivanor
             // A photo cart line is identified by paper type (code), paper size (ref2) and customer
             // (ref4) together. All three must match for the update to apply.
             string strWhere = "code='" + trSqEscape(strPaperType) + "' AND ref2='" + trSqEscape(strPaperSize) + "' AND ref4='"+trSqEscape(strCustId)+"'";
-            strReturn = g1SqLite.trNSqUpdateIntoTable01(strSqSalesFile, strTableCart, strItem, strWhere);
+            strReturn = g1SqLite.trNSqUpdateIntoTable(strSqSalesFile, strTableCart, strItem, strWhere);
             if (strReturn.StartsWith("Done"))
             {
                 strReturn = "Done: Cart item edited.";
@@ -1353,7 +1353,7 @@ namespace mivanor
             // Receipt text is stored in the exPrint column of the row whose code is orderInfo. If
             // there is no such row, nothing is updated.
             string strWhere = "code='orderInfo'";
-            strReturn = g1SqLite.trNSqUpdateIntoTable01(strSqSalesFile, strTableCart, strItem, strWhere);
+            strReturn = g1SqLite.trNSqUpdateIntoTable(strSqSalesFile, strTableCart, strItem, strWhere);
             if (strReturn.StartsWith("Done"))
             {
                 strReturn = "Done: Cart item edited.";
@@ -1396,7 +1396,7 @@ namespace mivanor
         public static InteractiveAlertConfig trShowLoadingAlert(string strTitle,string strMessage)
         {
             // A processing alert has no buttons and cannot be cancelled. The caller must close it
-            // with the handle from trShow_Interative.
+            // with the handle from trShowInteractive.
             return new InteractiveAlertConfig()
             {
                 Title = strTitle,
@@ -1444,7 +1444,7 @@ namespace mivanor
             };
         }
 
-        public static IDisposable trShow_Interative(InteractiveAlertConfig config)
+        public static IDisposable trShowInteractive(InteractiveAlertConfig config)
         {
             // Disposing the returned handle closes the alert.
             return InteractiveAlerts.Instance.ShowAlert(config);

@@ -73,7 +73,7 @@ namespace mivanor.Pages
             if (phoneDialer.CanMakePhoneCall)
                 phoneDialer.MakePhoneCall(trCallTV.Text, null);
             else
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                     AppResources.AppResources.DeviceNotSupport));
         }
 
@@ -85,7 +85,7 @@ namespace mivanor.Pages
             }
             catch (Exception)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                     AppResources.AppResources.FacebookNotFound));
             }
         }

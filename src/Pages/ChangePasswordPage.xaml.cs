@@ -126,11 +126,11 @@ namespace mivanor.Pages
                 if (strResultTemp.StartsWith("Done"))
                     await trSaveNewPassword();
                 else if (strResultTemp.StartsWith(AppResources.AppResources.Error))
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strResultTemp));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strResultTemp));
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 
@@ -173,7 +173,7 @@ namespace mivanor.Pages
 
         private void trPopErr(string strErrMsg)
         {
-            braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strErrMsg));
+            braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strErrMsg));
         }
 
         private async Task trSaveNewPassword()
@@ -188,7 +188,7 @@ namespace mivanor.Pages
             vellaNixCore.vellaNixCore.strAgentPass = strNewPass;
 
             InteractiveAlertConfig alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.SavingNewPassword, "");
-            var alert = braviNexClass.trShow_Interative(alertConfig);
+            var alert = braviNexClass.trShowInteractive(alertConfig);
 
             await Task.Run(async () =>
             {
@@ -201,7 +201,7 @@ namespace mivanor.Pages
             {
                 var successAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.PasswordUpdated);
 
-                braviNexClass.trShow_Interative(successAlert);
+                braviNexClass.trShowInteractive(successAlert);
                 vellaNixCore.vellaNixCore.strUserPass = strNewPass;
                 trResetRecordLogin();
                 successAlert.OkButton.Action += () =>
@@ -218,12 +218,12 @@ namespace mivanor.Pages
                 if (strReturn.Contains(AppResources.AppResources.Error))
                 {
                     if (strReturn.StartsWith("Error: No info to be updated for"))
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                     else
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToSave));
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToSave));
                 }
                 else
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToSave));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToSave));
             }
         }
 

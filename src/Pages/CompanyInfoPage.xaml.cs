@@ -135,7 +135,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DeviceNotSupport));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DeviceNotSupport));
             }
         }
 

@@ -53,7 +53,7 @@ namespace mivanor.Pages
                 viewModel.LoadItemsCommand.Execute(null);
             else
             {
-                braviNexClass.trShow_Interative(
+                braviNexClass.trShowInteractive(
                     braviNexClass.trShowErrorAlert("Internet connection not available",""));
             }
         }
@@ -84,7 +84,7 @@ namespace mivanor.Pages
                     // An empty number is reported rather than passed to the dialer.
                     if (string.IsNullOrEmpty(item.CompanyContactNumber))
                     {
-                        braviNexClass.trShow_Interative(
+                        braviNexClass.trShowInteractive(
                             braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, "Invalid phone number"));
                     }
                     else
@@ -94,7 +94,7 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(
+                    braviNexClass.trShowInteractive(
                         braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             AppResources.AppResources.DeviceNotSupport));
                 }
@@ -111,7 +111,7 @@ namespace mivanor.Pages
                 }
                 catch
                 {
-                    braviNexClass.trShow_Interative(
+                    braviNexClass.trShowInteractive(
                         braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             AppResources.AppResources.ErrorWaze));
                 }

@@ -216,7 +216,7 @@ namespace mivanor.Pages
             else
             {
 
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(mivanor.AppResources.AppResources.DataConnection, ""));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(mivanor.AppResources.AppResources.DataConnection, ""));
 
                 trLoadingIndicator.IsRunning = false;
                 trReloadBtn.Text = AppResources.AppResources.TryAgain;
@@ -752,7 +752,7 @@ namespace mivanor.Pages
 
                 trLoadingIndicator.IsRunning = false;
 
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(mivanor.AppResources.AppResources.Error, strTemp));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(mivanor.AppResources.AppResources.Error, strTemp));
 
                 trReloadBtn.Text = AppResources.AppResources.Reload;
                 trReloadBtn.IsVisible = true;
@@ -915,7 +915,7 @@ namespace mivanor.Pages
             else
             {
 
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(mivanor.AppResources.AppResources.DataConnection, ""));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(mivanor.AppResources.AppResources.DataConnection, ""));
 
                 trLoadingIndicator.IsRunning = false;
 

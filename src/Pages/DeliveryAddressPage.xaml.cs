@@ -78,7 +78,7 @@ namespace mivanor.Pages
             vellaNixCore.vellaNixCore.strRemark = "";
 
             var alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.LoadingUserProfile, "");
-            var alert = braviNexClass.trShow_Interative(alertConfig);
+            var alert = braviNexClass.trShowInteractive(alertConfig);
 
             // The server call runs off the UI thread with a 15 argument; the loading alert is
             // disposed only after it returns, so it stays up for the whole wait.
@@ -110,7 +110,7 @@ namespace mivanor.Pages
             else
             {
                 alertConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(alertConfig);
+                braviNexClass.trShowInteractive(alertConfig);
             }
 
             return strReturn;
@@ -212,7 +212,7 @@ namespace mivanor.Pages
             if (trAddressP.SelectedItem == null)
             {
                 // invalid
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", "Please select a delivery option."));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", "Please select a delivery option."));
             }
             else
             {
@@ -230,7 +230,7 @@ namespace mivanor.Pages
                     else
                     {
                         // invalid
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", strErrMsg));
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", strErrMsg));
                     }
                 }
                 else if (strSelected.StartsWith("Profile"))
@@ -245,7 +245,7 @@ namespace mivanor.Pages
                     else
                     {
                         // invalid
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", strErrMsg));
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", strErrMsg));
                     }
                 }
                 else // new
@@ -260,7 +260,7 @@ namespace mivanor.Pages
                     else
                     {
                         // invalid
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", strErrMsg));
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", strErrMsg));
                     }
                 }
             }
@@ -443,7 +443,7 @@ namespace mivanor.Pages
 
             // Any result not starting with "Done" is reported as one generic error, so the
             // underlying database message is not passed on.
-            strReturn = g1API.g1SqLite.trNSqUpdateIntoTable01(braviNexClass.strSqSalesFile, strTableName, strSave, strWhere);
+            strReturn = g1API.g1SqLite.trNSqUpdateIntoTable(braviNexClass.strSqSalesFile, strTableName, strSave, strWhere);
 
             if (strReturn.StartsWith("Done"))
             {

@@ -43,7 +43,7 @@ namespace mivanor.Pages
             // do not linger when the reply lists fewer.
             vellaNixCore.vellaNixCore.dicWallet.Clear();
 
-            var alert = braviNexClass.trShow_Interative(braviNexClass.trShowLoadingAlert(AppResources.AppResources.Processing, AppResources.AppResources.DownloadEwallet));
+            var alert = braviNexClass.trShowInteractive(braviNexClass.trShowLoadingAlert(AppResources.AppResources.Processing, AppResources.AppResources.DownloadEwallet));
 
             // strAction and strRef3 are shared static request fields read by trSendToG1Server.
             // They must be set before the send call.
@@ -78,7 +78,7 @@ namespace mivanor.Pages
             {
                 // The raw server reply is shown, not strErr. When parsing fails on a
                 // "Success"-less reply, the user sees the full response text.
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
             }
 
             alert.Dispose();
@@ -292,7 +292,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidAmount));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidAmount));
             }
             // The selection is cleared afterwards so the same product can be tapped again.
             // Otherwise SelectionChanged would not fire on a repeat tap.
@@ -308,7 +308,7 @@ namespace mivanor.Pages
         {
             string strReturn = string.Empty;
 
-            var loadAlert = braviNexClass.trShow_Interative(braviNexClass.trShowLoadingAlert(AppResources.AppResources.ProcessingTransaction, ""));
+            var loadAlert = braviNexClass.trShowInteractive(braviNexClass.trShowLoadingAlert(AppResources.AppResources.ProcessingTransaction, ""));
 
             strAction = "mercEpayTransCtrl";
             // The remark is read from the entry again here rather than taken from the strRemark
@@ -334,12 +334,12 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(transInfo.txnRes, transInfo.txnErr));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(transInfo.txnRes, transInfo.txnErr));
                 }
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.TransactionFail));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.TransactionFail));
             }
 
             loadAlert.Dispose();

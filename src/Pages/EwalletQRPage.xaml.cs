@@ -97,7 +97,7 @@ namespace mivanor.Pages
         {
 
             string strReturn = string.Empty;
-            var loadAlert = braviNexClass.trShow_Interative(braviNexClass.trShowLoadingAlert(AppResources.AppResources.CheckingTransaction, ""));
+            var loadAlert = braviNexClass.trShowInteractive(braviNexClass.trShowLoadingAlert(AppResources.AppResources.CheckingTransaction, ""));
                  
             vellaNixCore.vellaNixCore.strAction = "mercEpayTransCtrl";
             vellaNixCore.vellaNixCore.trGetOrderId(vellaNixCore.vellaNixCore.strMercId.Replace("M", ""));
@@ -124,7 +124,7 @@ namespace mivanor.Pages
                 if (return_info.txnRes == "Success")
                 {
 
-                    braviNexClass.trShow_Interative(braviNexClass.trShowSuccessAlert(return_info.txnRes, ""));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowSuccessAlert(return_info.txnRes, ""));
 
                     trStatusTV.Text = return_info.txnRes;
 
@@ -138,12 +138,12 @@ namespace mivanor.Pages
 
                 } else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert( "Transaction Pending", ""));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert( "Transaction Pending", ""));
                 }
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.TransactionFail));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.TransactionFail));
             }
 
             // Dismissed last, after the result alert has already been raised on every path.
@@ -229,7 +229,7 @@ namespace mivanor.Pages
                 var config = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Saved, AppResources.AppResources.QRCodeSaved);
 
 
-                braviNexClass.trShow_Interative(config);
+                braviNexClass.trShowInteractive(config);
                 // The app launch is appended to the OK button's existing action. It runs after
                 // that action, and only when staff press OK.
                 config.OkButton.Action += () =>
@@ -326,7 +326,7 @@ namespace mivanor.Pages
                 };
             }
             catch(Exception e){
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, e.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, e.Message));
 
             }
 

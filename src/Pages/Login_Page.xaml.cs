@@ -165,7 +165,7 @@ namespace mivanor.Pages
                 vellaNixCore.vellaNixCore.strRef3 = await trPrepareOneSalesInfoPostData();
 
                 var trLoadingAlert = braviNexClass.trShowLoadingAlert(AppResources.AppResources.Login, AppResources.AppResources.Processing);
-                var alert = braviNexClass.trShow_Interative(trLoadingAlert);
+                var alert = braviNexClass.trShowInteractive(trLoadingAlert);
 
                 // The server call runs off the UI thread, and strReturn is read only after it
                 // finishes.
@@ -180,7 +180,7 @@ namespace mivanor.Pages
                 if (strReturn.StartsWith("OK"))
                 {
                       trLoadingAlert = braviNexClass.trShowLoadingAlert(AppResources.AppResources.PerformingData, "");
-                    alert = braviNexClass.trShow_Interative(trLoadingAlert);
+                    alert = braviNexClass.trShowInteractive(trLoadingAlert);
                     
                     //--------Write file for auto login------
                     // Written on every login, so a login by hand replaces stored credentials that
@@ -242,7 +242,7 @@ namespace mivanor.Pages
             string strCreateDBResult = braviNexClass.trInitSqOkop();
             if (strCreateDBResult.Contains("Error"))
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", strCreateDBResult));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", strCreateDBResult));
 
             }
             else
@@ -258,7 +258,7 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strClearResult));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strClearResult));
                 }
             }
         }
@@ -327,11 +327,11 @@ namespace mivanor.Pages
         /// </summary>
         private async Task trGetPhotoCol()
         {
-            vellaNixCore.vellaNixCore._Photo.Clear();
+            vellaNixCore.vellaNixCore.dicPhoto.Clear();
 
             string strReturn = string.Empty;
             var loadingAlert = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var alert = braviNexClass.trShow_Interative(loadingAlert);
+            var alert = braviNexClass.trShowInteractive(loadingAlert);
             await Task.Run(async () =>
             {
                 vellaNixCore.vellaNixCore.strAction = "custGetMercProductListSlave";
@@ -361,9 +361,9 @@ namespace mivanor.Pages
                             strId = strInfoSplits[2]; strImage = strInfoSplits[18];
 
                             // The first row for an ID wins, and later duplicates are ignored.
-                            if (!vellaNixCore.vellaNixCore._Photo.ContainsKey(strId))
+                            if (!vellaNixCore.vellaNixCore.dicPhoto.ContainsKey(strId))
                             {
-                                vellaNixCore.vellaNixCore._Photo.Add(strId, new mivanor.Class.Photo
+                                vellaNixCore.vellaNixCore.dicPhoto.Add(strId, new mivanor.Class.Photo
                                 {
                                     id = strId,
                                     strImage = strImage,
@@ -390,7 +390,7 @@ namespace mivanor.Pages
                 else
                 {
 
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                 }
             }
             alert.Dispose();

@@ -45,7 +45,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(
                     "Internet connection not available", ""));
             }
         }
@@ -95,11 +95,11 @@ namespace mivanor.Pages
                     if (phoneDialer.CanMakePhoneCall)
                         phoneDialer.MakePhoneCall(item.Phone, null);
                     else
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error",
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error",
                             "This device cannot support to make a call!"));
                 }
                 else {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error",
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error",
                         "Merchant does not have contact info provided."));
                 }
             }
@@ -116,7 +116,7 @@ namespace mivanor.Pages
                     trNavigateWithWaze();
                 }
                 catch {
-                    braviNexClass.trShow_Interative(
+                    braviNexClass.trShowInteractive(
                         braviNexClass.trShowErrorAlert("Error","This device may not have Waze app installed."));
                 }
             }

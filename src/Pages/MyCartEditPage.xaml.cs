@@ -119,13 +119,13 @@ namespace mivanor.Pages
                 else
                 {
                     trTotalQtyLB.Text = string.Format("{0:0.00}", douTotalQty);
-                    braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.QtyGreaterThan));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.QtyGreaterThan));
                 }
             }
             else
             {
                 trTotalQtyLB.Text = "1.00";
-                braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.InvalidQty));
+                braviNexClass.trShowInteractive(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.InvalidQty));
             }
 
             trUpdateSubTotal(trTotalQtyLB.Text);
@@ -149,13 +149,13 @@ namespace mivanor.Pages
                 else
                 {
                     trTotalQtyLB.Text = string.Format("{0:0.00}", douTotalQty);
-                    braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.QtyNotGreaterThan));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.QtyNotGreaterThan));
                 }
             }
             else
             {
                 trTotalQtyLB.Text = "1.00";
-                braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.InvalidQty));
+                braviNexClass.trShowInteractive(braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention, AppResources.AppResources.InvalidQty));
             }
 
             trUpdateSubTotal(trTotalQtyLB.Text);
@@ -188,10 +188,10 @@ namespace mivanor.Pages
                     {
                         strImage = braviNexClass.strImageNotFound;
                     }
-                    byte[] ImageBytes = Convert.FromBase64String(strImage);
+                    byte[] imageBytes = Convert.FromBase64String(strImage);
                     // The byte array is captured by the lambda, so each stream request gets a
                     // fresh MemoryStream over the same bytes.
-                    trProductIV.Source = ImageSource.FromStream(() => new MemoryStream(ImageBytes));
+                    trProductIV.Source = ImageSource.FromStream(() => new MemoryStream(imageBytes));
                     trProductNameLB.Text = strProductName;
                     trProductPriceLB.Text = strPrice;
                     trProductDesLB.Text = strProductDes;
@@ -251,7 +251,7 @@ namespace mivanor.Pages
             // with zero and negative values.
             if (string.IsNullOrEmpty(strProductTotalQty) || douProductTotalQty <= 0)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty, AppResources.AppResources.CheckQtyAmount));
+                braviNexClass.trShowInteractive(braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty, AppResources.AppResources.CheckQtyAmount));
             }
             else
             {
@@ -263,7 +263,7 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty, AppResources.AppResources.Reorder));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty, AppResources.AppResources.Reorder));
                 }
             }
         }
@@ -298,7 +298,7 @@ namespace mivanor.Pages
                 successAlert.OkButton.Action += (() => {
                     Navigation.PopModalAsync();
                 });
-                braviNexClass.trShow_Interative(successAlert);
+                braviNexClass.trShowInteractive(successAlert);
             }
             else
             {
@@ -306,7 +306,7 @@ namespace mivanor.Pages
                 errorAlert.OkButton.Action += (() => {
                     Navigation.PopModalAsync();
                 });
-                braviNexClass.trShow_Interative(errorAlert);
+                braviNexClass.trShowInteractive(errorAlert);
             }
         }
     }

@@ -221,11 +221,11 @@ namespace mivanor.Pages
 					viewModel.LoadItemsCommand.Execute(null);
 					trGetTotal();
 				};
-				braviNexClass.trShow_Interative(successAlert);
+				braviNexClass.trShowInteractive(successAlert);
 			}
 			else
 			{
-				braviNexClass.trShow_Interative(
+				braviNexClass.trShowInteractive(
 					braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToDeleteItemFromCart));
 			}
 		}

@@ -77,7 +77,7 @@ namespace mivanor.Pages
             else
             {
 
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strGetDetails));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strGetDetails));
             }
 
 
@@ -113,7 +113,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidDateRange));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidDateRange));
             }
         }
 
@@ -126,7 +126,7 @@ namespace mivanor.Pages
 
             var loadingConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.GettingInvoiceDetail, "");
 
-            var alert = braviNexClass.trShow_Interative(loadingConfig);
+            var alert = braviNexClass.trShowInteractive(loadingConfig);
 
             // The server call runs off the UI thread so the loading alert stays responsive; it is
             // disposed only after the call completes.

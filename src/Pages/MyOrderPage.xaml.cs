@@ -60,7 +60,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", result));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", result));
             }
 
             // Manually deselect item.
@@ -90,7 +90,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidDateRange));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.InvalidDateRange));
             }
         }
 
@@ -98,7 +98,7 @@ namespace mivanor.Pages
         {
             string strReturn = string.Empty;
             InteractiveAlertConfig alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.GettingInvoiceDetail, "");
-            IDisposable handle = braviNexClass.trShow_Interative(alertConfig);
+            IDisposable handle = braviNexClass.trShowInteractive(alertConfig);
             // The server call runs on a worker thread while the loading alert stays up; the handle
             // is disposed only after it completes.
             await Task.Run(async () =>

@@ -36,7 +36,7 @@ namespace mivanor.Pages
             }
             catch (Exception e)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", e.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", e.Message));
             }
             finally
             {

@@ -15,7 +15,7 @@ namespace mivanor.Pages {
 
             // check connectivity
             if (!DataPollingPage.GetInstance().IsOnline()) {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
 
             // Assigned after InitializeComponent, which creates trOnlineStoreWV; earlier it would

@@ -313,21 +313,21 @@ namespace mivanor.Pages
                         // Base64 but not valid JSON is dropped without any message.
                         var alert_delivery_info_error = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             "Invalid delivery information.");
-                        braviNexClass.trShow_Interative(alert_delivery_info_error);
+                        braviNexClass.trShowInteractive(alert_delivery_info_error);
                     }
                 }
                 else
                 {
                     var alert_delivery_info_error = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             "Delivery information not found.");
-                        braviNexClass.trShow_Interative(alert_delivery_info_error);
+                        braviNexClass.trShowInteractive(alert_delivery_info_error);
                 }
             }
             else
             {
                 var alert_delivery_info_error = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                             strReturn);
-                        braviNexClass.trShow_Interative(alert_delivery_info_error);
+                        braviNexClass.trShowInteractive(alert_delivery_info_error);
             }
         }
 
@@ -370,7 +370,7 @@ namespace mivanor.Pages
             if (trCheckInfo(out strErr) == false)
             {
                 var alert_invalid_info = braviNexClass.trShowErrorAlert("Error", strErr);
-                braviNexClass.trShow_Interative(alert_invalid_info);
+                braviNexClass.trShowInteractive(alert_invalid_info);
 
                 return;
             }
@@ -448,7 +448,7 @@ namespace mivanor.Pages
             else
             {
                 var alert_banking_transaction_result = braviNexClass.trShowErrorAlert("Error", strReturn);
-                braviNexClass.trShow_Interative(alert_banking_transaction_result);
+                braviNexClass.trShowInteractive(alert_banking_transaction_result);
             }
         }
 
@@ -467,7 +467,7 @@ namespace mivanor.Pages
 
             var alert_processing = braviNexClass.trShowLoadingAlert("CreditCard FPX", "Verifying data with server...");
 
-            var alert_processing_displayed = braviNexClass.trShow_Interative(alert_processing);
+            var alert_processing_displayed = braviNexClass.trShowInteractive(alert_processing);
 
             // The network call and the receipt write run off the UI thread. Only the loading alert
             // is touched on the UI side.
@@ -535,7 +535,7 @@ namespace mivanor.Pages
             else
             {
                 var alert_banking_transaction_result = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(alert_banking_transaction_result);
+                braviNexClass.trShowInteractive(alert_banking_transaction_result);
             }
         }
 
@@ -557,7 +557,7 @@ namespace mivanor.Pages
 
             var alert_loading = braviNexClass.trShowLoadingAlert("Submitting order", "Processing...");
 
-            var alert_loading_displayed = braviNexClass.trShow_Interative(alert_loading);
+            var alert_loading_displayed = braviNexClass.trShowInteractive(alert_loading);
 
             await Task.Run(async () =>
             {
@@ -582,7 +582,7 @@ namespace mivanor.Pages
                 InteractiveAlert.InteractiveAlertConfig alert_ordering_succeed = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed,
                                AppResources.AppResources.OrderSubmitSuccess);
 
-                braviNexClass.trShow_Interative(alert_ordering_succeed);
+                braviNexClass.trShowInteractive(alert_ordering_succeed);
 
                 // The cart is cleared as soon as the success alert is shown, before the user taps
                 // OK. Closing the alert any other way still leaves the cart empty.
@@ -598,7 +598,7 @@ namespace mivanor.Pages
             else
             {
                 var alert_ordering_error = braviNexClass.trShowErrorAlert("Error", strReturn);
-                braviNexClass.trShow_Interative(alert_ordering_error);
+                braviNexClass.trShowInteractive(alert_ordering_error);
             }
         }
 

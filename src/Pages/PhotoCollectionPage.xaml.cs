@@ -84,12 +84,12 @@ namespace mivanor.Pages
             trEmptyViewReloadBtn.IsVisible = false;
 
             var loadingConfig = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var loadingAlert = braviNexClass.trShow_Interative(loadingConfig);
+            var loadingAlert = braviNexClass.trShowInteractive(loadingConfig);
 
             ///////////////////////////////////////////////
 
             //get picture cloud
-            if (vellaNixCore.vellaNixCore._Photo.Count <= 0)
+            if (vellaNixCore.vellaNixCore.dicPhoto.Count <= 0)
             {
                 await Task.Run(async () =>
                 {
@@ -118,12 +118,12 @@ namespace mivanor.Pages
                                 strproduct_image = strReturnData[18];
                                 // Dictionary.Add throws if the server returns the same product
                                 // code twice.
-                                vellaNixCore.vellaNixCore._Photo.Add(strproduct_code, new Class.Photo { id = strproduct_code, strImage = strproduct_image, ordered = 0, strPaperSize = _strPaperSize, strPaperType = _strPaperType });
+                                vellaNixCore.vellaNixCore.dicPhoto.Add(strproduct_code, new Class.Photo { id = strproduct_code, strImage = strproduct_image, ordered = 0, strPaperSize = _strPaperSize, strPaperType = _strPaperType });
                             }
                         }
 
                     }
-                    if (vellaNixCore.vellaNixCore._Photo.Count > 0)
+                    if (vellaNixCore.vellaNixCore.dicPhoto.Count > 0)
                     {
                         trEmptyViewReloadBtn.IsVisible = false;
                     }
@@ -136,12 +136,12 @@ namespace mivanor.Pages
                 {
                     trEnableAddToCart(false);
                     trEmptyViewReloadBtn.IsVisible = true;
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                 }
             }
             else
             {
-                foreach (var x in vellaNixCore.vellaNixCore._Photo)
+                foreach (var x in vellaNixCore.vellaNixCore.dicPhoto)
                 {
                     x.Value.strPaperSize = _strPaperSize;
                     x.Value.strPaperType = _strPaperType;
@@ -170,7 +170,7 @@ namespace mivanor.Pages
                             // Cart entries whose photo id is no longer in the loaded list, or
                             // whose quantity is not an integer, are skipped and do not count
                             // toward the total.
-                            if ((vellaNixCore.vellaNixCore._Photo.TryGetValue(singleRecord.Key, out Photo cartPhoto) == true) && (int.TryParse(singleRecord.Value, out int intItemQty) == true))
+                            if ((vellaNixCore.vellaNixCore.dicPhoto.TryGetValue(singleRecord.Key, out Photo cartPhoto) == true) && (int.TryParse(singleRecord.Value, out int intItemQty) == true))
                             {
                                 cartPhoto.ordered = intItemQty;  //set order qty
                                 iRestoredQty += intItemQty;
@@ -310,24 +310,24 @@ namespace mivanor.Pages
             double.TryParse(trSubTotalLB.Text.Replace("SubTotal: RM", ""), out double dSubTotal);
             if (dSubTotal > 0)
             {
-                trAddToCartExecution(vellaNixCore.vellaNixCore._Photo);
+                trAddToCartExecution(vellaNixCore.vellaNixCore.dicPhoto);
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", "Invalid order amount."));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", "Invalid order amount."));
             }
         }
 
         /// <summary>
         /// This function perform add to cart check and execution
         /// </summary>
-        /// <param name="_Photo"></param>
-        private void trAddToCartExecution(Dictionary<string, Photo> _Photo)
+        /// <param name="dicPhoto"></param>
+        private void trAddToCartExecution(Dictionary<string, Photo> dicPhoto)
         {
             //check & edit or new add
             if (trCheckIfProductExistInCart(_strPaperSize, _strPaperType, out _) == true)
             {
-                trEditCartExecution(_strPaperSize, _strPaperType, _Photo, _strUPrice, _strProductName);
+                trEditCartExecution(_strPaperSize, _strPaperType, dicPhoto, _strUPrice, _strProductName);
             }
             else
             {
@@ -335,7 +335,7 @@ namespace mivanor.Pages
 
                 List<string> strPhotoQtyPairs = new List<string>();
                 int iTotalPrints = 0;
-                foreach (var data in _Photo)
+                foreach (var data in dicPhoto)
                 {
                     if (data.Value.ordered > 0)
                     {
@@ -363,11 +363,11 @@ namespace mivanor.Pages
                     {
                         await Navigation.PopAsync(true);
                     };
-                    braviNexClass.trShow_Interative(successAlert);
+                    braviNexClass.trShowInteractive(successAlert);
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToAddCartItem));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToAddCartItem));
                 }
             }
         }
@@ -377,16 +377,16 @@ namespace mivanor.Pages
         /// </summary>
         /// <param name="strPaperSize"></param>
         /// <param name="strPaperType"></param>
-        /// <param name="_Photo"></param>
+        /// <param name="dicPhoto"></param>
         /// <param name="strUPrice"></param>
         /// <param name="strProName"></param>
-        private void trEditCartExecution(string strPaperSize, string strPaperType, Dictionary<string, Photo> _Photo, string strUPrice, string strProName)
+        private void trEditCartExecution(string strPaperSize, string strPaperType, Dictionary<string, Photo> dicPhoto, string strUPrice, string strProName)
         {
             string strRemark = string.Empty;
 
             List<string> strPhotoQtyPairs = new List<string>();
             int iTotalPrints = 0;
-            foreach (var data in _Photo)
+            foreach (var data in dicPhoto)
             {
                 if (data.Value.ordered > 0)
                 {
@@ -409,11 +409,11 @@ namespace mivanor.Pages
                 {
                     await Navigation.PopAsync(true);
                 };
-                braviNexClass.trShow_Interative(successAlert);
+                braviNexClass.trShowInteractive(successAlert);
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToAddCartItem));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FailToAddCartItem));
             }
         }
 

@@ -75,7 +75,7 @@ namespace mivanor.Pages
             // the keys are then looked up in it, and keys not found in it are skipped.
             async void trLoadPhotoCol()
             {
-                if (vellaNixCore.vellaNixCore._Photo == null || vellaNixCore.vellaNixCore._Photo.Count <= 0)
+                if (vellaNixCore.vellaNixCore.dicPhoto == null || vellaNixCore.vellaNixCore.dicPhoto.Count <= 0)
                 {
                     await trGetPhoto();
                 }
@@ -89,7 +89,7 @@ namespace mivanor.Pages
                         // listed.
                         int.TryParse(photoQty.Value, out int value);
 
-                        if (vellaNixCore.vellaNixCore._Photo.TryGetValue(key, out Class.Photo cachedPhoto))
+                        if (vellaNixCore.vellaNixCore.dicPhoto.TryGetValue(key, out Class.Photo cachedPhoto))
                         {
                             string strImage = cachedPhoto.strImage;
                             // Images that fail the base64 check show the placeholder image instead.
@@ -150,8 +150,8 @@ namespace mivanor.Pages
             string strReturn = string.Empty;
 
             InteractiveAlert.InteractiveAlertConfig loadingConfig = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var alert = braviNexClass.trShow_Interative(loadingConfig);
-            if (vellaNixCore.vellaNixCore._Photo.Count <= 0)
+            var alert = braviNexClass.trShowInteractive(loadingConfig);
+            if (vellaNixCore.vellaNixCore.dicPhoto.Count <= 0)
             {
                 await Task.Run(async () =>
                 {
@@ -180,7 +180,7 @@ namespace mivanor.Pages
                                 jAutoId = jRtn[2];
                                 jImg = jRtn[18];
 
-                                vellaNixCore.vellaNixCore._Photo.Add(jAutoId, new Class.Photo()
+                                vellaNixCore.vellaNixCore.dicPhoto.Add(jAutoId, new Class.Photo()
                                 {
                                     id = jAutoId,
                                     strImage = jImg,
@@ -194,7 +194,7 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                 }
             }
             // The loading alert is closed on both the success path and the error path.

@@ -141,7 +141,7 @@ namespace mivanor.Pages
             // category collections instead of stale items.
             if (strReturn.Contains("Error"))
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", strReturn));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", strReturn));
                 trRefreshView();
                 return;
             }
@@ -149,7 +149,7 @@ namespace mivanor.Pages
             //Step 2. Show loading...
 
             InteractiveAlertConfig IAC = braviNexClass.trShowLoadingAlert("Reloading...", "");
-            var loading = braviNexClass.trShow_Interative(IAC);
+            var loading = braviNexClass.trShowInteractive(IAC);
 
             //3. ready to download all data
             await System.Threading.Tasks.Task.Run(async () =>
@@ -179,12 +179,12 @@ namespace mivanor.Pages
         private async System.Threading.Tasks.Task trGetPhotoCol()
         {
             //First clear all photo data
-            vellaNixCore._Photo.Clear();
+            vellaNixCore.dicPhoto.Clear();
             string strReturn = string.Empty;
 
             //0. Show start processing message
             InteractiveAlertConfig IAC = braviNexClass.trShowLoadingAlert("Getting Photo...", "");
-            var loading = braviNexClass.trShow_Interative(IAC);
+            var loading = braviNexClass.trShowInteractive(IAC);
 
             await System.Threading.Tasks.Task.Run(async () =>
             {
@@ -216,11 +216,11 @@ namespace mivanor.Pages
 
 
                             //Do not allow duplicated image.                    
-                            if (!vellaNixCore._Photo.ContainsKey(strId))
+                            if (!vellaNixCore.dicPhoto.ContainsKey(strId))
                             {
                                 // Keyed by the record's third field; the first record for an id
                                 // wins and later duplicates are ignored.
-                                vellaNixCore._Photo.Add(strId,
+                                vellaNixCore.dicPhoto.Add(strId,
                                 new Photo
                                 {
                                         id = strId,
@@ -237,7 +237,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
             }
 
             loading.Dispose();

@@ -203,7 +203,7 @@ namespace mivanor.Pages
                 {
                     trTotalQtyLB.Text = string.Format("{0:0.00}", dOldQty);
 
-                    braviNexClass.trShow_Interative(
+                    braviNexClass.trShowInteractive(
                         braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention,
                                                               AppResources.AppResources.QtyGreaterThan));
                 }
@@ -212,7 +212,7 @@ namespace mivanor.Pages
             {
                 trTotalQtyLB.Text = "1.00";
 
-                braviNexClass.trShow_Interative(
+                braviNexClass.trShowInteractive(
                        braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention,
                                                               AppResources.AppResources.InvalidQty));
             }
@@ -238,7 +238,7 @@ namespace mivanor.Pages
                 {
                     trTotalQtyLB.Text = string.Format("{0:0.00}", dOldQty);
 
-                    braviNexClass.trShow_Interative(
+                    braviNexClass.trShowInteractive(
                         braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention,
                                                               AppResources.AppResources.QtyNotGreaterThan));
                 }
@@ -249,7 +249,7 @@ namespace mivanor.Pages
             {
                 trTotalQtyLB.Text = "1.00";
 
-                braviNexClass.trShow_Interative(
+                braviNexClass.trShowInteractive(
                        braviNexClass.trShowWarningAlert(AppResources.AppResources.Attention,
                                                               AppResources.AppResources.InvalidQty));
             }
@@ -276,7 +276,7 @@ namespace mivanor.Pages
             // and negative values.
             if (string.IsNullOrEmpty(strQty) || dQty <= 0)
             {
-                braviNexClass.trShow_Interative(
+                braviNexClass.trShowInteractive(
                 braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty,
                                                        AppResources.AppResources.CheckQtyAmount));
 
@@ -291,7 +291,7 @@ namespace mivanor.Pages
             }
             else
             {
-                braviNexClass.trShow_Interative(
+                braviNexClass.trShowInteractive(
                     braviNexClass.trShowWarningAlert(AppResources.AppResources.InvalidQty,
                                                          AppResources.AppResources.Reorder));
             }
@@ -342,11 +342,11 @@ namespace mivanor.Pages
                         await Navigation.PopAsync(true);
                     };
 
-                    braviNexClass.trShow_Interative(successAlert);
+                    braviNexClass.trShowInteractive(successAlert);
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(
+                    braviNexClass.trShowInteractive(
                         braviNexClass.trShowErrorAlert(AppResources.AppResources.Error,
                                                               AppResources.AppResources.FailToAddCartItem));
                 }

@@ -80,7 +80,7 @@ namespace mivanor.Pages
             vellaNixCore.SplashCategoryL.Clear();
 
             string strResult = braviNexClass.trInitSqOkop();
-            if (strResult.Contains("Error")) braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strResult));
+            if (strResult.Contains("Error")) braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strResult));
             else
             {
                 strResult = await braviNexClass.trResetOkopMainDB();

@@ -61,7 +61,7 @@ namespace mivanor.Pages
             {
                 // Offline at load leaves every field empty, so saving right away would fail
                 // validation on first name.
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 
@@ -80,7 +80,7 @@ namespace mivanor.Pages
             vellaNixCore.strPItem = "";
 
             var loadingAlert = braviNexClass.trShowLoadingAlert(AppResources.AppResources.LoadingUserProfile, "");
-            var alert = braviNexClass.trShow_Interative(loadingAlert);
+            var alert = braviNexClass.trShowInteractive(loadingAlert);
 
             // The server call runs off the UI thread; control returns here on the captured UI
             // context, so the fields below can be set directly.
@@ -115,7 +115,7 @@ namespace mivanor.Pages
             else
             {
                 var errorAlert = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(errorAlert);
+                braviNexClass.trShowInteractive(errorAlert);
             }
 
             return strReturn;
@@ -137,12 +137,12 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strCheck));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strCheck));
                 }
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 
@@ -207,7 +207,7 @@ namespace mivanor.Pages
             vellaNixCore.strCountry = trCountryET.Text;
 
             var loadingAlert = braviNexClass.trShowLoadingAlert(AppResources.AppResources.SavingUserProfile, "");
-            var alert = braviNexClass.trShow_Interative(loadingAlert);
+            var alert = braviNexClass.trShowInteractive(loadingAlert);
 
             await Task.Run(async () => {
                 strReturn = await vellaNixCore.trSendToG1Server(15);
@@ -219,7 +219,7 @@ namespace mivanor.Pages
             if (strReturn.Contains("Done"))
             {
                 var successAlert = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.SaveSuccess);
-                braviNexClass.trShow_Interative(successAlert);
+                braviNexClass.trShowInteractive(successAlert);
                 // The handler is attached after the alert is shown; going back to MainPage happens
                 // only when OK is pressed.
                 successAlert.OkButton.Action += () => 
@@ -230,7 +230,7 @@ namespace mivanor.Pages
             else if (strReturn.Contains("Error"))
             {
                 var errorAlert = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(errorAlert);
+                braviNexClass.trShowInteractive(errorAlert);
             }
 
             return strReturn;

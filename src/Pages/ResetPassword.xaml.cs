@@ -69,10 +69,10 @@ namespace mivanor.Pages
                 if (strCheck.StartsWith(AppResources.AppResources.Done))
                     await (trSubmitToReset());
                 else
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strCheck));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strCheck));
             }
             else
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
 
         }
         private async Task trSubmitToReset()
@@ -90,7 +90,7 @@ namespace mivanor.Pages
             vellaNixCore.strEmail = trEmailET.Text;
 
             var alertConfig = braviNexClass.trShowLoadingAlert(AppResources.AppResources.SubmitResetPass, "");
-            var alert = braviNexClass.trShow_Interative(alertConfig);
+            var alert = braviNexClass.trShowInteractive(alertConfig);
 
             // The server call runs on a worker task so the loading alert stays responsive; the
             // page waits for it, with 15 passed as the wait limit.
@@ -107,12 +107,12 @@ namespace mivanor.Pages
             if (strReturn.Contains(AppResources.AppResources.Done))
             {
                 alertConfig = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, AppResources.AppResources.RequestSubmit);
-                braviNexClass.trShow_Interative(alertConfig);
+                braviNexClass.trShowInteractive(alertConfig);
             }
             else if (strReturn.Contains(AppResources.AppResources.Error))
             {
                 alertConfig = braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn);
-                braviNexClass.trShow_Interative(alertConfig);
+                braviNexClass.trShowInteractive(alertConfig);
             }
         }
     }

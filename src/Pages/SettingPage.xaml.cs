@@ -80,7 +80,7 @@ namespace mivanor.Pages
             braviNexClass.trDropSqTableSales("cart_User");
             braviNexClass.trCheckIfSalesTableExist("cart_User");
 
-            braviNexClass.trShow_Interative(braviNexClass.trShowSuccessAlert("Succeed", "Cart is empty now."));
+            braviNexClass.trShowInteractive(braviNexClass.trShowSuccessAlert("Succeed", "Cart is empty now."));
         }
     }
 }

@@ -43,7 +43,7 @@ namespace mivanor.Pages
             }
             catch(Exception ex)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", ex.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", ex.Message));
             }
             finally { IsBusy = false; }
 

@@ -189,12 +189,12 @@ namespace mivanor.Pages
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                 }
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 
@@ -226,7 +226,7 @@ namespace mivanor.Pages
             vellaNixCore.strRemark = "";
 
             var alertcfgDoing = braviNexClass.trShowLoadingAlert(AppResources.AppResources.CreatingUserProfile, "");
-            var alert = braviNexClass.trShow_Interative(alertcfgDoing);
+            var alert = braviNexClass.trShowInteractive(alertcfgDoing);
 
             // The server call runs on a worker thread so the loading alert stays responsive.
             // strReturn is read only after the await completes.
@@ -248,7 +248,7 @@ namespace mivanor.Pages
                 vellaNixCore.strUserPass = vellaNixCore.strAgentPass;
 
                 var alertcfgSucc = braviNexClass.trShowSuccessAlert(AppResources.AppResources.Succeed, strReturn);
-                braviNexClass.trShow_Interative(alertcfgSucc);
+                braviNexClass.trShowInteractive(alertcfgSucc);
 
                 // The page is popped only when the user confirms the success alert, not right
                 // after creation.
@@ -261,11 +261,11 @@ namespace mivanor.Pages
             {
                 if (strReturn.StartsWith(AppResources.AppResources.NotInfoUpdate))
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, strReturn));
                 }
             }
             

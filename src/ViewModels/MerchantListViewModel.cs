@@ -79,7 +79,7 @@ namespace mivanor.ViewModels
             {
                 // Any failure is shown to the user as an error alert instead of escaping the
                 // command.
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", ex.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", ex.Message));
             }
             finally
             {

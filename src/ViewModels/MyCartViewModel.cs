@@ -89,7 +89,7 @@ namespace mivanor.ViewModels
             }
             catch (Exception ex)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
             }
             finally
             {
@@ -166,8 +166,8 @@ namespace mivanor.ViewModels
 
                             // Decoded once here; the stream factory below wraps the same byte
                             // array each time the image is loaded.
-                            byte[] ImageBytes = System.Convert.FromBase64String(strImgSource);
-                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(ImageBytes));
+                            byte[] imageBytes = System.Convert.FromBase64String(strImgSource);
+                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(imageBytes));
 
                             List<string> getPhotoLst = new List<string>();
                             Dictionary<string, string> myDict;
@@ -205,18 +205,18 @@ namespace mivanor.ViewModels
 
                     MyCartPage.GetInstance().trSubmitOrderBtn_IsEnabled(Items.Count > 0);
                     if (Items.Count == 0)
-                        braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Cart is empty", ""));
+                        braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Cart is empty", ""));
                 }
                 else
                 {
                     MyCartPage.GetInstance().trSubmitOrderBtn_IsEnabled(false);
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Cart is empty", ""));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Cart is empty", ""));
                 }
             }
             else
             {
                 MyCartPage.GetInstance().trSubmitOrderBtn_IsEnabled(false);
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Cart is empty", ""));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Cart is empty", ""));
             }
         }
 

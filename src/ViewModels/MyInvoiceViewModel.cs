@@ -71,7 +71,7 @@ namespace mivanor.ViewModels
             }
             catch (Exception ex)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
             }
             finally
             {
@@ -183,8 +183,8 @@ namespace mivanor.ViewModels
                             }
 
                             //Image
-                            byte[] Base64Stream = System.Convert.FromBase64String(braviNexClass.strImageInvoice);
-                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(Base64Stream));
+                            byte[] imageBytes = System.Convert.FromBase64String(braviNexClass.strImageInvoice);
+                            ImageSource PhotoSource = ImageSource.FromStream(() => new MemoryStream(imageBytes));
 
                             // Every invoice row uses the same fixed image from strImageInvoice.
                             InvoiceItem row = new InvoiceItem
@@ -201,7 +201,7 @@ namespace mivanor.ViewModels
                 }
                 else
                 {
-                    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", strReturn));
+                    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", strReturn));
                 }
             }
 

@@ -83,7 +83,7 @@ namespace mivanor.ViewModels
             }
             catch (Exception ex)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, ex.Message));
             }
             finally
             {
@@ -200,10 +200,10 @@ namespace mivanor.ViewModels
                             }
 
                             // Every row uses the same fixed image, decoded once per row.
-                            Byte[] Base64Stream = Convert.FromBase64String(braviNexClass.strImageOrder);
+                            Byte[] imageBytes = Convert.FromBase64String(braviNexClass.strImageOrder);
                             ImageSource imageSrc = ImageSource.FromStream(() =>
                             {
-                                return new System.IO.MemoryStream(Base64Stream);
+                                return new System.IO.MemoryStream(imageBytes);
                             });
 
                             Items.Add(new OrderItem { OrderImageSource = imageSrc, OrderMain = strOID, OrderSub = strDocDate + "\n" + strOwner, OrderStatus = strStatus, OrderAmount = strValue });
@@ -214,7 +214,7 @@ namespace mivanor.ViewModels
                 {
                     // Any reply not starting with "Done" is shown to the user as the error text.
                     InteractiveAlertConfig config = braviNexClass.trShowErrorAlert("Error", strReturn);
-                    trShow_Interative(config);
+                    trShowInteractive(config);
                 }
             }
 
@@ -241,7 +241,7 @@ namespace mivanor.ViewModels
             return "dateFrom=" + strDateFrom + ";dateTo=" + strDateTo + ";status=" + strSelected + ";custId=" + strCustomerId + ";targetId=" + strMerchantId + ";docId=" + strDocId + ";reportType=" + strReportType;
         }
 
-        private IDisposable trShow_Interative(InteractiveAlertConfig config)
+        private IDisposable trShowInteractive(InteractiveAlertConfig config)
         {
             return InteractiveAlerts.Instance.ShowAlert(config);
         }

@@ -138,7 +138,7 @@ namespace mivanor.ViewModels
             ttlOrdered = iToChoose;
             trGetSubTotal(ttlOrdered);
 
-            foreach (var item in vellaNixCore._Photo)
+            foreach (var item in vellaNixCore.dicPhoto)
             {
                 string strImg = item.Value.strImage;
                 // Photos whose stored image is not valid base64 show the not-found image instead,
@@ -184,7 +184,7 @@ namespace mivanor.ViewModels
                 shownPhoto.ordered--;
 
             Photo storedPhoto;
-            if (vellaNixCore._Photo.TryGetValue(photo.id, out storedPhoto))
+            if (vellaNixCore.dicPhoto.TryGetValue(photo.id, out storedPhoto))
             {
                 // Writes the new count back to the shared photo store so it outlives this view
                 // model.
@@ -207,7 +207,7 @@ namespace mivanor.ViewModels
                 shownPhoto.ordered++;
 
             Photo storedPhoto;
-            if (vellaNixCore._Photo.TryGetValue(photo.id, out storedPhoto))
+            if (vellaNixCore.dicPhoto.TryGetValue(photo.id, out storedPhoto))
             {
                 storedPhoto.ordered = shownPhoto.ordered;
             }

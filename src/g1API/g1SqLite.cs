@@ -1284,7 +1284,7 @@ namespace g1API
         /// <param name="strSqCondition">SQL Condition</param>
         /// <returns>"Done: ..." on true
         /// "Error: ..." on false</returns>
-        public static string trNSqUpdateIntoTable01( string strSqFile, string strSqTable, string strSqUpdateData, string strSqCondition )
+        public static string trNSqUpdateIntoTable( string strSqFile, string strSqTable, string strSqUpdateData, string strSqCondition )
         {
             strSqMsg = string.Empty; strSqErr = string.Empty;
 
@@ -1327,7 +1327,7 @@ namespace g1API
             strSqMsg = strMsg;
 
             return ( strMsg );
-        }// <-- Function End : trNSqUpdateIntoTable01
+        }// <-- Function End : trNSqUpdateIntoTable
 
 
         #endregion NetworkAPIs

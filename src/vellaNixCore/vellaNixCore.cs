@@ -41,7 +41,7 @@ namespace vellaNixCore
         public static Dictionary<string, clsG1AdvItem> dicMenu = new Dictionary<string, clsG1AdvItem>();
         public static Dictionary<string, clsCompInfo> dicComInfo = new Dictionary<string, clsCompInfo>();
         public static Dictionary<string, clsLicInfo> dicLicInfo = new Dictionary<string, clsLicInfo>();
-        public static Dictionary<string, Photo> _Photo = new Dictionary<string, Photo>();
+        public static Dictionary<string, Photo> dicPhoto = new Dictionary<string, Photo>();
 
         public static string strKeyEpay { get; set; }
         public static string strProAccount { get; set; } = string.Empty;

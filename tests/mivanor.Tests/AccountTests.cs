@@ -61,7 +61,7 @@ namespace mivanor.Tests
             Assert.Equal("C12345", verify["uId"]);
             Assert.Equal("secret1", verify["uPass"]);
 
-            Assert.Equal(Server.FindAccount("12345").photos.Select(p => p.id), vellaNixCore.vellaNixCore._Photo.Keys);
+            Assert.Equal(Server.FindAccount("12345").photos.Select(p => p.id), vellaNixCore.vellaNixCore.dicPhoto.Keys);
             Assert.Equal(Server.Products.Select(p => p.category).Distinct().OrderBy(c => c), vellaNixCore.vellaNixCore.SplashCategoryL.OrderBy(c => c));
             Assert.StartsWith("Done", braviNexClass.trGetProductInfo(""));
             Assert.Equal(Server.Products.Select(p => p.code).OrderBy(c => c),

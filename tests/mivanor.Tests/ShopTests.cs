@@ -70,7 +70,7 @@ namespace mivanor.Tests
             Assert.Equal(photos + 1, Server.RequestCount("custGetMercProductListSlave"));
             Assert.Contains("[0] (picture) | 4R", screen);
             Assert.Contains("[1] (picture) | 5R", screen);
-            Assert.Equal(new[] { "PH001", "PH002", "PH003" }, vellaNixCore.vellaNixCore._Photo.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "PH001", "PH002", "PH003" }, vellaNixCore.vellaNixCore.dicPhoto.Keys.OrderBy(k => k));
         }
 
         [Fact]
@@ -180,7 +180,7 @@ namespace mivanor.Tests
 
             // With the photo cache empty, the photos are fetched once and then shown.
             Host.Back();
-            vellaNixCore.vellaNixCore._Photo.Clear();
+            vellaNixCore.vellaNixCore.dicPhoto.Clear();
             int fetches = Server.RequestCount("custGetMercProductListSlave");
             Host.Pick("trMyCartListView", 0);
             Host.Answer("Preview photos");

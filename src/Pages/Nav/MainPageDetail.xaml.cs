@@ -197,7 +197,7 @@ namespace mivanor.Pages.Nav
                 }
             } else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DeviceNotSupport));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DeviceNotSupport));
             }
         }
 
@@ -210,7 +210,7 @@ namespace mivanor.Pages.Nav
                 Xamarin.Essentials.Launcher.OpenAsync(new Uri("mailto:" + trEmailLB.Text));
             } catch (Exception eError)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, eError.Message));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, eError.Message));
             }
         }
 
@@ -222,7 +222,7 @@ namespace mivanor.Pages.Nav
             }
             catch (Exception exc)
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FacebookNotFound));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.FacebookNotFound));
             }
         }
 
@@ -262,7 +262,7 @@ namespace mivanor.Pages.Nav
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 
@@ -298,7 +298,7 @@ namespace mivanor.Pages.Nav
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 
@@ -315,7 +315,7 @@ namespace mivanor.Pages.Nav
             }
             else
             {
-                braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
+                braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert(AppResources.AppResources.Error, AppResources.AppResources.DataConnection));
             }
         }
 

@@ -85,7 +85,7 @@ namespace mivanor.Pages.Nav
 			    }
 			    catch (Exception)
 			    {
-				    braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", "This device may not have WhatsApp installed. Please install WhatsApp."));
+				    braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", "This device may not have WhatsApp installed. Please install WhatsApp."));
 
 				    return;
 			    }
@@ -113,7 +113,7 @@ namespace mivanor.Pages.Nav
 				}
 				else
 				{
-					braviNexClass.trShow_Interative(braviNexClass.trShowErrorAlert("Error", "Call is not supported on this device"));
+					braviNexClass.trShowInteractive(braviNexClass.trShowErrorAlert("Error", "Call is not supported on this device"));
 				}
 			}
         }
